@@ -1,0 +1,22 @@
+using System.Xml;
+
+namespace MediaWatchService.ClientProtocol
+{
+    public class StartPlayReq : ProtocolSendBase
+    {
+        public StartPlayReq()
+        {           
+            // Message type id for start-play; the request carries only what the base class writes.
+            Tid = 1003;
+        }
+
+        public override XmlDocument ObjectToXml()
+        {           
+            XmlDocument doc = base.ObjectToXml();
+                       
+            return doc;
+        }
+
+        
+    }
+}

@@ -1,0 +1,28 @@
+using System.Xml;
+
+namespace MediaWatchService.ClientProtocol
+{
+    public class StopInsertProjectReq:ProtocolSendBase
+    {
+        #region 构造函数
+
+        public StopInsertProjectReq()
+        {
+            Tid = 1007;
+        }
+
+        #endregion
+
+        #region 函数部分
+        /*
+        * 援引函数
+        */
+        override public XmlDocument ObjectToXml()
+        {
+            XmlDocument ExcludeDoc = base.ObjectToXml();
+
+            return ExcludeDoc;
+        }
+        #endregion
+    }
+}
