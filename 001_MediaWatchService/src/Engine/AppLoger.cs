@@ -2,7 +2,11 @@ using System;
 using System.Text;
 using System.IO;
 
+#if PLAYER
+namespace Player.Common
+#else
 namespace MediaWatchService.Engine
+#endif
 {
     /// <summary>
     /// Keeps four daily logs, each in its own subfolder under the log directory: error, waring,

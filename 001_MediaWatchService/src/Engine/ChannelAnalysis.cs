@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using System.Windows.Forms;
-using CommonTools;
+using IdOrder = MediaWatchService.Engine.CommonTools.IdOrder;
 using MediaWatchService.ServerProtocol;
 using MediaWatchService.ClientProtocol;
-using HttpDownLoadEx;
 using System.Drawing;
 
 namespace MediaWatchService.Engine
@@ -199,8 +198,8 @@ namespace MediaWatchService.Engine
             foreach (XmlNode StepNode in StepsNode.ChildNodes)
             {
                 ChanelStep CStep = new ChanelStep();
-                CStep.BegTime = CommonTools.CommonTools.StringToTimeOwn(XmlFuns.ReadChildNodeText(StepNode, "BeginTime"));
-                CStep.EndTime = CommonTools.CommonTools.StringToTimeOwn(XmlFuns.ReadChildNodeText(StepNode, "EndTime"));
+                CStep.BegTime = CommonTools.StringToTimeOwn(XmlFuns.ReadChildNodeText(StepNode, "BeginTime"));
+                CStep.EndTime = CommonTools.StringToTimeOwn(XmlFuns.ReadChildNodeText(StepNode, "EndTime"));
 
                 XmlNode ItemsNode = XmlFuns.FindChildNode(StepNode, "Items");
                 List<IdOrder> Items = new List<IdOrder>();
@@ -214,7 +213,7 @@ namespace MediaWatchService.Engine
                     Items.Add(Item);
                 }
 
-                CStep.Items = CommonTools.CommonTools.IdToOrder(Items);
+                CStep.Items = CommonTools.IdToOrder(Items);
                 Steps.Add(CStep);
             }
             return Steps;
@@ -342,8 +341,8 @@ namespace MediaWatchService.Engine
                 StepsNode = XmlFuns.AddChildNode(ChaNode, "Steps");
 
             XmlNode StepNode = XmlFuns.AddChildNode(StepsNode, "Step");
-            XmlFuns.EditChildNodeValue(StepNode, "BeginTime", CommonTools.CommonTools.TimeToStringOwn(Cacs.BegTime));
-            XmlFuns.EditChildNodeValue(StepNode, "EndTime", CommonTools.CommonTools.TimeToStringOwn(Cacs.EndTime));
+            XmlFuns.EditChildNodeValue(StepNode, "BeginTime", CommonTools.TimeToStringOwn(Cacs.BegTime));
+            XmlFuns.EditChildNodeValue(StepNode, "EndTime", CommonTools.TimeToStringOwn(Cacs.EndTime));
 
             XmlNode ItemsNode = XmlFuns.AddChildNode(StepNode, "Items");
             for (int i = 0; i < Cacs.Items.Count; i++)

@@ -1,7 +1,15 @@
 using System;
+#if PLAYER
+using Player.Protocol;
+#else
 using MediaWatchService.ClientProtocol;
+#endif
 
+#if PLAYER
+namespace Player.Common
+#else
 namespace MediaWatchService.Engine
+#endif
 {
     /// <summary>
     /// Routes a received client message to the handlers subscribed for its Tid. There is one event

@@ -1,7 +1,11 @@
 using System.Windows.Forms;
 using System.IO;
 
+#if PLAYER
+namespace Player.Common
+#else
 namespace MediaWatchService.Engine
+#endif
 {
     public class GlobeVar
     {

@@ -1,13 +1,21 @@
 using System;
 using System.Xml;
 
+#if PLAYER
+namespace Player.Common
+#else
 namespace MediaWatchService.Engine
+#endif
 {
 	/// <summary>
 	/// Static helpers over System.Xml that tolerate a null parent by returning null, an empty
 	/// string, zero, false or MinValue instead of throwing.
 	/// </summary>
+#if PLAYER
+	public partial class ToolFuns
+#else
 	public class XmlFuns
+#endif
 	{
         /// <summary>
         /// Attribute that holds the value for every method with an Ex suffix; those methods read
@@ -175,10 +183,7 @@ namespace MediaWatchService.Engine
 				XmlNode Child = Parent.SelectSingleNode(ChildName);
 				if (Child != null)
 				{
-                    // InnerText escapes markup, so this text is stored as escaped characters
-                    // rather than as a real CDATA section, while the append branch below stores
-                    // Value unchanged.
-                    Child.InnerText = String.Format("<![CDATA[{0}]]>", Value);
+                    Child.InnerText = Value;
 				}
 				else
 				{
