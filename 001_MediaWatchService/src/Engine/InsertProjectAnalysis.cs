@@ -281,6 +281,7 @@ namespace MediaWatchService.Engine
         private bool AnalysisProject(long ItemId)
         {
             string XmlFileName = string.Format("{0}itm-{1}/itm-{1}.xml", GlobeVar.ItemRootPath, ItemId);
+            if (!File.Exists(XmlFileName)) return false;
             XmlDocument doc = new XmlDocument();
             doc.Load(XmlFileName);
 

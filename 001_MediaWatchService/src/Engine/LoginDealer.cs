@@ -204,7 +204,7 @@ namespace MediaWatchService.Engine
             string dirString = Application.StartupPath;
             // Strips the last path segment, e.g. "C:\\App\\Service" becomes "C:\\App". LastIndexOf
             // returning -1 would make Remove throw.
-            int index = dirString.LastIndexOf('\\');
+            int index = dirString.LastIndexOf(Path.DirectorySeparatorChar);
             dirString = dirString.Remove(index);
 
             Process findProc = null;

@@ -40,6 +40,9 @@ namespace MediaWatchService.Engine
         /// </summary>
         public const int TYPE_PLAYERCMD = 4;
 
+        public enum LogLevel { Error = TYPE_PROCDES, Alarm = TYPE_PLAYER, Refresh = TYPE_PLAYERCMD }
+        public static void PostSelfMessage(LogLevel Level, string Info) { PostSelfMessage((int)Level, Info); }
+
         public int MessType;
         public DateTime Dt;
         public string MessageText;

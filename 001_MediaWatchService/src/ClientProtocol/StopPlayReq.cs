@@ -1,0 +1,20 @@
+using System.Xml;
+
+namespace MediaWatchService.ClientProtocol
+{
+    public class StopPlayReq : ProtocolSendBase
+    {
+        public StopPlayReq()
+        {
+            // Message type id for stop-play; the request carries only what the base class writes.
+            Tid = 1004;
+        }
+
+        public override XmlDocument ObjectToXml()
+        {
+            XmlDocument doc = base.ObjectToXml();
+
+            return doc;
+        }
+    }
+}
