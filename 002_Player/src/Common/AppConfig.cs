@@ -26,7 +26,7 @@ namespace Player.Common
                 // Built from the last folder of the startup path, never from the file. For
                 // example, startup folder P2 gives "PlayerPipeP2", so copies in different folders
                 // listen on different pipes.
-                SimplePipeName = "PlayerPipe" + Application.StartupPath.Substring(Application.StartupPath.LastIndexOf("\\") + 1);
+                SimplePipeName = "PlayerPipe" + Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 XmlNode TmpNode = xmldoc.SelectSingleNode("/AppConfig/ChanelId");
                 if (TmpNode != null)
                 {

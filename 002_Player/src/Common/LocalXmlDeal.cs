@@ -29,7 +29,7 @@ namespace Player.Common
         {
             // Uses the same folder suffix as the pipe name, so folder P2 gives "localP2.xml". The
             // parts are joined directly, so ChnRootPath must end with a separator.
-            LocalXmlName = string.Format("{0}local{1}.xml", GlobeVar.ChnRootPath, Application.StartupPath.Substring(Application.StartupPath.LastIndexOf("\\") + 1));
+            LocalXmlName = string.Format("{0}local{1}.xml", GlobeVar.ChnRootPath, Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1));
             xmlDoc = new XmlDocument();
             if (File.Exists(LocalXmlName))
             {

@@ -1791,6 +1791,9 @@ namespace Player.Player
                     this.WindowState = FormWindowState.Normal;
                 }
                 this.WindowState = FormWindowState.Maximized;
+                // Without a window manager (X11) maximising changes nothing, so the form also takes
+                // its screen's bounds.
+                this.Bounds = Screen.FromControl(this).Bounds;
                 
                 // Hides the pointer in full screen. Dialogs shown from the menus show it again for
                 // their duration.
@@ -2203,7 +2206,7 @@ namespace Player.Player
             // The temporary folder is a sibling of the install folder named after it plus
             // "ItmTemp". Example: C:\P\Player gives C:\P\PlayerItmTemp. Any leftover from an
             // earlier import is deleted first.
-            string strTemPath = string.Format("{0}\\..\\{1}ItmTemp", Application.StartupPath, Application.StartupPath.Substring(Application.StartupPath.LastIndexOf("\\") + 1));
+            string strTemPath = string.Format("{0}\\..\\{1}ItmTemp", Application.StartupPath, Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1));
             string strTemPath1 = string.Format("{0}\\..\\", Application.StartupPath);
             try
             {
@@ -2871,13 +2874,13 @@ namespace Player.Player
             switch (m.Msg)
             {
                 case WM_HOTKEY:
-                    // The WParam is the hotkey id registered by HotKeySet. Ids 1 and 3 both start
-                    // an import. Id 12 sends a command with MsgType 1 to the local pipe service.
+                    // The WParam is the hotkey id registered by HotKeySet. Id 12 sends a command
+                    // with MsgType 1 to the local pipe service.
                     switch (m.WParam.ToInt32())
                     {
                         case 1:
-                            //导入节目
-                            butImportItm_Click(null, null);
+                            //打开节目
+                            butOpenItm_Click(null, null);
                             break;
                         case 2:
                             //播放指定路径内容？
