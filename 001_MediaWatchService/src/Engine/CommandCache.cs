@@ -32,7 +32,7 @@ namespace MediaWatchService.Engine
             public CommandState DealFlag;                   //处理结果的上报状态
 
             internal object Task;                           //正在处理的频道或插播任务
-            internal string Target;                         //任务的频道编号或屏幕编号
+            internal string Target;                         //插播任务的屏幕编号
             internal List<string> Screens;                  //插播节目还要通知的屏幕
         }
 
@@ -175,6 +175,7 @@ namespace MediaWatchService.Engine
                     foreach (CommandInfo Info in m_Commands.FindAll(c => c.ValidTime < DateTime.Now))
                     {
                         m_Commands.Remove(Info);
+                        File.Delete(CommandFileName(Info.Id));
                         ShowMsg(string.Format("指令过期,丢弃指令ID:{0},类型:{1}", Info.Id, Info.TypeId));
                     }
                     Commands = new List<CommandInfo>(m_Commands);
@@ -205,15 +206,7 @@ namespace MediaWatchService.Engine
          */
         private bool ExecuteCommand(CommandInfo Info)
         {
-            string FileName = string.Format("{0}cmd-{1}.xml", GlobeVar.CmdRootPath, Info.Id);
-            XmlNode CmdNode = null;
-            if (File.Exists(FileName))
-            {
-                XmlDocument Doc = new XmlDocument();
-                Doc.XmlResolver = null;
-                Doc.Load(FileName);
-                CmdNode = XmlFuns.FindChildNode(XmlFuns.GetRootNode(Doc), "Command");
-            }
+            XmlNode CmdNode = LoadCommand(Info.Id);
             if (CmdNode == null)
             {
                 FinishCommand(Info, false, "指令文件不存在或格式错误");
@@ -325,7 +318,6 @@ namespace MediaWatchService.Engine
                 if (Running.DealingChanelId == ChanelId) Running.AbortOverFlag = true;
                 return false;
             }
-            Info.Target = ChanelId.ToString();
             Info.Task = GlobeInstances.SessionDataInstance().ChanelAna = ChannelAnalysis.StartChanelTask(ChanelId);
             Info.SendToPlayer = SEND_DEALING;
             ShowMsg(string.Format("开始频道更新,指令ID:{0},频道:{1}", Info.Id, ChanelId));
@@ -371,11 +363,7 @@ namespace MediaWatchService.Engine
             if (ItemAna == null || !ItemAna.DealFinished) return;
             if (ItemAna.DealSuccessed && Info.Screens.Count > 0)
             {
-                string FileName = string.Format("{0}cmd-{1}.xml", GlobeVar.CmdRootPath, Info.Id);
-                XmlDocument Doc = new XmlDocument();
-                Doc.Load(FileName);
-                XmlNode Body = XmlFuns.FindChildNode(XmlFuns.FindChildNode(XmlFuns.GetRootNode(Doc), "Command"), "Body");
-                StartInsertItem(Info, Body);
+                StartInsertItem(Info, XmlFuns.FindChildNode(LoadCommand(Info.Id), "Body"));
                 return;
             }
             FinishCommand(Info, ItemAna.DealSuccessed, "插播节目");
@@ -392,6 +380,7 @@ namespace MediaWatchService.Engine
             if (Info.Id <= 0)
             {
                 lock (m_Commands) m_Commands.Remove(Info);
+                File.Delete(CommandFileName(Info.Id));
                 return;
             }
 
@@ -409,6 +398,23 @@ namespace MediaWatchService.Engine
             string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, Ret, "上报指令处理结果,指令ID" + Info.Id);
             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
             MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
+        }
+
+        private static string CommandFileName(long Id)
+        {
+            return string.Format("{0}cmd-{1}.xml", GlobeVar.CmdRootPath, Id);
+        }
+
+        /*
+         * 读取指令文件 cmd-<Id>.xml 的 Command 节点,文件不存在时返回null
+         */
+        private static XmlNode LoadCommand(long Id)
+        {
+            if (!File.Exists(CommandFileName(Id))) return null;
+            XmlDocument Doc = new XmlDocument();
+            Doc.XmlResolver = null;
+            Doc.Load(CommandFileName(Id));
+            return XmlFuns.FindChildNode(XmlFuns.GetRootNode(Doc), "Command");
         }
 
         private void ShowMsg(string Msg)

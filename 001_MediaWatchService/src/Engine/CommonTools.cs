@@ -90,10 +90,11 @@ namespace MediaWatchService.Engine
             {
                 try
                 {
-                    if (!string.Equals(proc.ProcessName, name, StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(proc.ProcessName, name, StringComparison.OrdinalIgnoreCase)
+                        && !proc.ProcessName.StartsWith("mono", StringComparison.OrdinalIgnoreCase))
                         continue;
-                    // Under Mono the module is the runtime, so the exe path is read from the
-                    // process's command line.
+                    // Under Mono the process is the runtime (named mono or mono-sgen), so the exe
+                    // path is read from the process's command line.
                     string cmdLine = string.Format("/proc/{0}/cmdline", proc.Id);
                     IEnumerable<string> paths = File.Exists(cmdLine)
                         ? File.ReadAllText(cmdLine).Split('\0')

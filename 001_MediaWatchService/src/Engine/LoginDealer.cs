@@ -214,19 +214,19 @@ namespace MediaWatchService.Engine
             if (!CommonTools.FindProcess(dirString + "\\Player\\Player.exe", ref findProc))
             {
                 if (File.Exists(dirString + "\\Player\\Player.exe"))
-                    Process.Start(dirString + "\\Player\\Player.exe");
+                    Process.Start((dirString + "\\Player\\Player.exe").Replace('\\', Path.DirectorySeparatorChar));
             }
             if (!CommonTools.FindProcess(dirString + "\\Player1\\Player.exe", ref findProc))
             {
 
                 if (File.Exists(dirString + "\\Player1\\Player.exe"))
-                    Process.Start(dirString + "\\Player1\\Player.exe");
+                    Process.Start((dirString + "\\Player1\\Player.exe").Replace('\\', Path.DirectorySeparatorChar));
 
             }
             if (!CommonTools.FindProcess(dirString + "\\Player2\\Player.exe", ref findProc))
             {
                 if (File.Exists(dirString + "\\Player2\\Player.exe"))
-                    Process.Start(dirString + "\\Player2\\Player.exe");
+                    Process.Start((dirString + "\\Player2\\Player.exe").Replace('\\', Path.DirectorySeparatorChar));
             }
 
             #endregion

@@ -25,7 +25,7 @@ namespace MediaWatchService.ServerProtocol
             XmlDocument doc = base.ObjectToXml();
             XmlNode RootNode = XmlFuns.GetRootNode(doc);
             XmlNode BodyNode = XmlFuns.AddChildNode(RootNode, "Body");
-            XmlFuns.EditChildNodeValue(BodyNode, "DownloadSpeed", DownloadSpeed);
+            XmlFuns.EditChildNodeValue(BodyNode, "DownloadSpeed", DownloadSpeed.ToString());
             XmlNode WaitingNode = XmlFuns.AddChildNode(BodyNode, "WaitingItems");
             foreach (long ItemId in WaitingItemsList)
                 XmlFuns.AddChildNodeValue(WaitingNode, "ItemId", ItemId.ToString());
