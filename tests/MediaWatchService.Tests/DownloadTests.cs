@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using MediaWatchService.Engine;
 using Xunit;
 
@@ -65,6 +66,12 @@ namespace MediaWatchService.Tests
                 Assert.Equal(new[] { 1, 3, 4 }, types.FindAll(t => t != 2));
                 Assert.Contains(speeds, s => s != null && s.EndsWith("Kb/s"));
                 File.Delete(local);
+                // The segments stay for a resume; this run's are of no further use.
+                string dir = GlobeInstances.ContineDownXmlInstance().GetTempLocalDir();
+                XmlDocument log = new XmlDocument();
+                log.Load(GlobeInstances.ContineDownXmlInstance().GetLogTempFileName());
+                foreach (XmlNode one in log.SelectNodes("//OneDown[UrlName/@TextValue='" + server.Url + path + "']"))
+                    File.Delete(Path.Combine(dir, one["FileName"].GetAttribute("TextValue")));
             }
         }
 

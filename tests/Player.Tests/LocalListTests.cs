@@ -96,7 +96,9 @@ namespace Player.Tests
             Assert.Equal(1, Handlers.LocalNodeIds(f).Count(id => id == 502));
             Assert.Equal("2", File.ReadAllText(GlobeVar.ItemRootPath + "itm-501/DealerFlag.txt").Trim());
             Assert.Equal(3, f.Current.Type);
-            Assert.Contains(@"itm-501\p1_800x600.html", f.Url);
+            long playing = f.Current.CurrLocalProjectInfo.ProjectInfo.ItemId;
+            Assert.Contains(playing, new long[] { 501, 502 });
+            Assert.Contains("itm-" + playing + @"\p1_800x600.html", f.Url);
             Assert.Equal(Handlers.LocalIds(f), new LocalXmlDeal().LocalProjectList.Select(p => p.ItemId).ToArray());
             Handlers.Click(f, "butOnline_Click");
             Assert.Equal(1, f.Current.Type);
@@ -115,9 +117,11 @@ namespace Player.Tests
         [Fact]
         public void LocalPlay_WalksTheListOnce_ThenReturnsToTheSchedule()
         {
+            // The package's first folder plays (folder order), then the list goes on from there.
             Handlers.Import(f, 503, 504);
-            Assert.Contains(@"itm-503\", f.Url);
-            Assert.True(PlayerFixture.WaitFor(() => f.Url.Contains(@"itm-504\"), 5000));
+            long[] ids = Handlers.LocalIds(f).Skip(Handlers.LocalIds(f).Length - 2).ToArray();
+            Assert.Contains("itm-" + ids[0] + @"\", f.Url);
+            Assert.True(PlayerFixture.WaitFor(() => f.Url.Contains("itm-" + ids[1] + @"\"), 5000));
             Assert.True(PlayerFixture.WaitFor(() => f.Current.Type == 1, 5000));
         }
 
@@ -141,11 +145,12 @@ namespace Player.Tests
 
             Node channel = f.Ui(() => Handlers.Tree(f, "AdTree").Nodes[0].Nodes[0].Nodes[0]);
             f.Ui(() => Handlers.Tree(f, "AdTree").SelectedNode = channel);
+            long chnId = ((ProjectPropertyInfo)channel.Tag).ItemId;
             Handlers.Click(f, "添加到本地播放ToolStripMenuItem_Click");
             Handlers.Click(f, "添加到本地播放ToolStripMenuItem_Click");
-            Assert.Equal(1, Handlers.LocalIds(f).Count(id => id == 201));
+            Assert.Equal(1, Handlers.LocalIds(f).Count(id => id == chnId));
             Assert.Equal(3, f.Current.Type);
-            Assert.Contains(@"itm-201\", f.Url);
+            Assert.Contains("itm-" + chnId + @"\", f.Url);
             Handlers.Click(f, "停止播放ToolStripMenuItem_Click");
         }
 

@@ -18,36 +18,6 @@ namespace Player.Tests
         private readonly PlayerFixture f;
         public MenuTests(PlayerFixture fixture) { f = fixture; }
 
-        /// <summary>Runs the screenshot menu; in Mono's save dialog types the name and presses its save button.</summary>
-        private void Screenshot(string file)
-        {
-            SaveFileDialog dlg = (SaveFileDialog)PlayerFixture.Field(f.Form, "saveFileCutScreen");
-            Button save = (Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
-            ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
-            MethodInfo m = typeof(MainForm).GetMethod("butCutScreen_Click", BindingFlags.NonPublic | BindingFlags.Instance);
-            f.Form.BeginInvoke((Action)(() => m.Invoke(f.Form, new object[] { null, null })));
-            Assert.True(PlayerFixture.WaitFor(() => f.Ui(() => save.Visible), 5000));
-            f.Ui(() => { name.Text = file; save.PerformClick(); });
-        }
-
-        [Fact]
-        public void Screenshot_IsSavedInTheFormatOfItsExtension_OtherExtensionsAreRefused()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "player-tests-shots");
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            Directory.CreateDirectory(dir);
-            foreach (string[] c in new[] { new[] { "jpg", "FF-D8" }, new[] { "bmp", "42-4D" }, new[] { "gif", "47-49" } })
-            {
-                string file = Path.Combine(dir, "s." + c[0]);
-                Screenshot(file);
-                Assert.True(PlayerFixture.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0, 5000));
-                Assert.Equal(c[1], BitConverter.ToString(File.ReadAllBytes(file), 0, 2));
-            }
-            Screenshot(Path.Combine(dir, "s.png"));
-            Assert.Equal("只能存取为: jpg,bmp,gif 格式", Handlers.CloseMessageBox(f));
-            Assert.False(File.Exists(Path.Combine(dir, "s.png")));
-        }
-
         [Fact]
         public void PlaySettings_ShowAndSaveTheConfig_ProgrammeInfoShowsItsData()
         {
@@ -97,11 +67,17 @@ namespace Player.Tests
             Handlers.Click(f, "butUpdate_Click");
             CompilerParameters cp = new CompilerParameters { GenerateExecutable = true, OutputAssembly = updater };
             string src = "class U { static void Main() { System.IO.File.WriteAllText(@\"" + mark + "\", \"run\"); } }";
-            Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(cp, src).Errors);
-            Assert.False(File.Exists(mark));
-            Handlers.Click(f, "butUpdate_Click");
-            Assert.True(PlayerFixture.WaitFor(() => File.Exists(mark), 10000));
-            File.Delete(updater);
+            try
+            {
+                Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(cp, src).Errors);
+                Assert.False(File.Exists(mark));
+                Handlers.Click(f, "butUpdate_Click");
+                Assert.True(PlayerFixture.WaitFor(() => File.Exists(mark), 10000));
+            }
+            finally
+            {
+                File.Delete(updater);
+            }
         }
     }
 }

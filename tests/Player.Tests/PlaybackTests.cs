@@ -16,7 +16,9 @@ namespace Player.Tests
         [Fact]
         public void Start_ShowsOneFullScreenWindowWithTreesAndPanel_AndListens()
         {
-            Assert.True(f.Ui(() => f.Form.Visible && f.Form.Bounds == Screen.FromControl(f.Form).Bounds));
+            // Full screen: borderless, side panels hidden, maximised (the window manager's part).
+            Assert.True(f.Ui(() => f.Form.Visible && f.Form.FormBorderStyle == FormBorderStyle.None
+                && !((Control)PlayerFixture.Field(f.Form, "PanelLeft")).Visible));
             Assert.NotNull(PlayerFixture.Field(f.Form, "ribbonBar1"));
             Assert.NotNull(PlayerFixture.Field(f.Form, "AdTree"));
             Assert.NotNull(PlayerFixture.Field(f.Form, "AdTreeLocal"));

@@ -45,6 +45,7 @@ namespace Player.Tests
 
             // The startup folder is the test host's, shared with other tests: the settings are set
             // here rather than read from its AppConfig.xml.
+            m_CfgBefore = File.Exists(CfgFile) ? File.ReadAllText(CfgFile) : null;
             AppConfig cfg = AppConfig.Instace();
             cfg.SimplePipeName = "PlayerPipeTests";
             cfg.ChanelId = 9001;
@@ -73,6 +74,9 @@ namespace Player.Tests
                 Thread.Sleep(100);
             }
         }
+
+        private static readonly string CfgFile = Path.Combine(Application.StartupPath, "AppConfig.xml");
+        private readonly string m_CfgBefore;
 
         public T Ui<T>(Func<T> f) { return (T)Form.Invoke(f); }
         public void Ui(Action a) { Form.Invoke(a); }
@@ -107,9 +111,14 @@ namespace Player.Tests
             }
         }
 
-        /// <summary>Switches the channel through the form's own update command handler.</summary>
+        /// <summary>
+        /// Back to the network schedule (menu 播放网络节目) and to this channel through the form's own
+        /// update command handler.
+        /// </summary>
         public void SwitchChannel(long chanelId)
         {
+            MethodInfo online = typeof(MainForm).GetMethod("butOnline_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            Ui(() => online.Invoke(Form, new object[] { null, null }));
             ProjectUpdateResp resp = new ProjectUpdateResp();
             resp.ChanelId = chanelId;
             resp.PipeName = @"\\.\pipe\nobody\";
@@ -220,6 +229,9 @@ namespace Player.Tests
         public void Dispose()
         {
             Ui(() => Form.Close());
+            // The form saves its settings (SaveCfg) into the runner's folder, shared with other tests.
+            if (m_CfgBefore != null) File.WriteAllText(CfgFile, m_CfgBefore);
+            else File.Delete(CfgFile);
         }
     }
 }

@@ -1791,9 +1791,6 @@ namespace Player.Player
                     this.WindowState = FormWindowState.Normal;
                 }
                 this.WindowState = FormWindowState.Maximized;
-                // Without a window manager (X11) maximising changes nothing, so the form also takes
-                // its screen's bounds.
-                this.Bounds = Screen.FromControl(this).Bounds;
                 
                 // Hides the pointer in full screen. Dialogs shown from the menus show it again for
                 // their duration.
