@@ -258,15 +258,22 @@ namespace MediaWatchService.Engine
         }
 #endif
 
+        private static string m_MachineCode;
+
         /// <summary>
-        /// The machine code: MD5 of the host name and the MAC addresses of the network cards.
+        /// The machine code: MD5 of the host name and the MAC addresses of the network cards, worked
+        /// out once (every message the Player sends carries a screen code derived from it).
         /// </summary>
         public static string MachineCode()
         {
-            string macs = string.Join(",", NetworkInterface.GetAllNetworkInterfaces()
-                .Where(ni => ni.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                .Select(ni => ni.GetPhysicalAddress().ToString()).OrderBy(m => m));
-            return ToMd5HashString(Environment.MachineName + "|" + macs);
+            if (m_MachineCode == null)
+            {
+                string macs = string.Join(",", NetworkInterface.GetAllNetworkInterfaces()
+                    .Where(ni => ni.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    .Select(ni => ni.GetPhysicalAddress().ToString()).OrderBy(m => m));
+                m_MachineCode = ToMd5HashString(Environment.MachineName + "|" + macs);
+            }
+            return m_MachineCode;
         }
     }
 }
