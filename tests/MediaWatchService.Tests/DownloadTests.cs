@@ -76,6 +76,23 @@ namespace MediaWatchService.Tests
         }
 
         [Fact]
+        public void DownloadFile_WithoutContentLength_StillFetchesTheFile()
+        {
+            using (LoopServer server = new LoopServer { Chunked = true })
+            {
+                string path = "/raw/nolen" + LoopServer.NewId() + ".txt";
+                server.Files[path] = Encoding.UTF8.GetBytes("no length");
+                string local = Path.Combine(Application.StartupPath, "nolen.txt");
+
+                HttpDownLoadEx down = new HttpDownLoadEx();
+                down.Init(Path.Combine(Application.StartupPath, "HttpTemp"));
+                Assert.True(down.DownloadFile(server.Url + path, local, null));
+                Assert.Equal("no length", File.ReadAllText(local));
+                File.Delete(local);
+            }
+        }
+
+        [Fact]
         public void InsertProject_ZipWithoutProgrammeFile_EndsUnsuccessful()
         {
             using (LoopServer server = new LoopServer())

@@ -23,6 +23,7 @@ namespace MediaWatchService.Tests
         public Dictionary<int, string> Bodies = new Dictionary<int, string>();
         public List<XmlDocument> Requests = new List<XmlDocument>();
         public int DelayMs;
+        public bool Chunked;  // answer without Content-Length
 
         static LoopServer()
         {
@@ -89,7 +90,8 @@ namespace MediaWatchService.Tests
                     ctx.Response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", beg, end, data.Length));
                     data = part;
                 }
-                ctx.Response.ContentLength64 = data.Length;
+                if (Chunked) ctx.Response.SendChunked = true;
+                else ctx.Response.ContentLength64 = data.Length;
                 ctx.Response.OutputStream.Write(data, 0, data.Length);
                 ctx.Response.Close();
             }

@@ -99,21 +99,21 @@ namespace MediaWatchService.Engine
 
             HttpWebRequest mHttpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(DownFtpAddr));
             // This is a full GET made only to read ContentLength. If the server sends no length,
-            // ContentLength is -1 and the ranges computed below are meaningless.
+            // ContentLength is -1: the file is then fetched whole as one segment of length -1.
             HttpWebResponse m_HttpWebResponse = (HttpWebResponse)mHttpWebRequest.GetResponse();
             long totalSize = m_HttpWebResponse.ContentLength;
             m_DownProgressInfo.TotalSizeInfo = totalSize;
 
-            // Files under 5 MB (5,242,880 bytes) are fetched as a single range, so there is only
-            // one temp file and one request.
+            // Files under 5 MB (5,242,880 bytes), and files of unknown size, are fetched as a
+            // single segment, so there is only one temp file and one request.
             if (totalSize < 5 * 1024 * 1024)  //小于5M，线程数设定为1
                 ThreadCount = 1;
 
             // Integer division of the total size; the remainder goes to the last segment. Example:
             // 12,000,003 bytes over 5 threads gives 2,400,000 per segment, with 3 bytes added to
-            // the last one. The casts to int hold only while a segment size fits in an int.
-            int tempsize = (int)(totalSize / ThreadCount);
-            int lastsize = (int)(totalSize % ThreadCount);
+            // the last one. Sizes and offsets stay long, so files over 2 GB split correctly.
+            long tempsize = totalSize / ThreadCount;
+            long lastsize = totalSize % ThreadCount;
 
             // The probe response is dropped without reading its body, so this request does not
             // download the file.
@@ -358,17 +358,19 @@ namespace MediaWatchService.Engine
                 // Exiting here returns before DownState is set, so the manager treats this segment
                 // as failed.
                 if (DownFileStream == null) return;
+                // A file of unknown size (DownLength -1) cannot be resumed: it is fetched whole again.
+                if (ItemInfo.DownLength < 0) DownFileStream.SetLength(0);
                 long begsize = DownFileStream.Length;
 
                 HttpWebRequest mHttpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(URLStr));
                 // The request resumes after the bytes already in the temp file. Example: a segment
                 // starting at 1,000,000 with 300,000 bytes on disk requests from 1,300,000.
-                int SetBegSize = (int)(ItemInfo.BegDownIndex + begsize);
-                int SetEndSize = (int)(ItemInfo.BegDownIndex + ItemInfo.DownLength - 1);
+                long SetBegSize = ItemInfo.BegDownIndex + begsize;
+                long SetEndSize = ItemInfo.BegDownIndex + ItemInfo.DownLength - 1;
 
                 // The temp file already holds the whole segment, so no request is sent. The full
                 // DownLength is reported as the completed amount.
-                if (SetBegSize > SetEndSize)
+                if (ItemInfo.DownLength >= 0 && SetBegSize > SetEndSize)
                 {
                     if (DownFileStream != null) DownFileStream.Close();
                     if (CallBack != null) CallBack(3, ItemInfo.DownLength, ItemInfo.DownLength, tempFile);
@@ -380,7 +382,7 @@ namespace MediaWatchService.Engine
                     return;
                 }
 
-                mHttpWebRequest.AddRange(SetBegSize, SetEndSize);
+                if (ItemInfo.DownLength >= 0) mHttpWebRequest.AddRange(SetBegSize, SetEndSize);
                
                 m_HttpWebResponse = (HttpWebResponse)mHttpWebRequest.GetResponse();
                 // totalSize is the full segment length, counting both resumed and newly requested
@@ -405,7 +407,7 @@ namespace MediaWatchService.Engine
                 readsize = responseStream.Read(m_Buffer, 0, BufferSize);
                 fuzhusize = readsize;
 
-                int CurDownSize = 0;
+                long CurDownSize = 0;
                 CurDownSize = readsize;
 
                 while (readsize > 0)
@@ -432,9 +434,9 @@ namespace MediaWatchService.Engine
                 //将File关闭
                 m_HttpWebResponse.Close();
                 DownFileStream.Close();
-                // Type 3 passes 0 bytes because all received bytes were already reported. The last
-                // batch after a report is still counted in CurDownSize at this point.
-                if (CallBack != null) CallBack(3, totalSize, 0L, tempFile);
+                // Type 3 passes the last batch received after the final type 2 report (all of the
+                // segment when its size is unknown), so the downloaded total reaches the full size.
+                if (CallBack != null) CallBack(3, totalSize, CurDownSize, tempFile);
                 DownState = true;
             }
             catch (Exception ex)
