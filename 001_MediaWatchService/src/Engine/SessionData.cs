@@ -97,7 +97,7 @@ namespace MediaWatchService.Engine
                 if (this.m_DownUrls == null) return string.Empty;
                 if (this.m_DownUrls.Count <= 0) return string.Empty;
 
-                int iMax = 0;
+                int iMax = int.MinValue;
                 foreach (DownServerUrlInfo info in this.m_DownUrls)
                 {
                     if (info.Prot > iMax)
