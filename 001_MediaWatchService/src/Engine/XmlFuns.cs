@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 
 #if PLAYER
@@ -41,7 +42,8 @@ namespace MediaWatchService.Engine
 		{
 			if (Parent != null && Parent.HasChildNodes)
 			{
-				foreach (XmlNode Node in Parent.ChildNodes)
+				// A copy of the list is walked, as removing a node from the live list ends the loop.
+				foreach (XmlNode Node in Parent.ChildNodes.Cast<XmlNode>().ToList())
 				{
 					if (Node.Name == ChildName)Parent.RemoveChild(Node);
 				}
