@@ -136,9 +136,9 @@ namespace MediaWatchService.Engine
                     return;
                 if (Level > WriteLevel)
                     return;
-                // The timestamp uses the current culture's format and is padded to 20 characters
-                // so message text lines up.
-                string StrDT = DateTime.Now.ToString().PadRight(20);
+                // The timestamp has a fixed 19-character format and is padded to 20 characters so
+                // message text lines up.
+                string StrDT = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").PadRight(20);
                 Console.WriteLine(StrDT + Content);
                 switch (Level)
                 {
@@ -223,7 +223,7 @@ namespace MediaWatchService.Engine
             {
                 if (!m_IsInited)
                     return;
-                string StrDT = DateTime.Now.ToString().PadRight(20);
+                string StrDT = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").PadRight(20);
                 Console.WriteLine(StrDT + Content);
                 lock (m_AllLockObj)
                 {
