@@ -82,8 +82,9 @@ namespace Player.Common
             {
                 if (!m_IsInited) return;
 
-                // The timestamp is padded to 20 characters so the messages line up in a column.
-                string CurTime = System.DateTime.Now.ToString().PadRight(20);
+                // The timestamp has a fixed 19-character format and is padded to 20 characters so the
+                // messages line up in a column.
+                string CurTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss").PadRight(20);
                 Console.WriteLine(CurTime + Content);
 
                 lock (m_PlayLogerLockObj)
