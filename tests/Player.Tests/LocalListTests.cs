@@ -115,6 +115,19 @@ namespace Player.Tests
         }
 
         [Fact]
+        public void Import_StartsPlayOnTheUiThread()
+        {
+            Control browser = (Control)PlayerFixture.Field(PlayerFixture.Field(f.Form, "MainPlayerPanelEx"), "m_WebBrowser1");
+            bool crossThread = false;
+            System.EventHandler seen = (s, e) => crossThread |= browser.InvokeRequired;
+            browser.TextChanged += seen;
+            Handlers.Import(f, 509);
+            browser.TextChanged -= seen;
+            Assert.Contains(@"itm-509\", f.Url);
+            Assert.False(crossThread);
+        }
+
+        [Fact]
         public void LocalPlay_WalksTheListOnce_ThenReturnsToTheSchedule()
         {
             // The package's first folder plays (folder order), then the list goes on from there.

@@ -140,6 +140,10 @@ namespace Player.Player
             {
                 components.Dispose();
             }
+            if (disposing && (tTimerHeartBeat != null))
+            {
+                tTimerHeartBeat.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -2194,8 +2198,9 @@ namespace Player.Player
             }
         }
         /// <summary>
-        /// Runs on a thread-pool thread. Tree changes and message boxes go through Invoke, and
-        /// every exit path must call SetEnabled so the import button comes back.
+        /// Runs on a thread-pool thread. The local list, the tree, the play state and message boxes
+        /// go through Invoke, and every exit path must call SetEnabled so the import button comes
+        /// back.
         /// </summary>
         private void ImportItmDeal(object strPathName)
         {
@@ -2240,40 +2245,45 @@ namespace Player.Player
                             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelWaring, "导入节目" + strXmlFile + "节目为空或这场景为空！");
                             continue;
                         }  
-                        //播放列表重复节目判断
-                        for (int i = 0; i < GlobeInstances.LocalXmlDealInstance().LocalProjectList.Count; i++)
+                        // The local list and its tree are changed on the UI thread, where the local play
+                        // tick reads them.
+                        this.Invoke(new MethodInvoker(delegate
                         {
-                            ProjectPropertyInfo info = GlobeInstances.LocalXmlDealInstance().LocalProjectList[i];
-                            if (info.ItemId == itmNew.ItemId)
-                                //删除
+                            //播放列表重复节目判断
+                            for (int i = 0; i < GlobeInstances.LocalXmlDealInstance().LocalProjectList.Count; i++)
                             {
-                                GlobeInstances.LocalXmlDealInstance().LocalProjectList.Remove(info);
-                                i--;
+                                ProjectPropertyInfo info = GlobeInstances.LocalXmlDealInstance().LocalProjectList[i];
+                                if (info.ItemId == itmNew.ItemId)
+                                    //删除
+                                {
+                                    GlobeInstances.LocalXmlDealInstance().LocalProjectList.Remove(info);
+                                    i--;
+                                }
                             }
-                        }
-                        for (int i = 0; i < this.AdTreeLocal.Nodes[0].Nodes.Count; i++)
-                        {
-                            Node nodItemOld = this.AdTreeLocal.Nodes[0].Nodes[i];
-                            ProjectPropertyInfo info = nodItemOld.Tag as ProjectPropertyInfo;
-                            // Every node under the list root is expected to hold a
-                            // ProjectPropertyInfo Tag. A node without one would throw here.
-                            if (info.ItemId == itmNew.ItemId)
-                                //删除
+                            for (int i = 0; i < this.AdTreeLocal.Nodes[0].Nodes.Count; i++)
                             {
-                                RemoveNode(nodItemOld);
-                                i--;
+                                Node nodItemOld = this.AdTreeLocal.Nodes[0].Nodes[i];
+                                ProjectPropertyInfo info = nodItemOld.Tag as ProjectPropertyInfo;
+                                // Every node under the list root is expected to hold a
+                                // ProjectPropertyInfo Tag. A node without one would throw here.
+                                if (info.ItemId == itmNew.ItemId)
+                                    //删除
+                                {
+                                    RemoveNode(nodItemOld);
+                                    i--;
+                                }
                             }
-                        }
 
-                        GlobeInstances.LocalXmlDealInstance().DelLocalXmlItm(itmNew.ItemId);
+                            GlobeInstances.LocalXmlDealInstance().DelLocalXmlItm(itmNew.ItemId);
 
-                        Node nodeItem = new Node();
-                        nodeItem.Text = string.Format("({0}){1}", itmNew.ItemId, itmNew.ItemName);
-                        nodeItem.Tag = itmNew;
-                        nodeItem.ImageIndex = 2;
-                        AddNode(nodeItem);
-                        GlobeInstances.LocalXmlDealInstance().LocalProjectList.Add(itmNew);
-                        GlobeInstances.LocalXmlDealInstance().AddLocalXmlItm(itmNew.ItemId);
+                            Node nodeItem = new Node();
+                            nodeItem.Text = string.Format("({0}){1}", itmNew.ItemId, itmNew.ItemName);
+                            nodeItem.Tag = itmNew;
+                            nodeItem.ImageIndex = 2;
+                            AddNode(nodeItem);
+                            GlobeInstances.LocalXmlDealInstance().LocalProjectList.Add(itmNew);
+                            GlobeInstances.LocalXmlDealInstance().AddLocalXmlItm(itmNew.ItemId);
+                        }));
 
                         // The first valid project in the package is the one played after import,
                         // despite the variable's name.
@@ -2291,10 +2301,8 @@ namespace Player.Player
                         catch (System.Exception e)
                         {
                             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelError, e.Message + e.StackTrace);
-                            // Failing to write the flag file ends the whole import at this point.
-                            // The files are not copied, the temporary folder is left, and the
-                            // button stays disabled.
-                            return;
+                            // Failing to write the flag file only leaves the programme unmarked. The
+                            // import goes on.
                         }
                         finally
                         {
@@ -2321,20 +2329,23 @@ namespace Player.Player
                 SetEnabled();
                 return;
             }
-            // State is changed from the worker thread, while the UI timer reads it at the same
-            // time. Play also reaches the browser panel from this thread.
-            fCurrentProject.Type = 3;
-            fCurrentProject.CurrLocalProjectInfo = new LocalProjectInfo();
-            fCurrentProject.CurrLocalProjectInfo.ProjectInfo = lastIpi;
-            GlobeInstances.PlayLogerInstance().WriteLog("本地节目开始播放,ID：" + lastIpi.ItemId + "名称" + lastIpi.ItemName);
-            if (lastIpi.ScreenItemList != null && lastIpi.ScreenItemList.Count > 0)
+            // The play state and the browser panel belong to the UI thread, where the play timer
+            // reads them.
+            this.Invoke(new MethodInvoker(delegate
             {
-                fCurrentProject.CurrLocalProjectInfo.CurrScreenItem = lastIpi.ScreenItemList[0];
-                fCurrentProject.CurrLocalProjectInfo.ProjectBegTime = DateTime.Now;
-                fCurrentProject.CurrLocalProjectInfo.ScreenBegTime = DateTime.Now;
-                GlobeInstances.PlayLogerInstance().WriteLog("本地节目第一个场景,ID：" + lastIpi.ScreenItemList[0].Id + "名称" + lastIpi.ScreenItemList[0].FileName);
-                Play(fCurrentProject, 0);
-            }
+                fCurrentProject.Type = 3;
+                fCurrentProject.CurrLocalProjectInfo = new LocalProjectInfo();
+                fCurrentProject.CurrLocalProjectInfo.ProjectInfo = lastIpi;
+                GlobeInstances.PlayLogerInstance().WriteLog("本地节目开始播放,ID：" + lastIpi.ItemId + "名称" + lastIpi.ItemName);
+                if (lastIpi.ScreenItemList != null && lastIpi.ScreenItemList.Count > 0)
+                {
+                    fCurrentProject.CurrLocalProjectInfo.CurrScreenItem = lastIpi.ScreenItemList[0];
+                    fCurrentProject.CurrLocalProjectInfo.ProjectBegTime = DateTime.Now;
+                    fCurrentProject.CurrLocalProjectInfo.ScreenBegTime = DateTime.Now;
+                    GlobeInstances.PlayLogerInstance().WriteLog("本地节目第一个场景,ID：" + lastIpi.ScreenItemList[0].Id + "名称" + lastIpi.ScreenItemList[0].FileName);
+                    Play(fCurrentProject, 0);
+                }
+            }));
             SetEnabled();
         }
         public delegate void RemoveNodeDel(DevComponents.AdvTree.Node ItmNode);
@@ -2458,6 +2469,7 @@ namespace Player.Player
             Image myImage = new Bitmap(iWidth, iheight);
             Graphics gg = Graphics.FromImage(myImage);
             gg.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(iWidth, iheight));
+            gg.Dispose();
             bool bv = true;
             this.saveFileCutScreen.Title = "截图保存";
             this.saveFileCutScreen.Filter = "jpeg|*.jpg|bmp|*.bmp|gif|*.gif";
@@ -2510,6 +2522,7 @@ namespace Player.Player
                     }
                 }
             }
+            myImage.Dispose();
         }
         #endregion
 
