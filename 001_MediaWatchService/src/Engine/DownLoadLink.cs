@@ -62,14 +62,17 @@ namespace MediaWatchService.Engine
             }
         }
         /// <summary>
-        /// Drops cache records, and their temp files, not downloaded within 30 days. Removals are
-        /// collected first because a Hashtable cannot change while it is being enumerated.
+        /// Drops cache records, their temp files and their log nodes, not downloaded within 30
+        /// days. Removals are collected first because a Hashtable cannot change while it is being
+        /// enumerated.
         /// </summary>
         private void ClearDirectory()
         {
             if (m_UrlFileNameDict.Count > TEMP_COUNT)
             {
                 List<String> LstRemove = new List<String>();
+                XmlDocument XmlDocumentTemp = new XmlDocument();
+                XmlDocumentTemp.Load(m_LogTempFileName);
                 foreach (object Temp in m_UrlFileNameDict.Values)
                 {
                     DownInfo DownInfoTemp = Temp as DownInfo;
@@ -79,12 +82,15 @@ namespace MediaWatchService.Engine
                         LstRemove.Add(DownInfoTemp.UrlName);
                         if (File.Exists(m_TempLocalDir + "/" + DownInfoTemp.FileName))
                             File.Delete(m_TempLocalDir + "/" + DownInfoTemp.FileName);
+                        XmlNode XmlTemp = XmlDocumentTemp.SelectSingleNode("//OneDown[FileName/@TextValue='" + DownInfoTemp.FileName + "']");
+                        if (XmlTemp != null) XmlTemp.ParentNode.RemoveChild(XmlTemp);
                     }
                 }
                 foreach (String Temp in LstRemove)
                 {
                     m_UrlFileNameDict.Remove(Temp);
                 }
+                XmlDocumentTemp.Save(m_LogTempFileName);
             }
         }
 
@@ -101,8 +107,6 @@ namespace MediaWatchService.Engine
             if (File.Exists(m_LogTempFileName))
             {
                 LoadCfgFile(m_LogTempFileName);
-                // Pruning changes only the in-memory map; the log file still holds the removed
-                // records.
                 ClearDirectory();
             }
         }
@@ -120,7 +124,8 @@ namespace MediaWatchService.Engine
             DownInfo DownInfoTemp = null;
             String TempLocalFileAddr = null;
             long StartPoint = 0;
-            // The lowercased URL is both the cache key and the address that is requested.
+            // The lowercased URL is the cache key; the address is requested as given, because
+            // FTP paths may be case-sensitive.
             string HandleUrl = DownFtpAddr.ToLower();   
             try
             {
@@ -130,10 +135,18 @@ namespace MediaWatchService.Engine
                     DownInfoTemp = m_UrlFileNameDict[HandleUrl] as DownInfo;//缓存数据获取
                     TempLocalFileAddr = string.Format("{0}/{1}", m_TempLocalDir, DownInfoTemp.FileName);
                     DownInfoTemp.DownTime = DateTime.Now;//更新下载时间
+                    lock (this)
+                    {
+                        XmlDocument XmlDocumentTemp = new XmlDocument();
+                        XmlDocumentTemp.Load(m_LogTempFileName);
+                        XmlFuns.EditChildNodeStringEx(XmlDocumentTemp.SelectSingleNode("//OneDown[FileName/@TextValue='" + DownInfoTemp.FileName + "']"), "DownTime", DownInfoTemp.DownTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                        XmlDocumentTemp.Save(m_LogTempFileName);
+                    }
                     if (File.Exists(TempLocalFileAddr))
                     {
                         // An existing temp file is treated as a partial download: its length
-                        // becomes the resume offset, and writing continues at its end.
+                        // becomes the resume offset, and writing continues at its end, unless the
+                        // remote file turns out to have changed since (see below).
                         fs = File.OpenWrite(TempLocalFileAddr);
                         StartPoint = fs.Length;
                         fs.Seek(0, SeekOrigin.End);//移动文件流中的当前指针                    
@@ -182,7 +195,7 @@ namespace MediaWatchService.Engine
                 }
                 #endregion
 
-                FtpWebRequest ftpReq = (FtpWebRequest)WebRequest.Create(new Uri(HandleUrl));
+                FtpWebRequest ftpReq = (FtpWebRequest)WebRequest.Create(new Uri(DownFtpAddr));
 
                 if (!string.IsNullOrEmpty(UserName))
                 {
@@ -195,9 +208,25 @@ namespace MediaWatchService.Engine
                 long fileSize = ftpResp.ContentLength;
                 ftpResp.Close();
 
+                // A temp file longer than the remote file, or older than its last change, holds
+                // another version of it, so the download starts again from zero.
+                if (StartPoint > 0)
+                {
+                    FtpWebRequest TimeReq = (FtpWebRequest)WebRequest.Create(DownFtpAddr);
+                    TimeReq.Method = WebRequestMethods.Ftp.GetDateTimestamp;
+                    TimeReq.Credentials = ftpReq.Credentials;
+                    ftpResp = (FtpWebResponse)TimeReq.GetResponse();
+                    if (StartPoint > fileSize || ftpResp.LastModified > File.GetLastWriteTime(TempLocalFileAddr))
+                    {
+                        fs.SetLength(0);
+                        StartPoint = 0;
+                    }
+                    ftpResp.Close();
+                }
+
                 String SizeInfo=string.Format("{0}MB", Math.Round((double)fileSize / 1048576.0, 2));
 
-                ftpReq = (FtpWebRequest)WebRequest.Create(HandleUrl);
+                ftpReq = (FtpWebRequest)WebRequest.Create(DownFtpAddr);
                 ftpReq.Method = WebRequestMethods.Ftp.DownloadFile;
                 ftpReq.Proxy = null;
                 if (!string.IsNullOrEmpty(UserName))
@@ -212,7 +241,8 @@ namespace MediaWatchService.Engine
                 Stream fsrm = ftpResp.GetResponseStream();
                 int BufferSize = (102400);
                 Byte[] downBuffer = new byte[BufferSize];
-                int fillRead = 0,Sum=0;
+                int fillRead = 0;
+                long Sum = 0;
 
                 int nCheckCount = 0;
                 DateTime RecordTime = DateTime.Now;
