@@ -160,6 +160,8 @@ namespace MediaWatchService.Engine
             {
                 //清除缓存目录数超过30天的文件
                 List<string> DeleteMusicInfo = new List<string>();
+                XmlDocument doc = new XmlDocument();
+                doc.Load(m_LogTempFileName);
 
                 foreach (object itemValue in m_UrlFileNameDict.Values)
                 {
@@ -171,6 +173,9 @@ namespace MediaWatchService.Engine
                         //删除文件
                         if (File.Exists(m_TempLocalDir + "/" + tInfo.FileName))
                             File.Delete(m_TempLocalDir + "/" + tInfo.FileName);
+                        //删除日志节点
+                        XmlNode OneNode = doc.SelectSingleNode("//OneDown[FileName/@TextValue='" + tInfo.FileName + "']");
+                        if (OneNode != null) OneNode.ParentNode.RemoveChild(OneNode);
                     }
                 }
 
@@ -180,6 +185,7 @@ namespace MediaWatchService.Engine
                 {
                     m_UrlFileNameDict.Remove(key);
                 }
+                doc.Save(m_LogTempFileName);
             }
         }
         #endregion
@@ -203,8 +209,7 @@ namespace MediaWatchService.Engine
             {
                 this.LoadCfgFile(m_LogTempFileName);
 
-                // Removal happens only in memory and on disk. The XML log itself is not rewritten,
-                // so pruned nodes are loaded again at the next start.
+                // Pruned entries leave the map, the disk and the XML log.
                 ClearDirectory();
             }
         }
