@@ -120,5 +120,113 @@ namespace MediaWatchService.Tests
                 File.Delete(GlobeVar.ChnRootPath + "localTest.xml");
             }
         }
+
+        [Fact]
+        public void DownloadLogs_ArePrunedWithTheirEntries()
+        {
+            foreach (bool ftp in new[] { false, true })
+            {
+                string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                Directory.CreateDirectory(dir);
+                StringBuilder xml = new StringBuilder("<FtpDownList>");
+                for (int i = 0; i <= 1000; i++)
+                    xml.AppendFormat("<OneDown><FileName TextValue='{0}.tmp'/><UrlName TextValue='http://h/{0}'/><DownTime TextValue='{1}'/></OneDown>",
+                        i, i == 0 ? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") : "2000-01-01 00:00:00");
+                File.WriteAllText(Path.Combine(dir, "DownFileNameLog.xml"), xml.Append("</FtpDownList>").ToString());
+
+                if (ftp) new FtpDownLoadEx().Init(dir); else new ContineDownXml(dir);
+
+                XmlDocument log = new XmlDocument();
+                log.Load(Path.Combine(dir, "DownFileNameLog.xml"));
+                Assert.Equal(1, log.SelectNodes("//OneDown").Count);
+                Assert.Equal("0.tmp", log.SelectSingleNode("//OneDown/FileName/@TextValue").Value);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FtpDownloadFile_RequestsThePathAsGiven()
+        {
+            Dictionary<string, byte[]> files = new Dictionary<string, byte[]> { { "raw/Logo.txt", Encoding.UTF8.GetBytes("logo") } };
+            string url = FtpServe(files, new[] { DateTime.UtcNow.AddDays(-1) });
+
+            Assert.Equal("logo", FtpGet(url + "raw/Logo.txt"));
+        }
+
+        [Fact]
+        public void FtpDownloadFile_StartsAgainWhenTheCachedFileWasReplaced()
+        {
+            Dictionary<string, byte[]> files = new Dictionary<string, byte[]> { { "raw/a.txt", Encoding.UTF8.GetBytes("old-content") } };
+            DateTime[] modified = { DateTime.UtcNow.AddDays(-1) };
+            string url = FtpServe(files, modified) + "raw/a.txt";
+            FtpDownLoadEx down = new FtpDownLoadEx();
+            down.Init(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            Assert.Equal("old-content", FtpGet(url, down));
+
+            files["raw/a.txt"] = Encoding.UTF8.GetBytes("new-content");
+            modified[0] = DateTime.UtcNow.AddSeconds(1);  // replaced after that download (MDTM counts whole seconds)
+
+            Assert.Equal("new-content", FtpGet(url, down));
+        }
+
+        private static string FtpGet(string url, FtpDownLoadEx down = null)
+        {
+            if (down == null) (down = new FtpDownLoadEx()).Init(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            string local = Path.GetTempFileName();
+            bool done = down.DownloadFile(null, null, url, local, null);
+            string text = File.ReadAllText(local);
+            File.Delete(local);
+            return done ? text : null;
+        }
+
+        /// <summary>A loopback FTP server for FtpDownLoadEx: files by path (case kept), SIZE, MDTM (modified[0], UTC), REST, RETR.</summary>
+        private static string FtpServe(Dictionary<string, byte[]> files, DateTime[] modified)
+        {
+            System.Net.Sockets.TcpListener ctl = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            ctl.Start();
+            new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    System.Net.Sockets.TcpClient c = ctl.AcceptTcpClient();
+                    new System.Threading.Thread(() => FtpSession(c, files, modified)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+            return "ftp://127.0.0.1:" + ((System.Net.IPEndPoint)ctl.LocalEndpoint).Port + "/";
+        }
+
+        private static void FtpSession(System.Net.Sockets.TcpClient c, Dictionary<string, byte[]> files, DateTime[] modified)
+        {
+            StreamReader r = new StreamReader(c.GetStream());
+            StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+            System.Net.Sockets.TcpListener pasv = null;
+            int rest = 0;
+            byte[] data;
+            w.WriteLine("220 ready");
+            for (string line; (line = r.ReadLine()) != null && !line.StartsWith("QUIT"); )
+            {
+                string cmd = line.Split(' ')[0], arg = line.Substring(Math.Min(line.Length, cmd.Length + 1));
+                bool found = files.TryGetValue(arg, out data);
+                if (cmd == "PASV")
+                {
+                    pasv = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                    pasv.Start();
+                    int port = ((System.Net.IPEndPoint)pasv.LocalEndpoint).Port;
+                    w.WriteLine("227 Entering Passive Mode (127,0,0,1,{0},{1})", port / 256, port % 256);
+                }
+                else if (cmd == "RETR" && found)
+                {
+                    w.WriteLine("150 sending");
+                    using (System.Net.Sockets.TcpClient d = pasv.AcceptTcpClient()) d.GetStream().Write(data, rest, data.Length - rest);
+                    pasv.Stop();
+                    w.WriteLine("226 done");
+                }
+                else if (cmd == "SIZE" || cmd == "MDTM" || cmd == "RETR")
+                    w.WriteLine(!found ? "550 not found" : cmd == "SIZE" ? "213 " + data.Length : "213 " + modified[0].ToString("yyyyMMddHHmmss"));
+                else if (cmd == "REST") { rest = int.Parse(arg); w.WriteLine("350 ok"); }
+                else w.WriteLine(cmd == "USER" ? "331 ok" : cmd == "PASS" ? "230 ok" : cmd == "PWD" ? "257 \"/\"" : "200 ok");
+            }
+            c.Close();
+        }
     }
 }
