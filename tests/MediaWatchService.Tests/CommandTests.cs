@@ -106,6 +106,40 @@ namespace MediaWatchService.Tests
             }
         }
 
+        /// <summary>A command sent to the player, waiting for its acknowledgement.</summary>
+        private static CommandCache.CommandInfo Sent(int cid)
+        {
+            CommandCache.CommandInfo info = new CommandCache.CommandInfo { Id = LoopServer.NewId(), TypeId = cid, ValidTime = DateTime.Now.AddMinutes(60), SendToPlayer = 2 };
+            GlobeInstances.CommandCacheInstance().AddCommand(info);
+            return info;
+        }
+
+        [Fact]
+        public void PlayerAckWithFailure_IsReportedFailed()
+        {
+            using (LoopServer server = new LoopServer())
+            {
+                CommandCache.CommandInfo info = Sent(1001);
+                GlobeInstances.EventDealerInstance().EventTid1003Do(new StartPlayResp { Tid = 1003, ReturnCode = 1 });
+                Assert.Equal("1", server.ExecCode(info.Id));
+            }
+        }
+
+        [Fact]
+        public void ResultReportThatFails_LeavesCommandNotUploaded()
+        {
+            AppConfig.Instance().ServerUrl = "http://127.0.0.1:1/";
+            CommandCache.CommandInfo acked = Sent(1002), finished = Sent(1001);
+            finished.SendToPlayer = 0;  // no command file: the timer finishes it as failed
+            GlobeInstances.CommandCacheInstance().TimerEnabled = true;
+            GlobeInstances.EventDealerInstance().EventTid1004Do(new StopPlayResp { Tid = 1004 });
+            Assert.True(ServiceHost.WaitFor(() => finished.SendToPlayer == 3, 20000));
+            System.Threading.Thread.Sleep(1000);
+            Assert.Equal(3, acked.SendToPlayer);
+            Assert.NotEqual(CommandCache.CommandState.CsDealUpload, acked.DealFlag);
+            Assert.NotEqual(CommandCache.CommandState.CsDealUpload, finished.DealFlag);
+        }
+
         [Fact]
         public void FetchedCommands_RunInTheirOrder()
         {

@@ -218,18 +218,13 @@ namespace MediaWatchService.Engine
 				InstructionsResultsUpReq req = new InstructionsResultsUpReq();
 				req.WaitingCount = 0;
 				req.SeqNo = info.Id;
-				// Execution is reported as 0 whatever ReturnCode the player sent; the player's
-				// code only reaches the log and message line above.
-				req.ExecCode = 0;
+				// A ReturnCode other than 0 from the player is reported as a failed execution.
+				req.ExecCode = resp.ReturnCode == 0 ? ConstDef.COMMAND_SUCESS_STATE : ConstDef.COMMAND_FAIL_STATE;
 				req.ExecMsg = "播放器开始播放";
 
 				ProtocolRespBase pbBase = null;
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
-
-				// Set as uploaded after the call whatever tRet is, so a failed report still leaves
-				// the entry marked uploaded and nothing here sends it again.
-				info.DealFlag = CommandCache.CommandState.CsDealUpload;
 
 				// A return of 0 means a reply arrived, but its body may still be of another packet
 				// type, which is checked next.
@@ -250,8 +245,9 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        // The server's RespCode is only logged here; the cache entry is not
-                        // changed by it.
+                        // Only a report the server accepted marks the entry uploaded; otherwise
+                        // it stays pending.
+                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -326,14 +322,12 @@ namespace MediaWatchService.Engine
 				InstructionsResultsUpReq req = new InstructionsResultsUpReq();
 				req.WaitingCount = 0;
 				req.SeqNo = info.Id;
-				req.ExecCode = 0;
+				req.ExecCode = resp.ReturnCode == 0 ? ConstDef.COMMAND_SUCESS_STATE : ConstDef.COMMAND_FAIL_STATE;
 				req.ExecMsg = "播放器停止播放返回";
 
 				ProtocolRespBase pbBase = null;
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
-
-				info.DealFlag = CommandCache.CommandState.CsDealUpload;
 
 				if (tRet == 0)
 				{
@@ -350,6 +344,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
+                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -424,14 +419,12 @@ namespace MediaWatchService.Engine
 				InstructionsResultsUpReq req = new InstructionsResultsUpReq();
 				req.WaitingCount = 0;
 				req.SeqNo = info.Id;
-				req.ExecCode = 0;
+				req.ExecCode = resp.ReturnCode == 0 ? ConstDef.COMMAND_SUCESS_STATE : ConstDef.COMMAND_FAIL_STATE;
 				req.ExecMsg = "播放器插播消息返回";
 
 				ProtocolRespBase pbBase = null;
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
-
-				info.DealFlag = CommandCache.CommandState.CsDealUpload;
 
 				if (tRet == 0)
 				{
@@ -448,6 +441,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
+                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -538,14 +532,12 @@ namespace MediaWatchService.Engine
 				InstructionsResultsUpReq req = new InstructionsResultsUpReq();
 				req.WaitingCount = 0;
 				req.SeqNo = info.Id;
-				req.ExecCode = 0;
+				req.ExecCode = resp.ReturnCode == 0 ? ConstDef.COMMAND_SUCESS_STATE : ConstDef.COMMAND_FAIL_STATE;
 				req.ExecMsg = "播放器停止插播节目返回";
 
 				ProtocolRespBase pbBase = null;
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
-
-				info.DealFlag = CommandCache.CommandState.CsDealUpload;
 
 				if (tRet == 0)
 				{
@@ -562,6 +554,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
+                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -636,14 +629,12 @@ namespace MediaWatchService.Engine
 				InstructionsResultsUpReq req = new InstructionsResultsUpReq();
 				req.WaitingCount = 0;
 				req.SeqNo = info.Id;
-				req.ExecCode = 0;
+				req.ExecCode = resp.ReturnCode == 0 ? ConstDef.COMMAND_SUCESS_STATE : ConstDef.COMMAND_FAIL_STATE;
 				req.ExecMsg = "播放器停止插播消息返回";
 
 				ProtocolRespBase pbBase = null;
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
-
-				info.DealFlag = CommandCache.CommandState.CsDealUpload;
 
 				if (tRet == 0)
 				{
@@ -660,6 +651,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
+                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
