@@ -613,9 +613,13 @@ namespace MediaWatchService.Engine
                 MessageInfoClass.PostSelfMessage(1, RetMsg);
 
                 List<PlayerSession.PlayerInfo> playerInfoList = GlobeInstances.PlayerSessionInstance().GetPlayInfos();
-                // With no player sessions this returns early. LoginFlag then stays Connecting and
-                // the command timer is never enabled.
-                if (playerInfoList == null || playerInfoList.Count <= 0) return;
+                // With no player sessions the login fails like any step before it, and the
+                // heartbeat logs in again.
+                if (playerInfoList == null || playerInfoList.Count <= 0)
+                {
+                    GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
+                    return;
+                }
                 List<long> addChannelList = new List<long>();
                 foreach (PlayerSession.PlayerInfo playerInfo in playerInfoList)
                 {
