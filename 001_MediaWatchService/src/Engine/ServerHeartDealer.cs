@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Timers;
+using System.Threading;
 using System.Runtime.InteropServices;
 using System.Xml;
 
@@ -18,6 +19,7 @@ namespace MediaWatchService.Engine
     public class ServerHeartDealer
     {
         private System.Timers.Timer m_Timer;
+        private object m_HeartLock = new object();
         public bool HeartEnabled
         {
             get { return m_Timer.Enabled; }
@@ -103,129 +105,138 @@ namespace MediaWatchService.Engine
         }
 
         /// <summary>
-        /// Runs on a thread pool thread from System.Timers; a slow tick can overlap the next one.
+        /// Runs on a thread pool thread from System.Timers; a tick that fires while the last one
+        /// still runs is skipped.
         /// </summary>
         private void DeleHeartDealer(object sender, ElapsedEventArgs e)
         {
-            ProtocolRespBase rfRespBase = null;
-            //没有登录，尝试登录
-            if(GlobeInstances.SessionDataInstance().LoginFlag == SessionData.LoginState.FailConnected)
+            if (!Monitor.TryEnter(m_HeartLock)) return;
+            try
             {
-                // After a successful login this same tick goes on to send the heartbeat, since the
-                // flag is checked again below.
-                LoginDealer.LoginDelaerFun();
+                ProtocolRespBase rfRespBase = null;
+                //没有登录，尝试登录
+                if(GlobeInstances.SessionDataInstance().LoginFlag == SessionData.LoginState.FailConnected)
+                {
+                    // After a successful login this same tick goes on to send the heartbeat, since the
+                    // flag is checked again below.
+                    LoginDealer.LoginDelaerFun();
+                }
+
+                //已经登录过，执行心跳操作
+                if (GlobeInstances.SessionDataInstance().LoginFlag == SessionData.LoginState.Logined)
+                {
+                    //版本分析(如果版本分析已经结束但分析失败，则重新进行版本分析)
+                    if ((GlobeInstances.SessionDataInstance().InsertItemAna == null || GlobeInstances.SessionDataInstance().InsertItemAna.DealFinished)
+                        && (GlobeInstances.SessionDataInstance().ChanelAna != null && GlobeInstances.SessionDataInstance().ChanelAna.DealFinished) 
+                        && GlobeInstances.SessionDataInstance().ChanelAna.DealSuccessed==false)
+                    {
+                        //如果版本分析长时间没有响应，则重新启动版本分析
+                        long channelID = GlobeInstances.SessionDataInstance().ChanelAna.DealingChanelId;
+                        // Channel analysis is restarted only if it ended unsuccessfully more than 5
+                        // minutes ago and no insert analysis is still running.
+                        if (DateTime.Now > 
+                            GlobeInstances.SessionDataInstance().ChanelAna.FinishedTime.AddMinutes(5))
+                            GlobeInstances.SessionDataInstance().ChanelAna = ChannelAnalysis.StartChanelTask(channelID);
+                    }
+
+                    //上传播放器状态
+                    UploadPlayerState();
+
+                    HeartStateUpReq vdoc = new HeartStateUpReq();
+
+                    //填充CPU占用率
+                    vdoc.Cpu = string.Format("{0}%", Math.Round(CommonTools.SysCpuCounter(),2));
+
+                    //填充磁盘占用率
+                     string appDriverName = Path.GetPathRoot(Application.StartupPath);
+                     // Disk load is the used share of the drive holding the application, e.g. 40 GB
+                     // free of 100 GB gives (1-0.4)*100 = 60%.
+                     vdoc.Disk = string.Format("{0}%", Math.Round(
+                        (1-((double)CommonTools.DiskFreeSize(appDriverName) / (double)CommonTools.DiskTotalSize(appDriverName)))*100, 2)); //磁盘的CAH使用率
+
+                    //填充内存占用率
+                    vdoc.Memory = CommonTools.GetMemoryUtilization();
+
+                    int Ret = HttpRequestService.ReqHttpXmlPack(vdoc, ref rfRespBase);
+
+                    if (Ret == 0)
+                    {
+                        HeartStateUpResp rfResp = rfRespBase as HeartStateUpResp;
+                        if (rfResp == null)
+                        {
+                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,收到的回包类型错误");
+                            GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                            MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                            return;
+                        }
+                        // 1004 means the session timed out; the login flag is reset so the next tick
+                        // logs in again.
+                        if (rfResp.RespCode == 1004)
+                        {
+                            GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
+                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,会话超时");
+                            GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                            MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                            return;
+                        }
+                        //心跳时，服务器返回有新的指令
+                        if (rfResp.HasNewCommand == 1)
+                        {
+                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,有新指令");
+                            GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                            MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                            // When new commands arrive, the clock check below is skipped for this
+                            // tick.
+                            DeleCommandDealer();
+                            return;
+                        }
+                        DateTime st = rfResp.SendTime;
+                        DateTime nt = DateTime.Now;
+                        TimeSpan ts = nt - st;
+                        // The clock is reset only when it differs from server time by more than 60
+                        // seconds, e.g. 61 s off triggers it and 59 s does not.
+                        if (Math.Abs(ts.TotalSeconds) > 60)
+                        {
+                            SetSysTime(st);
+                        }
+                        string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,服务器返回"+rfResp.RespCode.ToString());
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, s);
+                    }
+                    else if (Ret == -1)
+                    {
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法连接服务器");
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                    }
+                    else if (Ret == -2)
+                    {
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法解析XML文件");
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                    }
+                    else if (Ret == -3)
+                    {
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法找到TID");
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                    }
+                    else if (Ret == -4)
+                    {
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,未知错误-4");
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                    }
+                    else
+                    {
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,未知错误");
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
+                    }
+                }
             }
-
-            //已经登录过，执行心跳操作
-            if (GlobeInstances.SessionDataInstance().LoginFlag == SessionData.LoginState.Logined)
+            finally
             {
-                //版本分析(如果版本分析已经结束但分析失败，则重新进行版本分析)
-                if ((GlobeInstances.SessionDataInstance().InsertItemAna == null || GlobeInstances.SessionDataInstance().InsertItemAna.DealFinished)
-                    && (GlobeInstances.SessionDataInstance().ChanelAna != null && GlobeInstances.SessionDataInstance().ChanelAna.DealFinished) 
-                    && GlobeInstances.SessionDataInstance().ChanelAna.DealSuccessed==false)
-                {
-                    //如果版本分析长时间没有响应，则重新启动版本分析
-                    long channelID = GlobeInstances.SessionDataInstance().ChanelAna.DealingChanelId;
-                    // Channel analysis is restarted only if it ended unsuccessfully more than 5
-                    // minutes ago and no insert analysis is still running.
-                    if (DateTime.Now > 
-                        GlobeInstances.SessionDataInstance().ChanelAna.FinishedTime.AddMinutes(5))
-                        GlobeInstances.SessionDataInstance().ChanelAna = ChannelAnalysis.StartChanelTask(channelID);
-                }
-
-                //上传播放器状态
-                UploadPlayerState();
-
-                HeartStateUpReq vdoc = new HeartStateUpReq();
-
-                //填充CPU占用率
-                vdoc.Cpu = string.Format("{0}%", Math.Round(CommonTools.SysCpuCounter(),2));
-
-                //填充磁盘占用率
-                 string appDriverName = Path.GetPathRoot(Application.StartupPath);
-                 // Disk load is the used share of the drive holding the application, e.g. 40 GB
-                 // free of 100 GB gives (1-0.4)*100 = 60%.
-                 vdoc.Disk = string.Format("{0}%", Math.Round(
-                    (1-((double)CommonTools.DiskFreeSize(appDriverName) / (double)CommonTools.DiskTotalSize(appDriverName)))*100, 2)); //磁盘的CAH使用率
-
-                //填充内存占用率
-                vdoc.Memory = CommonTools.GetMemoryUtilization();
-
-                int Ret = HttpRequestService.ReqHttpXmlPack(vdoc, ref rfRespBase);
-
-                if (Ret == 0)
-                {
-                    HeartStateUpResp rfResp = rfRespBase as HeartStateUpResp;
-                    if (rfResp == null)
-                    {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,收到的回包类型错误");
-                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                        return;
-                    }
-                    // 1004 means the session timed out; the login flag is reset so the next tick
-                    // logs in again.
-                    if (rfResp.RespCode == 1004)
-                    {
-                        GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,会话超时");
-                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                        return;
-                    }
-                    //心跳时，服务器返回有新的指令
-                    if (rfResp.HasNewCommand == 1)
-                    {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,有新指令");
-                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                        // When new commands arrive, the clock check below is skipped for this
-                        // tick.
-                        DeleCommandDealer();
-                        return;
-                    }
-                    DateTime st = rfResp.SendTime;
-                    DateTime nt = DateTime.Now;
-                    TimeSpan ts = nt - st;
-                    // The clock is reset only when it differs from server time by more than 60
-                    // seconds, e.g. 61 s off triggers it and 59 s does not.
-                    if (Math.Abs(ts.TotalSeconds) > 60)
-                    {
-                        SetSysTime(st);
-                    }
-                    string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,服务器返回"+rfResp.RespCode.ToString());
-                    GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, s);
-                }
-                else if (Ret == -1)
-                {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法连接服务器");
-                    GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                }
-                else if (Ret == -2)
-                {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法解析XML文件");
-                    GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                }
-                else if (Ret == -3)
-                {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法找到TID");
-                    GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                }
-                else if (Ret == -4)
-                {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,未知错误-4");
-                    GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                }
-                else
-                {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,未知错误");
-                    GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
-                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
-                }
+                Monitor.Exit(m_HeartLock);
             }
         }
 
@@ -278,7 +289,15 @@ namespace MediaWatchService.Engine
                     // A null resolver keeps the loaded XML from fetching external entities or
                     // DTDs.
                     doc.XmlResolver = null;
-                    doc.Load(filePath);
+                    try
+                    {
+                        doc.Load(filePath);
+                    }
+                    catch (XmlException ex)
+                    {
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelError, ex.Message + ex.StackTrace);
+                        continue;
+                    }
 
                     XmlNode rootNode = XmlFuns.GetRootNode(doc);
                     if (rootNode == null) continue;
