@@ -17,22 +17,22 @@ namespace Player.Common
         //默認構造函數
         public AppConfig()
         {
-            // When the file is missing nothing is read. SimplePipeName then stays empty and every
-            // other field keeps its default.
+            // Built from the last folder of the startup path, never from the file, so it is set
+            // whether or not the file exists. For example, startup folder P2 gives "PlayerPipeP2",
+            // so copies in different folders listen on different pipes.
+            SimplePipeName = "PlayerPipe" + Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            // When the file is missing nothing more is read and every other field keeps its default.
             if (File.Exists(CfgFileName))
             {
                 XmlDocument xmldoc = new XmlDocument();
                 xmldoc.Load(CfgFileName);
-                // Built from the last folder of the startup path, never from the file. For
-                // example, startup folder P2 gives "PlayerPipeP2", so copies in different folders
-                // listen on different pipes.
-                SimplePipeName = "PlayerPipe" + Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                int iValue;
+                long lValue;
                 XmlNode TmpNode = xmldoc.SelectSingleNode("/AppConfig/ChanelId");
                 if (TmpNode != null)
                 {
-                    // A failed TryParse writes 0 into the field, so unreadable text gives 0, not
-                    // the default 3.
-                    Int64.TryParse(TmpNode.InnerText, out ChanelId);
+                    // Unreadable text keeps the current value (the default 3).
+                    if (Int64.TryParse(TmpNode.InnerText, out lValue)) ChanelId = lValue;
                 }
                 TmpNode = xmldoc.SelectSingleNode("/AppConfig/ShowSet");
                 if (TmpNode != null)
@@ -42,22 +42,22 @@ namespace Player.Common
                 TmpNode = xmldoc.SelectSingleNode("/AppConfig/ADTime");
                 if (TmpNode != null)
                 {
-                    int.TryParse(TmpNode.InnerText, out ADTime);
+                    if (int.TryParse(TmpNode.InnerText, out iValue)) ADTime = iValue;
                 }
                 TmpNode = xmldoc.SelectSingleNode("/AppConfig/ADTime1");
                 if (TmpNode != null)
                 {
-                    int.TryParse(TmpNode.InnerText, out ADTime1);
+                    if (int.TryParse(TmpNode.InnerText, out iValue)) ADTime1 = iValue;
                 }
                 TmpNode = xmldoc.SelectSingleNode("/AppConfig/MessageType");
                 if (TmpNode != null)
                 {
-                    int.TryParse(TmpNode.InnerText, out MessageType);
+                    if (int.TryParse(TmpNode.InnerText, out iValue)) MessageType = iValue;
                 }
                 TmpNode = xmldoc.SelectSingleNode("/AppConfig/WebBrowserType");
                 if (TmpNode != null)
                 {
-                    int.TryParse(TmpNode.InnerText, out WebBrowserType);
+                    if (int.TryParse(TmpNode.InnerText, out iValue)) WebBrowserType = iValue;
                 }
             }
         }
