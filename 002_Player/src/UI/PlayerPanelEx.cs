@@ -111,9 +111,9 @@ namespace Player.UI
         {
             if (m_MessagePanelType == MessagePanelType.MessForm)
             {
-                // The point is built from Location, which is in parent coordinates, and then
-                // passed to this panel's PointToScreen.
-                Point p = new Point(this.Location.X, this.Location.Y + this.Height - m_MessageForm.Height);
+                // The point is in this panel's own coordinates, as this panel's PointToScreen
+                // expects.
+                Point p = new Point(0, this.Height - m_MessageForm.Height);
                 Point p1 = this.PointToScreen(p);
                 m_MessageForm.Location = p1;
                 m_MessageForm.Width = this.Width;
@@ -179,7 +179,7 @@ namespace Player.UI
                 // The form height is set before the location is worked out, because the Y offset
                 // depends on it.
                 m_MessageForm.Height = Height;
-                Point p = new Point(this.Location.X, this.Location.Y + this.Height - m_MessageForm.Height);
+                Point p = new Point(0, this.Height - m_MessageForm.Height);
                 Point p1 = this.PointToScreen(p);
                 m_MessageForm.Location = p1;
                 m_MessageForm.Width = this.Width;
@@ -188,9 +188,10 @@ namespace Player.UI
             m_MessagePanel.StayTime = StayTime;
             m_MessagePanel.Speed = Speed;
             m_MessagePanel.Size = new Size(this.Width,Height);
-            // A new Font is made on each start; the previous font is replaced without being
-            // disposed.
+            // A new Font is made on each start; the previous font is disposed once replaced.
+            Font oldFont = m_MessagePanel.MessageFont;
             m_MessagePanel.MessageFont = new Font(FontName, FontSize, FontStyle.Bold);
+            oldFont.Dispose();
             m_MessagePanel.FontColor = ColorTranslator.FromHtml("#" + FontColor);
             m_MessagePanel.BackGroundColor = ColorTranslator.FromHtml("#" + BgColor);
             m_MessagePanel.Message = MessageContent;
