@@ -173,12 +173,18 @@ namespace Player.UI
             if (this.Parent is Form) this.Parent.Visible = false  ;
             this.Visible = false;
             if (this.fTimer != null)
+            {
                 this.fTimer.Enabled = false;
+                this.fTimer.Dispose();
+            }
             // A null timer is how IsOvered reports that the message is finished.
             this.fTimer = null;
 
              
             this.fStepLength = 2;
+            // The old buffer and its Graphics are released before they are replaced.
+            if (this.fRendGraphics != null) this.fRendGraphics.Dispose();
+            this.fBufferBitmap.Dispose();
             this.fBufferBitmap = new Bitmap(1400, 900);
             this.fRendGraphics = null;
             this.fTimer = null;
@@ -207,7 +213,10 @@ namespace Player.UI
             int bitmapWidth = rectBounds.Width;
             
             // The buffer is as wide as the primary screen and 900 px high; text drawn past that
-            // size is clipped.
+            // size is clipped. The placeholder and its Graphics are released first.
+            if (this.fRendGraphics != null) this.fRendGraphics.Dispose();
+            this.fRendGraphics = null;
+            this.fBufferBitmap.Dispose();
             this.fBufferBitmap = new Bitmap(bitmapWidth, 900);
             this.fSteps = 0;
             // The text starts just past the right edge of the panel.
