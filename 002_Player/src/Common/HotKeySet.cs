@@ -245,14 +245,14 @@ namespace Player.Common
             }
         }
         /// <summary>
-        /// Only rewrites nodes whose cmd already exists in the file; a command with no node in the
-        /// file is not added and its change is lost.
+        /// Rewrites the nodes whose cmd matches; a command with no node in the file gets a new
+        /// HotKey node first, so its change is kept.
         /// </summary>
         public void SaveHotKey()
         {
             XmlDocument doc = new XmlDocument();
             // If the file was deleted after startup, this starts from an empty Dsis root, and
-            // since it has no HotKey nodes the saved file holds no shortcuts.
+            // every shortcut gets a new node below.
             if (File.Exists(LocalXmlName))
                 doc.Load(LocalXmlName);
             if (doc.DocumentElement == null)
@@ -261,6 +261,8 @@ namespace Player.Common
 
             foreach (HotKey item in HotKeyList)
             {
+                if (root.SelectSingleNode(string.Format("*[cmd='{0}']", item.strCmd)) == null)
+                    ToolFuns.AddChildNodeValue(ToolFuns.AddChildNode(root, "HotKey"), "cmd", item.strCmd);
                 foreach (XmlNode childnode in root.ChildNodes)
                 {
                     if (item.strCmd == ToolFuns.ReadChildNodeText(childnode, "cmd"))
