@@ -18,14 +18,16 @@ namespace Player.Player
         /// </summary>
         public static bool ShowFrmOpenUrl(ref string strUrl, bool isTopMost)
         {
-            FrmOpenUrl frmOpenUrl = new FrmOpenUrl();
-            frmOpenUrl.TopMost = isTopMost;
-            if (frmOpenUrl.ShowDialog() == DialogResult.OK)
+            using (FrmOpenUrl frmOpenUrl = new FrmOpenUrl())
             {
-                strUrl = frmOpenUrl.strtbUrl;
-                return true;
+                frmOpenUrl.TopMost = isTopMost;
+                if (frmOpenUrl.ShowDialog() == DialogResult.OK)
+                {
+                    strUrl = frmOpenUrl.strtbUrl;
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
 
         private void butOK_Click(object sender, EventArgs e)
