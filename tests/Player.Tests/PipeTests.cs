@@ -1,3 +1,5 @@
+using System.IO;
+using System.Windows.Forms;
 using System.Xml;
 using Player.Common;
 using Xunit;
@@ -59,6 +61,22 @@ namespace Player.Tests
             f.Send(1003, "");
             Assert.NotNull(f.Receive(1003, 3000));
             Assert.True(PlayerFixture.WaitFor(() => f.Playing == "9202/92021", 5000));
+        }
+
+        [Fact]
+        public void WithoutASettingsFile_ThePipeIsStillNamedAfterTheStartupFolder()
+        {
+            string cfg = Path.Combine(Application.StartupPath, "AppConfig.xml"), aside = cfg + ".aside";
+            bool had = File.Exists(cfg);
+            if (had) File.Move(cfg, aside);
+            try
+            {
+                Assert.Equal("PlayerPipe" + Path.GetFileName(Application.StartupPath), new AppConfig().SimplePipeName);
+            }
+            finally
+            {
+                if (had) File.Move(aside, cfg);
+            }
         }
     }
 }

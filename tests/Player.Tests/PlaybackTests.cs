@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Player.Common;
+using Player.UI;
 using Xunit;
 using Node = DevComponents.AdvTree.Node;
 
@@ -88,6 +90,56 @@ namespace Player.Tests
             f.SwitchChannel(9004);
             Assert.True(PlayerFixture.WaitFor(() => f.Playing == "9202/92021", 5000));
             Assert.Contains("节目,ID：9299为空或场景为空", PlayerFixture.ReadLog("PlayLog"));
+        }
+
+        [Fact]
+        public void FloatingMessage_SitsOnThePanelsBottomEdge_AlsoAfterAResize()
+        {
+            Point[] r = f.Ui(() =>
+            {
+                using (Form host = new Form { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Location = new Point(100, 100), Size = new Size(600, 400) })
+                {
+                    PlayerPanelEx panel = new PlayerPanelEx(PlayerPanelEx.MessagePanelType.MessForm, PlayerPanelEx.WebBrowserType.BrowserUnknow) { Location = new Point(30, 40), Size = new Size(400, 300) };
+                    host.Controls.Add(panel);
+                    host.Show();
+                    Form msg = (Form)PlayerFixture.Field(panel, "m_MessageForm");
+                    panel.StartMessage(30, "normal", "Hi", "DejaVu Sans", 12, "FFFFFF", "0000FF", 40);
+                    Point started = msg.Location;
+                    panel.Height = 200;
+                    Point resized = msg.Location;
+                    panel.StopMessage();
+                    msg.Dispose();
+                    return new[] { host.PointToScreen(new Point(30, 300)), started, host.PointToScreen(new Point(30, 200)), resized };
+                }
+            });
+            Assert.Equal(r[0], r[1]);
+            Assert.Equal(r[2], r[3]);
+        }
+
+        [Fact]
+        public void Message_StopReleasesItsBufferAndTimer_AndStartsAgain()
+        {
+            PlayerPanelEx panel = (PlayerPanelEx)PlayerFixture.Field(f.Form, "MainPlayerPanelEx");
+            object strip = PlayerFixture.Field(panel, "m_MessagePanel");
+            Func<string, object> field = name => f.Ui(() => PlayerFixture.Field(strip, name));
+            bool timerDisposed = false;
+            f.Ui(() =>
+            {
+                panel.StartMessage(30, "normal", "Hi", "DejaVu Sans", 12, "FFFFFF", "0000FF", 40);
+                ((Timer)PlayerFixture.Field(strip, "fTimer")).Disposed += (s, e) => timerDisposed = true;
+            });
+            Assert.True(PlayerFixture.WaitFor(() => field("fRendGraphics") != null, 3000));
+            Bitmap bmp = (Bitmap)field("fBufferBitmap");
+            Graphics g = (Graphics)field("fRendGraphics");
+            f.Ui(() => panel.StopMessage());
+            Assert.True(timerDisposed);
+            Assert.Throws<ArgumentException>(() => bmp.Width);
+            Assert.Throws<ArgumentException>(() => g.VisibleClipBounds);
+
+            f.Ui(() => panel.StartMessage(30, "normal", "Hi", "DejaVu Sans", 12, "FFFFFF", "00FF00", 40));
+            Assert.True(PlayerFixture.WaitFor(() => f.Ui(() => ((Bitmap)PlayerFixture.Field(strip, "fBufferBitmap")).GetPixel(0, 0).ToArgb()) == Color.Lime.ToArgb(), 3000));
+            Assert.False(f.Ui(() => panel.MessageOvered));
+            f.Ui(() => panel.StopMessage());
         }
     }
 }
