@@ -10,6 +10,7 @@
 #define _GNU_SOURCE
 #include <ctype.h>
 #include <errno.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -23,6 +24,8 @@
 #define INVALID_HANDLE ((intptr_t)-1)
 #define MAX_HANDLES 256
 #define MAX_LISTENERS 32
+#define ERROR_NO_DATA 232
+#define ERROR_PIPE_CONNECTED 535
 
 /* One listening socket per pipe name, shared by every CreateNamedPipe instance of that name. */
 struct listener { char path[sizeof(((struct sockaddr_un *)0)->sun_path)]; int fd; int refs; ino_t ino; };
@@ -120,21 +123,35 @@ intptr_t CreateNamedPipe(const char *name, uint32_t openMode, uint32_t pipeMode,
     return h;
 }
 
+/* As kernel32 with the Win32 code in errno (Mono's GetLastWin32Error): an instance still connected, or a client
+ * that came before the call, fails with ERROR_PIPE_CONNECTED (ERROR_NO_DATA once that client has closed), the
+ * connection standing. */
+static int connected_before(int fd)
+{
+    struct pollfd q = { fd, POLLRDHUP, 0 };
+    errno = poll(&q, 1, 0) > 0 && (q.revents & (POLLRDHUP | POLLHUP)) ? ERROR_NO_DATA : ERROR_PIPE_CONNECTED;
+    return 0;
+}
+
 /* Blocks until one client connects to this instance. */
 int ConnectNamedPipe(intptr_t h, void *overlapped)
 {
     struct handle *p = get_handle(h);
-    int fd;
+    struct pollfd q;
+    int fd, before;
     if (!p || !p->l)
         return 0;
+    if (p->fd >= 0)
+        return connected_before(p->fd);
+    q.fd = p->l->fd;
+    q.events = POLLIN;
+    before = poll(&q, 1, 0) > 0;
     /* Not resumed after EINTR: Mono interrupts the call so that a background thread can end at exit. */
     fd = accept4(p->l->fd, NULL, NULL, SOCK_CLOEXEC);
     if (fd < 0)
         return 0;
-    if (p->fd >= 0)
-        close(p->fd);
     p->fd = fd;
-    return 1;
+    return before ? connected_before(fd) : 1;
 }
 
 /* Reads until n bytes have come or the peer has closed; fails only when nothing came at all. */

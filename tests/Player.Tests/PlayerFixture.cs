@@ -149,11 +149,11 @@ namespace Player.Tests
         }
 
         /// <summary>Sends a command as the service does: Head/PipeName is the service's pipe.</summary>
-        public void Send(int tid, string body)
+        public void Send(int tid, string body, string pipe = null)
         {
             Command cmd = new Command(tid, body);
             cmd.PipeName = ServicePipe;
-            Assert.True(ClassPipe.SendProData(AppConfig.Instace().PipeName, cmd));
+            Assert.True(ClassPipe.SendProData(pipe ?? AppConfig.Instace().PipeName, cmd));
         }
 
         class Command : ProtocolSendBase
@@ -170,7 +170,7 @@ namespace Player.Tests
         }
 
         [DllImport("libkernel32.so")] static extern IntPtr CreateNamedPipe(string name, uint openMode, uint pipeMode, uint maxInstances, uint outSize, uint inSize, uint timeout, IntPtr security);
-        [DllImport("libkernel32.so")] static extern bool ConnectNamedPipe(IntPtr pipe, IntPtr overlapped);
+        [DllImport("libkernel32.so", SetLastError = true)] static extern bool ConnectNamedPipe(IntPtr pipe, IntPtr overlapped);
         [DllImport("libkernel32.so")] static extern bool ReadFile(IntPtr pipe, byte[] buffer, uint size, ref uint read, IntPtr overlapped);
         [DllImport("libkernel32.so")] static extern bool DisconnectNamedPipe(IntPtr pipe);
 
@@ -180,7 +180,8 @@ namespace Player.Tests
             IntPtr pipe = CreateNamedPipe(ServicePipe, 3, 0, 2, 65536, 65536, 150, IntPtr.Zero);
             while (true)
             {
-                if (!ConnectNamedPipe(pipe, IntPtr.Zero)) continue;
+                // 535 ERROR_PIPE_CONNECTED, 232 ERROR_NO_DATA: a client that came first.
+                if (!ConnectNamedPipe(pipe, IntPtr.Zero) && Marshal.GetLastWin32Error() != 535 && Marshal.GetLastWin32Error() != 232) continue;
                 byte[] len = new byte[4], data;
                 uint read = 0;
                 if (ReadFile(pipe, len, 4, ref read, IntPtr.Zero) && read == 4)
