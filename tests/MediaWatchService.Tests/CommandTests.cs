@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
+using System.Xml;
 using MediaWatchService.ClientProtocol;
 using MediaWatchService.Engine;
 using Xunit;
@@ -49,6 +51,32 @@ namespace MediaWatchService.Tests
         private static List<int> GotTids(params int[] tids)
         {
             lock (s_Got) return s_Got.FindAll(p => p.ScreenCode == "S0" && Array.IndexOf(tids, p.Tid) >= 0).ConvertAll(p => p.Tid);
+        }
+
+        private static XmlDocument Ack()
+        {
+            XmlDocument ack = new XmlDocument();
+            ack.LoadXml("<BrataDexClient><Head><Tid>1008</Tid><SendPerson>1</SendPerson><ScreenCode>S0</ScreenCode></Head><Body><ReturnCode>0</ReturnCode></Body></BrataDexClient>");
+            return ack;
+        }
+
+        [Fact]
+        public void Pipe_MessageSentBeforeListening_IsRead()
+        {
+            string name = s_Pipe.Replace("Test", "Early");
+            ClassPipe pipe = new ClassPipe(name);
+            Assert.True(ClassPipe.SendData(name, Ack()));
+            pipe.Listened = true;
+            Assert.True(ServiceHost.WaitFor(() => GotTids(1008).Count == 1, 3000));
+        }
+
+        [Fact]
+        public void Pipe_StopListeningWithNoClient_ReturnsAndListensAgain()
+        {
+            Assert.True(Task.Run(() => s_PlayerPipe.Listened = false).Wait(3000));
+            s_PlayerPipe.Listened = true;
+            Assert.True(ClassPipe.SendData(s_Pipe, Ack()));
+            Assert.True(ServiceHost.WaitFor(() => GotTids(1008).Count == 1, 3000));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Xml;
 using Player.Common;
 using Xunit;
@@ -59,6 +60,25 @@ namespace Player.Tests
             f.Send(1003, "");
             Assert.NotNull(f.Receive(1003, 3000));
             Assert.True(PlayerFixture.WaitFor(() => f.Playing == "9202/92021", 5000));
+        }
+
+        [Fact]
+        public void Pipe_CommandSentBeforeListening_IsRead()
+        {
+            string name = @"\\.\pipe\PlayerPipeEarly\";
+            ClassPipe pipe = new ClassPipe(name);
+            f.Send(1008, "", name);
+            pipe.Listened = true;
+            Assert.NotNull(f.Receive(1008, 3000));
+        }
+
+        [Fact]
+        public void Pipe_StopListeningWithNoClient_ReturnsAndListensAgain()
+        {
+            Assert.True(Task.Run(() => GlobeInstances.PipeInstance().Listened = false).Wait(3000));
+            GlobeInstances.PipeInstance().Listened = true;
+            f.Send(1008, "");
+            Assert.NotNull(f.Receive(1008, 3000));
         }
     }
 }

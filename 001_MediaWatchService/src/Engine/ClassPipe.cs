@@ -27,7 +27,7 @@ namespace MediaWatchService.Engine
         private const uint GENERIC_READ = 0x80000000;
         private const uint OPEN_EXISTING = 3;
         private const ulong ERROR_PIPE_BUSY = 231;
-        private const ulong ERROR_NO_DATA = 109;
+        private const ulong ERROR_NO_DATA = 232;
         private const uint PIPE_BUFFER_SIZE = 1024 * 64;
 
         [StructLayout(LayoutKind.Sequential)]
@@ -83,7 +83,7 @@ namespace MediaWatchService.Engine
         private IntPtr m_HPipe;
 
         private Thread m_ReadThread = null;
-        private bool ReadFlag = true;
+        private volatile bool ReadFlag = true;
 
         /// <summary>
         /// 构造函数
@@ -117,15 +117,18 @@ namespace MediaWatchService.Engine
         /// </summary>
         private void PipeProcess()
         {
-            try
+            // Serves one client at a time on the single handle: wait for a connection, read
+            // one message, pass it on, then disconnect.
+            while (ReadFlag)
             {
-                // Serves one client at a time on the single handle: wait for a connection, read
-                // one message, pass it on, then disconnect.
-                while (ReadFlag)
+                try
                 {
                     // Blocks until a client connects because the pipe was created with PIPE_WAIT.
+                    // A client that came before the call makes it fail with ERROR_PIPE_CONNECTED
+                    // (ERROR_NO_DATA once it has closed), but that client is connected as well.
                     bool nRet = ConnectNamedPipe(m_HPipe, null);
-                    if (nRet)
+                    ulong nErr = nRet ? 0 : (ulong)Marshal.GetLastWin32Error();
+                    if (nRet || nErr == ERROR_PIPE_CONNECTED || nErr == ERROR_NO_DATA)
                     {
                         XmlDocument doc = ReadPipeInfo(m_HPipe);
                         if (doc != null)
@@ -135,12 +138,11 @@ namespace MediaWatchService.Engine
                         DisconnectNamedPipe(m_HPipe);
                     }
                 }
-            }
-            catch (Exception err)
-            {
-                // Any exception ends the loop and the thread, and m_ReadThread is not cleared
-                // here.
-                Console.Write(err.Message);
+                catch (Exception err)
+                {
+                    // An exception drops this message only; the loop goes on with the next client.
+                    Console.Write(err.Message);
+                }
             }
         }
 
@@ -239,9 +241,9 @@ namespace MediaWatchService.Engine
         }
 
         /// <summary>
-        /// Setting true starts the reader only when none exists. Setting false clears the flag and
-        /// joins the thread, which can wait until ConnectNamedPipe returns, that is, until a client
-        /// connects.
+        /// Setting true starts the reader only when none exists and the pipe was created. Setting
+        /// false clears the flag, connects to the pipe once to wake a reader waiting in
+        /// ConnectNamedPipe, and joins the thread.
         /// </summary>
         public bool Listened
         {
@@ -253,7 +255,7 @@ namespace MediaWatchService.Engine
             {
                 if (m_ReadThread == null)
                 {
-                    if (value == true)
+                    if (value == true && m_PipeName != null)
                     {
                         ReadFlag = true;
                         m_ReadThread = new Thread(PipeProcess);
@@ -265,6 +267,7 @@ namespace MediaWatchService.Engine
                 else if (value == false)
                 {
                     ReadFlag = false;
+                    CloseHandle(CreateFile(m_PipeName, GENERIC_READ | GENERIC_WRITE, 0, null, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, 0));
                     m_ReadThread.Join();
                     m_ReadThread.Abort();
                     m_ReadThread = null;

@@ -31,7 +31,7 @@ namespace Player.Common
         private const uint GENERIC_READ = 0x80000000;
         private const uint OPEN_EXISTING = 0x00000003;
         private const ulong ERROR_PIPE_BUSY = 231;
-        private const ulong ERROR_NO_DATA = 109;
+        private const ulong ERROR_NO_DATA = 232;
         #endregion
 
         #region 架构
@@ -122,7 +122,7 @@ namespace Player.Common
         /// <summary>
         /// 侦听开关
         /// </summary>
-        bool ReadFlag = true;
+        volatile bool ReadFlag = true;
         /// <summary>
         /// 构造函数
         /// </summary>
@@ -157,18 +157,20 @@ namespace Player.Common
         /// </summary>
         private void PipeProcess()
         {
-            try
+            // ReadFlag is checked only between connections, because ConnectNamedPipe blocks
+            // until a client arrives (Listened = false connects once to wake it).
+            while (ReadFlag )
             {
-                // ReadFlag is checked only between connections, because ConnectNamedPipe blocks
-                // until a client arrives.
-                while (ReadFlag )
+                try
                 {
                     bool connected = false;
                     // Each connection carries one message: it is read, passed on with code 1025,
-                    // and then the pipe is disconnected so the next client can connect. A false
-                    // return skips reading and waits again.
+                    // and then the pipe is disconnected so the next client can connect. A client
+                    // that came before the call makes it return false with ERROR_PIPE_CONNECTED
+                    // (ERROR_NO_DATA once it has closed), yet it is connected and is read too.
                     connected = ConnectNamedPipe(m_HPipe, null);
-                    if (connected)
+                    ulong error = connected ? 0 : (ulong)Marshal.GetLastWin32Error();
+                    if (connected || error == ERROR_PIPE_CONNECTED || error == ERROR_NO_DATA)
                     {
                         XmlDocument doc = ReadPipeInfo(m_HPipe);
                         if (doc != null)
@@ -176,11 +178,11 @@ namespace Player.Common
                         DisconnectNamedPipe(m_HPipe);
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                // Any exception ends the loop and the thread, so no further commands are received.
-                Console.Write(e.Message);
+                catch (Exception e)
+                {
+                    // An exception drops this message only; later commands are still received.
+                    Console.Write(e.Message);
+                }
             }
         }
 
@@ -307,10 +309,10 @@ namespace Player.Common
             set
             {
                 // Starting while already listening, or stopping while already stopped, does
-                // nothing.
+                // nothing; without a created pipe nothing starts.
                 if (m_ReadThread == null)
                 {
-                    if (value == true)
+                    if (value == true && m_PipeName != null)
                     {
                         ReadFlag = true;
                         m_ReadThread = new Thread(new ThreadStart(PipeProcess));
@@ -323,8 +325,9 @@ namespace Player.Common
                     if (value == false)
                     {
                         ReadFlag = false;
-                        // Join blocks the caller until PipeProcess returns. Since ReadFlag is
-                        // rechecked only after a connection ends, this waits for the next client.
+                        // ReadFlag is rechecked only after a connection ends: one connection to
+                        // the own pipe wakes the thread, and Join waits until PipeProcess returns.
+                        CloseHandle(CreateFile(m_PipeName, GENERIC_READ | GENERIC_WRITE, 0, null, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, 0));
                         m_ReadThread.Join();
                         m_ReadThread.Abort();
                         m_ReadThread= null;
