@@ -60,10 +60,14 @@ namespace MediaWatchService.Engine
                 if (item == null)
                     continue;
                 // Example: last heartbeat at 10:00:00, a tick at 10:01:03 marks the screen
-                // offline. Screens never heard from keep MinValue and stay offline.
-                if (item.LastHeartTime < DateTime.Now.AddMinutes(-1))
+                // offline. Screens never heard from keep MinValue and stay offline. The lock keeps a
+                // heartbeat from landing between the check and the write.
+                lock (item)
                 {
-                    item.IsOnline = false;  //{一分钟内心跳过期,可能是终端异堂退出}
+                    if (item.LastHeartTime < DateTime.Now.AddMinutes(-1))
+                    {
+                        item.IsOnline = false;  //{一分钟内心跳过期,可能是终端异堂退出}
+                    }
                 }
             }
         }
@@ -188,10 +192,13 @@ namespace MediaWatchService.Engine
                 PlayerInfo Info = m_PlayerDict[ScreenCode] as PlayerInfo;
                 if (Info != null)
                 {
-                    Info.IsOnline = true;
-                    // Refreshing LastHeartTime here is what keeps the timer from marking the
-                    // screen offline.
-                    Info.LastHeartTime = DateTime.Now;
+                    lock (Info)
+                    {
+                        Info.IsOnline = true;
+                        // Refreshing LastHeartTime here is what keeps the timer from marking the
+                        // screen offline.
+                        Info.LastHeartTime = DateTime.Now;
+                    }
                     Info.PipeName = PipeName;
                     Info.CurrentProjectName = CurrentProjectName;
                     Info.CurrentSecneName = CurrentSecneName;
