@@ -14,6 +14,7 @@ namespace Player
         static void Main()
         {
             Mutex mutex = null;
+            bool owned = false;
             // The mutex name is a hash of the executable path, so only copies run from the same
             // path count as duplicates.
             string mutexOnlyName = ToolFuns.ToMd5HashString(Application.ExecutablePath);
@@ -37,15 +38,18 @@ namespace Player
             Application.SetCompatibleTextRenderingDefault(false);
             try
             { 
-            // This instance takes ownership of the mutex at creation, and it is released when the
-            // main form closes.
-            mutex = new Mutex(true, mutexOnlyName);
+            // This instance takes ownership of the mutex only when it creates it (a copy started
+            // at the same moment ends here), and it is released when the main form closes.
+            mutex = new Mutex(true, mutexOnlyName, out owned);
+            if (!owned)
+                return;
             ToolFuns.SetScreenPosition();
             Application.Run(new MainForm());
             }
             finally
             { 
-                mutex.ReleaseMutex();
+                if (owned)
+                    mutex.ReleaseMutex();
             }
         }
     }

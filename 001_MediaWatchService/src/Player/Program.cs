@@ -13,6 +13,7 @@ namespace Player
         static void Main()
         {            
             Mutex mutex = null;
+            bool owned = false;
             // The mutex name is a hash of the executable path, so the same exe started from two
             // folders is not treated as a second copy.
             string commonKey = CommonTools.ToMd5HashString(Application.ExecutablePath);
@@ -33,9 +34,11 @@ namespace Player
                 Application.SetCompatibleTextRenderingDefault(false);    
                 try
                 {
-                    // Created owned by this thread, so the finally block on the same thread may
-                    // release it.
-                    mutex = new Mutex(true, commonKey);
+                    // Owned by this thread only when this copy created it, so the finally block
+                    // on the same thread may release it; a copy started at the same moment ends.
+                    mutex = new Mutex(true, commonKey, out owned);
+                    if (!owned)
+                        return;
                     GlobeInstances.InitGlobeInstance();
                     // Pipe listening starts only after the global instances exist.
                     GlobeInstances.PipeInstance().Listened = true;
@@ -43,7 +46,8 @@ namespace Player
                 }
                 finally
                 {
-                    mutex.ReleaseMutex();
+                    if (owned)
+                        mutex.ReleaseMutex();
                 }             
             }
         }
