@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Player.Common;
@@ -77,6 +78,25 @@ namespace Player.Tests
             {
                 if (had) File.Move(aside, cfg);
             }
+        }
+
+        [Fact]
+        public void Pipe_CommandSentBeforeListening_IsRead()
+        {
+            string name = @"\\.\pipe\PlayerPipeEarly\";
+            ClassPipe pipe = new ClassPipe(name);
+            f.Send(1008, "", name);
+            pipe.Listened = true;
+            Assert.NotNull(f.Receive(1008, 3000));
+        }
+
+        [Fact]
+        public void Pipe_StopListeningWithNoClient_ReturnsAndListensAgain()
+        {
+            Assert.True(Task.Run(() => GlobeInstances.PipeInstance().Listened = false).Wait(3000));
+            GlobeInstances.PipeInstance().Listened = true;
+            f.Send(1008, "");
+            Assert.NotNull(f.Receive(1008, 3000));
         }
     }
 }
