@@ -202,6 +202,7 @@ namespace MediaWatchService.Engine
                 CStep.EndTime = CommonTools.StringToTimeOwn(XmlFuns.ReadChildNodeText(StepNode, "EndTime"));
 
                 XmlNode ItemsNode = XmlFuns.FindChildNode(StepNode, "Items");
+                if (ItemsNode == null) continue;  //没有节目列表的步骤
                 List<IdOrder> Items = new List<IdOrder>();
 
                 foreach (XmlNode ItemNode in ItemsNode.ChildNodes)
@@ -363,7 +364,7 @@ namespace MediaWatchService.Engine
                 Req.ChanelId = m_ChanelId;
                 if (ClassPipe.SendProData(LayInfo.PipeName, Req))
                 {
-                    string Msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Req.Tid, Req.ScreenCode, Req.PipeName, "发送客户端频道更新指令,频道" + Req.ChanelId);
+                    string Msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Req.Tid, LayInfo.ScreenCode, LayInfo.PipeName, "发送客户端频道更新指令,频道" + Req.ChanelId);
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, Msg);
                     MessageInfoClass.PostSelfMessage(2,Msg);
                 }
@@ -498,7 +499,7 @@ namespace MediaWatchService.Engine
              */
             foreach (XmlNode ItemShare in ShareNode.ChildNodes)
             {
-                string DestFileName = Application.StartupPath + ItemShare.InnerText;
+                string DestFileName = string.Format("{0}/..{1}", Application.StartupPath, ItemShare.InnerText);
                 if (!File.Exists(DestFileName))
                 {
                     m_DealDownInfo.DealerItem.WaitingFiles.Add(ItemShare.InnerText);
@@ -514,6 +515,9 @@ namespace MediaWatchService.Engine
             foreach (XmlNode ItemShare in ShareNode.ChildNodes)
             {
                 string DestFileName = string.Format("{0}/..{1}", Application.StartupPath, ItemShare.InnerText);
+                //素材路径不能离开共享目录
+                if (!IsInsideFolder(Application.StartupPath + "/..", DestFileName))
+                    continue;
                 //如果文件已经存在,则没必要再次下载，没有成功下载的文件在下次还要重新下载
                 //只要节目没有下载到本地,大素材文件都不会下载,下次重播之前再次尝试下载
                 if (!File.Exists(DestFileName))
@@ -545,56 +549,56 @@ namespace MediaWatchService.Engine
          */
         void     UnZip(string  zipFilePath)
         {
-            ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(zipFilePath));
-
-            ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
-            string AppPath = zipFilePath.Substring(0, zipFilePath.LastIndexOf("."));
-            if (!Directory.Exists(AppPath)) Directory.CreateDirectory(AppPath);      //每次下载都要建立该ZIP的解压目录
-            while ((theEntry = s.GetNextEntry()) != null)
+            using (ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.OpenRead(zipFilePath)))
             {
-                string destName = theEntry.Name;
-                if (AppPath.EndsWith("\\"))
-                    destName = AppPath + destName;
-                else
-                    destName = AppPath + "\\" + destName;
-
-                if (destName == string.Empty)
-                    continue;
-
-                if (!IsInsideFolder(AppPath, destName))
-                    continue;
-
-                if (!Directory.Exists(Path.GetDirectoryName(destName)))
-                    Directory.CreateDirectory(Path.GetDirectoryName(destName));
-
-                if (!theEntry.IsFile)
-                    continue;
-                System.IO.FileStream streamWriter = System.IO.File.Create(destName);
-
-                int size = 2048;
-                byte[] data = new byte[2048];
-                //真正地读取文件
-                while (true)
+                ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
+                string AppPath = zipFilePath.Substring(0, zipFilePath.LastIndexOf("."));
+                if (!Directory.Exists(AppPath)) Directory.CreateDirectory(AppPath);      //每次下载都要建立该ZIP的解压目录
+                while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    size = s.Read(data, 0, data.Length);
-                    if (size > 0)
-                    {
-                        //真正的写入文件
-                        streamWriter.Write(data, 0, size);
-                    }
+                    string destName = theEntry.Name;
+                    if (AppPath.EndsWith("\\"))
+                        destName = AppPath + destName;
                     else
+                        destName = AppPath + "\\" + destName;
+
+                    if (destName == string.Empty)
+                        continue;
+
+                    if (!IsInsideFolder(AppPath, destName))
+                        continue;
+
+                    if (!Directory.Exists(Path.GetDirectoryName(destName)))
+                        Directory.CreateDirectory(Path.GetDirectoryName(destName));
+
+                    if (!theEntry.IsFile)
+                        continue;
+                    using (System.IO.FileStream streamWriter = System.IO.File.Create(destName))
                     {
-                        break;
+                        int size = 2048;
+                        byte[] data = new byte[2048];
+                        //真正地读取文件
+                        while (true)
+                        {
+                            size = s.Read(data, 0, data.Length);
+                            if (size > 0)
+                            {
+                                //真正的写入文件
+                                streamWriter.Write(data, 0, size);
+                            }
+                            else
+                            {
+                                break;
+                            }
+                        }
                     }
                 }
-                streamWriter.Close();
             }
-            s.Close();
 
             System.IO.File.Delete(zipFilePath.ToString());      //删除文件
         }
 
-        private static bool IsInsideFolder(string baseFolder, string path)
+        internal static bool IsInsideFolder(string baseFolder, string path)
         {
             string baseFull = Path.GetFullPath(baseFolder);
             if (!baseFull.EndsWith(Path.DirectorySeparatorChar.ToString()))

@@ -193,7 +193,7 @@ namespace MediaWatchService.Engine
                     Ipr.PlayTime = Ipi.PlayTime;
                     if (ClassPipe.SendProData(pi.PipeName, Ipr))
                     {
-                        string sShowInfo = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Ipr.Tid, Ipr.ScreenCode, Ipr.PipeName, "发送客户端插播节目指令" + Ipi.ItemId.ToString());
+                        string sShowInfo = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Ipr.Tid, Ipr.ScreenCode, pi.PipeName, "发送客户端插播节目指令" + Ipi.ItemId.ToString());
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, sShowInfo);
                         MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfImportant, sShowInfo);
                     }
@@ -229,7 +229,16 @@ namespace MediaWatchService.Engine
 
                 if (GlobeInstances.HttpDownInstance().DownloadFile(ItemDownFile, ItemFile, GetFun))
                 {
-                    UnZip(ItemFile);
+                    try
+                    {
+                        UnZip(ItemFile);
+                    }
+                    catch (Exception ex)
+                    {
+                        GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelError, ex.Message + ex.StackTrace);
+                        this.m_DealFinished = true;
+                        return;
+                    }
                     UpdateDealFlag(ProDownUrl, 1);
                 }
                 else
@@ -260,7 +269,7 @@ namespace MediaWatchService.Engine
                 Ipr.PlayTime = Ipi.PlayTime;
                 if (ClassPipe.SendProData(pi2.PipeName, Ipr))
                 {
-                    string sShowInfo = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Ipr.Tid, Ipr.ScreenCode, Ipr.PipeName, "发送客户端插播节目指令" + Ipi.ItemId.ToString());
+                    string sShowInfo = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Ipr.Tid, Ipr.ScreenCode, pi2.PipeName, "发送客户端插播节目指令" + Ipi.ItemId.ToString());
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, sShowInfo);
                     MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfImportant, sShowInfo);
                 }
@@ -283,7 +292,14 @@ namespace MediaWatchService.Engine
             string XmlFileName = string.Format("{0}itm-{1}/itm-{1}.xml", GlobeVar.ItemRootPath, ItemId);
             if (!File.Exists(XmlFileName)) return false;
             XmlDocument doc = new XmlDocument();
-            doc.Load(XmlFileName);
+            try
+            {
+                doc.Load(XmlFileName);
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
 
             XmlNode RootNode = doc.DocumentElement;
             if (RootNode == null) return false;
@@ -301,7 +317,7 @@ namespace MediaWatchService.Engine
 
             foreach (XmlNode node in ShareResourceNode.ChildNodes)
             {
-                string LocalFileNoPath = Application.StartupPath + node.InnerText;
+                string LocalFileNoPath = Application.StartupPath + "/.." + node.InnerText;
                 if (!File.Exists(LocalFileNoPath))
                 {
                     m_DealDownInfo.DealerItem.WaitingFiles.Add(node.InnerText);
@@ -315,6 +331,9 @@ namespace MediaWatchService.Engine
             foreach (XmlNode node in ShareResourceNode.ChildNodes)
             {
                 string sLocalFile = Application.StartupPath + "/.." + node.InnerText;
+                //素材路径不能离开共享目录
+                if (!ChannelAnalysis.IsInsideFolder(Application.StartupPath + "/..", sLocalFile))
+                    continue;
                 if (!File.Exists(sLocalFile))
                 {
                     string sLocalDir = Path.GetDirectoryName(sLocalFile);
@@ -343,56 +362,56 @@ namespace MediaWatchService.Engine
         /// <param name="zipFilePath">需要解压的文件路径</param>
         private void UnZip(string zipFilePath)
         {
-            ZipInputStream s = new ZipInputStream(File.OpenRead(zipFilePath));
-            ZipEntry theEntry;
-            string unZipDir = zipFilePath.Substring(0, zipFilePath.LastIndexOf("."));
-            if (!Directory.Exists(unZipDir))
-                Directory.CreateDirectory(unZipDir);
-            string unZipRoot = Path.GetFullPath(unZipDir);
-            if (!unZipRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                unZipRoot += Path.DirectorySeparatorChar;
-            while ((theEntry = s.GetNextEntry()) != null)
+            using (ZipInputStream s = new ZipInputStream(File.OpenRead(zipFilePath)))
             {
-                string directoryName = theEntry.Name;
-                //检查文件或目录路径是否合法
-                string pathToCreate;
-                if (!unZipDir.EndsWith("\\"))
-                    pathToCreate = unZipDir + "\\" + directoryName;
-                else
-                    pathToCreate = unZipDir + directoryName;
-                //检查目录是否存在,不存在则创建
-                if (pathToCreate == string.Empty)
+                ZipEntry theEntry;
+                string unZipDir = zipFilePath.Substring(0, zipFilePath.LastIndexOf("."));
+                if (!Directory.Exists(unZipDir))
+                    Directory.CreateDirectory(unZipDir);
+                string unZipRoot = Path.GetFullPath(unZipDir);
+                if (!unZipRoot.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    unZipRoot += Path.DirectorySeparatorChar;
+                while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    continue;
-                }
-                if (!Path.GetFullPath(pathToCreate).StartsWith(unZipRoot, StringComparison.OrdinalIgnoreCase))
-                {
-                    continue;
-                }
-                if (!Directory.Exists(Path.GetDirectoryName(pathToCreate)))
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(pathToCreate));
-                }
-                if (!theEntry.IsFile)
-                    continue;
-                //执行到此,文件信息合法,需要解压到指定路径
-                {
-                    FileStream streamWriter = File.Create(pathToCreate);//创建解压到本地的文件
-                    int nSize = 2048;
-                    byte[] data = new byte[2048];
-                    //循环取出压缩文件里每一块内容,写入本地文件                   
-                    while (true)
+                    string directoryName = theEntry.Name;
+                    //检查文件或目录路径是否合法
+                    string pathToCreate;
+                    if (!unZipDir.EndsWith("\\"))
+                        pathToCreate = unZipDir + "\\" + directoryName;
+                    else
+                        pathToCreate = unZipDir + directoryName;
+                    //检查目录是否存在,不存在则创建
+                    if (pathToCreate == string.Empty)
                     {
-                        nSize = s.Read(data, 0, data.Length);
-                        if (nSize > 0)
-                            streamWriter.Write(data, 0, nSize);
-                        else
-                            break;
+                        continue;
                     }
-                    streamWriter.Close();
+                    if (!Path.GetFullPath(pathToCreate).StartsWith(unZipRoot, StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+                    if (!Directory.Exists(Path.GetDirectoryName(pathToCreate)))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(pathToCreate));
+                    }
+                    if (!theEntry.IsFile)
+                        continue;
+                    //执行到此,文件信息合法,需要解压到指定路径
+                    using (FileStream streamWriter = File.Create(pathToCreate))//创建解压到本地的文件
+                    {
+                        int nSize = 2048;
+                        byte[] data = new byte[2048];
+                        //循环取出压缩文件里每一块内容,写入本地文件                   
+                        while (true)
+                        {
+                            nSize = s.Read(data, 0, data.Length);
+                            if (nSize > 0)
+                                streamWriter.Write(data, 0, nSize);
+                            else
+                                break;
+                        }
+                    }
                 }
             }
-            s.Close();
             System.IO.File.Delete(zipFilePath.ToString());
         }
 
