@@ -51,8 +51,8 @@ namespace MediaWatchService.Engine
                 foreach (long ChanelId in ChannelIdList)
                 {
                     string ChanelFile = string.Format("{0}chn-{1}.tmp", GlobeVar.ChnRootPath, ChanelId);
-                    // A single missing channel file aborts the whole run before any deletion, so
-                    // nothing is removed on incomplete data.
+                    // A single missing or unreadable channel file aborts the whole run before any
+                    // deletion, so nothing is removed on incomplete data.
                     if (!GetStepsLoadChanelFile(ChanelFile))
                     {
                         MessageInfoClass.PostSelfMessage(1, "清理节目_频道文件" + ChanelFile + "不存在");
@@ -219,7 +219,14 @@ namespace MediaWatchService.Engine
             if (!System.IO.File.Exists(ChanelFile)) return false;
 
             XmlDocument doc = new XmlDocument();
-            doc.Load(ChanelFile);
+            try
+            {
+                doc.Load(ChanelFile);
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
 
             XmlNode rootNode = XmlFuns.GetRootNode(doc);
             if (rootNode == null) return true;
@@ -233,6 +240,7 @@ namespace MediaWatchService.Engine
             foreach (XmlNode itemChild in xNodes.ChildNodes)
 			{
                 XmlNode jsChild = XmlFuns.FindChildNode(itemChild, "Items");
+                if (jsChild == null) continue;
 
                 foreach (XmlNode jsOneChild in jsChild.ChildNodes)
                 {
@@ -255,7 +263,14 @@ namespace MediaWatchService.Engine
 
             //Load xml
             XmlDocument doc = new XmlDocument();
-            doc.Load(PrjFilePath);
+            try
+            {
+                doc.Load(PrjFilePath);
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
 
             XmlNode rootNode = doc.DocumentElement;
             if (rootNode == null) return false;
