@@ -19,12 +19,14 @@ namespace MediaWatchService.Tests
             return sb.Append("</Items></Step>").ToString();
         }
 
-        [Fact]
-        public void ChannelUpdate_DownloadsProgrammesMediaAndPublishesChannel()
+        [Theory]
+        [InlineData("")]
+        [InlineData("<!-- no items --><Step/>")]
+        public void ChannelUpdate_DownloadsProgrammesMediaAndPublishesChannel(string otherSteps)
         {
             using (LoopServer server = new LoopServer())
             {
-                server.Files["/chn/chn-17.xml"] = Encoding.UTF8.GetBytes("<Sgds><Channel><Steps>" + Step(70) + "</Steps></Channel></Sgds>");
+                server.Files["/chn/chn-17.xml"] = Encoding.UTF8.GetBytes("<Sgds><Channel><Steps>" + otherSteps + Step(70) + "</Steps></Channel></Sgds>");
                 server.Files["/itm/itm-70.dsis"] = LoopServer.Programme(70, true, "/raw/t7/a.txt");
                 server.Files["/raw/t7/a.txt"] = Encoding.UTF8.GetBytes("media");
                 CommonTools.DeleteDir(GlobeVar.ItemRootPath + "itm-70");
@@ -75,12 +77,14 @@ namespace MediaWatchService.Tests
             }
         }
 
-        [Fact]
-        public void InsertProject_ZipWithoutProgrammeFile_EndsUnsuccessful()
+        [Theory]
+        [InlineData(false, "/raw/a.txt")]
+        [InlineData(true, "&")]  // the programme file is no well-formed XML
+        public void InsertProject_ZipWithoutReadableProgrammeFile_EndsUnsuccessful(bool withXml, string raw)
         {
             using (LoopServer server = new LoopServer())
             {
-                server.Files["/itm/itm-71.dsis"] = LoopServer.Programme(71, false);
+                server.Files["/itm/itm-71.dsis"] = LoopServer.Programme(71, withXml, raw);
                 CommonTools.DeleteDir(GlobeVar.ItemRootPath + "itm-71");
 
                 InsertProjectAnalysis ana = InsertProjectAnalysis.StartItemTask(
@@ -92,15 +96,48 @@ namespace MediaWatchService.Tests
             }
         }
 
+        // A share path leaving the shared folder (beside the startup folder) is not downloaded.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ShareRawOutsideTheSharedFolder_IsNotWritten(bool insert)
+        {
+            using (LoopServer server = new LoopServer())
+            {
+                long item = LoopServer.NewId(), id = LoopServer.NewId();
+                string name = "/../x" + item + ".txt", outside = Application.StartupPath + "/.." + name;
+                server.Files[name.Substring(3)] = Encoding.UTF8.GetBytes("x");
+                server.Files["/chn/chn-18.xml"] = Encoding.UTF8.GetBytes("<Sgds><Channel><Steps>" + Step(item) + "</Steps></Channel></Sgds>");
+                server.Files["/itm/itm-" + item + ".dsis"] = LoopServer.Programme(item, true, name, "/raw/t7/b.txt");
+                server.Files["/raw/t7/b.txt"] = Encoding.UTF8.GetBytes("b");
+
+                InsertProjectAnalysis ana = insert ? InsertProjectAnalysis.StartItemTask(new InsertProjectAnalysis.InsertProjectInfo { ItemId = item, ScreenCode = "none" }) : null;
+                if (!insert) LoopServer.Queue(id, 1009, "<ChannelId>18</ChannelId>");
+
+                Assert.True(ServiceHost.WaitFor(() => insert ? ana.DealFinished : server.ExecCode(id) != null, 20000));
+                Assert.Equal("2", File.ReadAllText(GlobeVar.ItemRootPath + "itm-" + item + "/DealerFlag.txt").Trim());
+                bool written = File.Exists(outside);
+                File.Delete(outside);
+                Assert.False(written);
+                Assert.Equal("b", File.ReadAllText(GlobeVar.RawRootPath + "t7/b.txt"));
+                CommonTools.DeleteDir(GlobeVar.ItemRootPath + "itm-" + item);
+            }
+        }
+
+        private static void ClearScreenOnChannel8(LoopServer server)
+        {
+            if (HardWareCache.Instance().ScreenCodes == null) HardWareCache.Instance().ScreenCodes = new List<HardWareCache.HardScreenInfo>();
+            if (HardWareCache.Instance().ScreenCodes.Count == 0)
+                HardWareCache.Instance().ScreenCodes.Add(new HardWareCache.HardScreenInfo { ScreenCode = "S0", ScreenName = "S0" });
+            server.Bodies[11002] = "<Screens><Screen><Guid>S0</Guid><ChannelId>8</ChannelId></Screen></Screens>";
+        }
+
         [Fact]
         public void ClearFun_DeletesUnusedProgrammesAndMediaOnly()
         {
             using (LoopServer server = new LoopServer())
             {
-                if (HardWareCache.Instance().ScreenCodes == null) HardWareCache.Instance().ScreenCodes = new List<HardWareCache.HardScreenInfo>();
-                if (HardWareCache.Instance().ScreenCodes.Count == 0)
-                    HardWareCache.Instance().ScreenCodes.Add(new HardWareCache.HardScreenInfo { ScreenCode = "S0", ScreenName = "S0" });
-                server.Bodies[11002] = "<Screens><Screen><Guid>S0</Guid><ChannelId>8</ChannelId></Screen></Screens>";
+                ClearScreenOnChannel8(server);
                 File.WriteAllText(GlobeVar.ChnRootPath + "chn-8.tmp", "<Sgds><Channel><Steps>" + Step(80) + "</Steps></Channel></Sgds>");
                 File.WriteAllText(GlobeVar.ChnRootPath + "localTest.xml", "<Dsis><Item><ItemId>81</ItemId></Item></Dsis>");
                 foreach (int item in new[] { 80, 81, 82 }) Directory.CreateDirectory(GlobeVar.ItemRootPath + "itm-" + item);
@@ -118,6 +155,28 @@ namespace MediaWatchService.Tests
                 Assert.True(File.Exists(GlobeVar.RawRootPath + "c8/keep.txt"));
                 Assert.False(File.Exists(GlobeVar.RawRootPath + "c8/drop.txt"));
                 File.Delete(GlobeVar.ChnRootPath + "localTest.xml");
+            }
+        }
+
+        // A step without items and an unreadable programme file are passed over.
+        [Theory]
+        [InlineData("<!-- no items --><Step/>", "<Dsis/>", true)]
+        [InlineData("", "<Dsis><HtmlItem>", true)]
+        [InlineData("<Step>", "<Dsis/>", false)]  // an unreadable channel file stops the run before deleting
+        public void ClearFun_PassesOverStepWithoutItemsAndUnreadableProgramme(string otherSteps, string itm83, bool finished)
+        {
+            using (LoopServer server = new LoopServer())
+            {
+                ClearScreenOnChannel8(server);
+                File.WriteAllText(GlobeVar.ChnRootPath + "chn-8.tmp", "<Sgds><Channel><Steps>" + otherSteps + Step(83) + "</Steps></Channel></Sgds>");
+                foreach (int item in new[] { 83, 84 }) Directory.CreateDirectory(GlobeVar.ItemRootPath + "itm-" + item);
+                File.WriteAllText(GlobeVar.ItemRootPath + "itm-83/itm-83.xml", itm83);
+
+                ClearItem.Instance().ClearFun(null);
+
+                Assert.Equal(finished, ClearItem.Instance().isClearFinish);
+                Assert.True(Directory.Exists(GlobeVar.ItemRootPath + "itm-83"));
+                Assert.NotEqual(finished, Directory.Exists(GlobeVar.ItemRootPath + "itm-84"));
             }
         }
     }
