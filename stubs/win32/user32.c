@@ -33,22 +33,26 @@ static void attach(void)
         thread_attach(root());
 }
 
-/* Calls a static method of a System.Windows.Forms class; returns the boxed result, or NULL. */
+/* Calls a static method of a System.Windows.Forms class; returns the boxed result, or NULL. A P/Invoke caller is
+ * in Mono's GC-safe state, where the runtime's own locks must not be taken: the call runs in a GC-unsafe region. */
 static void *forms_call(const char *klass, const char *method, int argc, void **args)
 {
     void *(*image_loaded)(const char *) = mono("mono_image_loaded");
     void *(*class_from_name)(void *, const char *, const char *) = mono("mono_class_from_name");
     void *(*method_from_name)(void *, const char *, int) = mono("mono_class_get_method_from_name");
     void *(*invoke)(void *, void *, void **, void **) = mono("mono_runtime_invoke");
-    void *img, *k, *m, *exc = NULL, *r;
-    if (!image_loaded || !class_from_name || !method_from_name || !invoke)
+    void *(*enter_unsafe)(void **) = mono("mono_threads_enter_gc_unsafe_region");
+    void (*exit_unsafe)(void *, void **) = mono("mono_threads_exit_gc_unsafe_region");
+    void *img, *k, *m, *exc = NULL, *r = NULL, *stackdata, *cookie;
+    if (!image_loaded || !class_from_name || !method_from_name || !invoke || !enter_unsafe || !exit_unsafe)
         return NULL;
+    cookie = enter_unsafe(&stackdata);
     img = image_loaded("System.Windows.Forms");
     k = img ? class_from_name(img, "System.Windows.Forms", klass) : NULL;
     m = k ? method_from_name(k, method, argc) : NULL;
-    if (!m)
-        return NULL;
-    r = invoke(m, NULL, args, &exc);
+    if (m)
+        r = invoke(m, NULL, args, &exc);
+    exit_unsafe(cookie, &stackdata);
     return exc ? NULL : r;
 }
 
