@@ -126,51 +126,51 @@ namespace MediaWatchService.Engine
 
             ProtocolRespBase RespBase = null;
             int GetRet = HttpRequestService.ReqHttpXmlPack(Req, ref RespBase);
-            if (GetRet == 0)
+            if (GetRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
             {
                 DownloadStateUpResp StateUpResp = RespBase as DownloadStateUpResp;
                 if (StateUpResp != null)
                 {
                     string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,返回码" + StateUpResp.RespCode); ;
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                    MessageInfoClass.PostSelfMessage(1, Content);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
                 }
                 else
                 {
                     string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,错误的包类型");
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                    MessageInfoClass.PostSelfMessage(1, Content);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
                 }
             }
-            else if (GetRet == -1)
+            else if (GetRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
             {
                 string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,无法连接服务器");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                MessageInfoClass.PostSelfMessage(1, Content);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
             }
-            else if (GetRet == -3)
+            else if (GetRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
             {
                 string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,解析XML无法找到TID");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                MessageInfoClass.PostSelfMessage(1, Content);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
             }
-            else if (GetRet == -2)
+            else if (GetRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
             {
                 string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,无法解析XML");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                MessageInfoClass.PostSelfMessage(1, Content);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
             }
-            else if (GetRet == -4)
+            else if (GetRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
             {
                 string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,未知错误-4");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                MessageInfoClass.PostSelfMessage(1, Content);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
             }
             else
             {
                 string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,未知错误");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
-                MessageInfoClass.PostSelfMessage(1, Content);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
             }
         }
         /*
@@ -366,7 +366,7 @@ namespace MediaWatchService.Engine
                 {
                     string Msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Req.Tid, LayInfo.ScreenCode, LayInfo.PipeName, "发送客户端频道更新指令,频道" + Req.ChanelId);
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, Msg);
-                    MessageInfoClass.PostSelfMessage(2,Msg);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PLAYER,Msg);
                 }
             }
         }
@@ -436,7 +436,7 @@ namespace MediaWatchService.Engine
                 else
                 {
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelWaring, ItemUrl + "下载节目文件出错");
-                    MessageInfoClass.PostSelfMessage(1, ItemUrl + "下载节目文件出错");
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, ItemUrl + "下载节目文件出错");
                     return false;
                 }
             }
@@ -451,7 +451,7 @@ namespace MediaWatchService.Engine
             else
             {
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelWaring, "分析下载节目大素材出错,节目编号:" + ItemId.ToString());
-                MessageInfoClass.PostSelfMessage(1, "分析下载节目大素材出错,节目编号:" + ItemId.ToString());
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "分析下载节目大素材出错,节目编号:" + ItemId.ToString());
                 return false;
             }
             return true;
@@ -701,11 +701,11 @@ namespace MediaWatchService.Engine
             if (Type == 2)
             {
                 string Str = string.Format("等待处理的节目个数:{0},正在下载的节目编号:{1},正在下载的文件:{2}", m_DealDownInfo.WaitingItems.Count, m_DealDownInfo.DealerItem.ItemId, FileName + ",进度:" + Math.Round(((double)DsizeA / (double)AllSize * 100.0), 2) + "%,平均速度:" + PercentInfo);
-                MessageInfoClass.PostSelfMessage(3,Str);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_SERVERDOWNINFO,Str);
             }
             else
             {
-                MessageInfoClass.PostSelfMessage(3,string.Empty);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_SERVERDOWNINFO,string.Empty);
             }
 
             if (m_AbortOverFlag)
