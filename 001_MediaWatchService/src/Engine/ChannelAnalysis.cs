@@ -131,7 +131,7 @@ namespace MediaWatchService.Engine
                 DownloadStateUpResp StateUpResp = RespBase as DownloadStateUpResp;
                 if (StateUpResp != null)
                 {
-                    string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,返回码" + StateUpResp.RespCode); ;
+                    string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, GetRet, "上报下载情况,返回码" + StateUpResp.RespCode);
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, Content);
                 }
@@ -248,12 +248,12 @@ namespace MediaWatchService.Engine
                 }
                 //根据频道的步骤信息得到所有步骤使用到的节目的数量
                 List<long> AllItems = new List<long>();
-                foreach (ChanelStep Item in Steps)
-                    foreach (long IAcs in Item.Items)
+                foreach (ChanelStep Step in Steps)
+                    foreach (long ItemId in Step.Items)
                     {
-                        string FlagFileName = string.Format("{0}itm-{1}/DealerFlag.txt", GlobeVar.ItemRootPath, IAcs);
+                        string FlagFileName = string.Format("{0}itm-{1}/DealerFlag.txt", GlobeVar.ItemRootPath, ItemId);
                         if (GetMustAnalysisItem(FlagFileName) != 2)
-                            if (!AllItems.Contains(IAcs)) AllItems.Add(IAcs);
+                            if (!AllItems.Contains(ItemId)) AllItems.Add(ItemId);
                     }
 
                 m_DealDownInfo.WaitingItems = AllItems;
@@ -272,11 +272,11 @@ namespace MediaWatchService.Engine
 
                 for (int i = 0; i < Steps.Count; i++)
                 {
-                    ChanelStep Cacs = Steps[i];
+                    ChanelStep Step = Steps[i];
                     if (m_AbortOverFlag) { m_DealFinished = true; FinishedTime = DateTime.Now; return; }   //用户终止
-                    if (AnalysisStep(Cacs))
+                    if (AnalysisStep(Step))
                     {
-                        WriteChnXml(Cacs);
+                        WriteChnXml(Step);
 
                         if (BengTime.AddMinutes(5.0) < DateTime.Now || i == (Steps.Count - 1))
                         {
@@ -319,7 +319,7 @@ namespace MediaWatchService.Engine
             string UsefulFileName = string.Format("{0}chn-{1}.xml", GlobeVar.ChnRootPath, m_ChanelId);
             Doc.Save(UsefulFileName);
         }
-        private void WriteChnXml(ChanelStep Cacs)
+        private void WriteChnXml(ChanelStep Step)
         {
             string UsefulFileName = string.Format("{0}chn-{1}.xml", GlobeVar.ChnRootPath, m_ChanelId);
             XmlDocument Doc = new XmlDocument();
@@ -342,14 +342,14 @@ namespace MediaWatchService.Engine
                 StepsNode = XmlFuns.AddChildNode(ChaNode, "Steps");
 
             XmlNode StepNode = XmlFuns.AddChildNode(StepsNode, "Step");
-            XmlFuns.EditChildNodeValue(StepNode, "BeginTime", CommonTools.TimeToStringOwn(Cacs.BegTime));
-            XmlFuns.EditChildNodeValue(StepNode, "EndTime", CommonTools.TimeToStringOwn(Cacs.EndTime));
+            XmlFuns.EditChildNodeValue(StepNode, "BeginTime", CommonTools.TimeToStringOwn(Step.BegTime));
+            XmlFuns.EditChildNodeValue(StepNode, "EndTime", CommonTools.TimeToStringOwn(Step.EndTime));
 
             XmlNode ItemsNode = XmlFuns.AddChildNode(StepNode, "Items");
-            for (int i = 0; i < Cacs.Items.Count; i++)
+            for (int i = 0; i < Step.Items.Count; i++)
             {
                 XmlNode ItemNode = XmlFuns.AddChildNode(ItemsNode, "Item");
-                XmlFuns.EditChildNodeValue(ItemNode, "ItemId", Cacs.Items[i].ToString());
+                XmlFuns.EditChildNodeValue(ItemNode, "ItemId", Step.Items[i].ToString());
             }
             Doc.Save(UsefulFileName);
         }
@@ -358,13 +358,13 @@ namespace MediaWatchService.Engine
         private void SendToPlayer()
         {
             List<PlayerSession.PlayerInfo> ScreenInfos = GlobeInstances.PlayerSessionInstance().GetLinePlayInfo(m_ChanelId);
-            foreach (PlayerSession.PlayerInfo LayInfo in ScreenInfos)
+            foreach (PlayerSession.PlayerInfo PlayInfo in ScreenInfos)
             {
                 ProjectUpdateReq Req = new ProjectUpdateReq();
                 Req.ChanelId = m_ChanelId;
-                if (ClassPipe.SendProData(LayInfo.PipeName, Req))
+                if (ClassPipe.SendProData(PlayInfo.PipeName, Req))
                 {
-                    string Msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Req.Tid, LayInfo.ScreenCode, LayInfo.PipeName, "发送客户端频道更新指令,频道" + Req.ChanelId);
+                    string Msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}", Req.Tid, PlayInfo.ScreenCode, PlayInfo.PipeName, "发送客户端频道更新指令,频道" + Req.ChanelId);
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, Msg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PLAYER,Msg);
                 }
@@ -674,33 +674,30 @@ namespace MediaWatchService.Engine
             int Type,                                           //下载回调的类型       
             string DownPath,                                    //下载文件的类型
             Int64  Size,                                        //文件的全部尺寸
-            string PercentInfo,                                 //下载进度
+            string SpeedInfo,                                   //下载进度
             Int64  DownSize                                     //已经下载文件的部分
             )
         {
             string DownRoot = GlobeInstances.SessionDataInstance().UseFulDownUrl;
             string FileName = DownPath.Substring(DownRoot.Length, DownPath.Length - DownRoot.Length);
 
-            long  AllSize = Size;
-            long  DsizeA = DownSize;
-
             m_DealDownInfo.DealerItem.DealerFiles[0].FileName = FileName;
-            m_DealDownInfo.DealerItem.DealerFiles[0].FileSize = AllSize;
-            m_DealDownInfo.DealerItem.DealerFiles[0].DownedSize = DsizeA;
+            m_DealDownInfo.DealerItem.DealerFiles[0].FileSize = Size;
+            m_DealDownInfo.DealerItem.DealerFiles[0].DownedSize = DownSize;
 
-            if (string.IsNullOrEmpty(PercentInfo))
+            if (string.IsNullOrEmpty(SpeedInfo))
             {
                 m_DealDownInfo.DownloadSpeed = 0;
             }
             else
             {
-                float.TryParse(PercentInfo.Substring(0, PercentInfo.IndexOf("Kb/s")), out m_DealDownInfo.DownloadSpeed);
+                float.TryParse(SpeedInfo.Substring(0, SpeedInfo.IndexOf("Kb/s")), out m_DealDownInfo.DownloadSpeed);
             }
 
             //发送这个消息可能会在窗体关闭后引起充数,所以下载开始和下载完成时不发送消息
             if (Type == 2)
             {
-                string Str = string.Format("等待处理的节目个数:{0},正在下载的节目编号:{1},正在下载的文件:{2}", m_DealDownInfo.WaitingItems.Count, m_DealDownInfo.DealerItem.ItemId, FileName + ",进度:" + Math.Round(((double)DsizeA / (double)AllSize * 100.0), 2) + "%,平均速度:" + PercentInfo);
+                string Str = string.Format("等待处理的节目个数:{0},正在下载的节目编号:{1},正在下载的文件:{2}", m_DealDownInfo.WaitingItems.Count, m_DealDownInfo.DealerItem.ItemId, FileName + ",进度:" + Math.Round(((double)DownSize / Size * 100.0), 2) + "%,平均速度:" + SpeedInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_SERVERDOWNINFO,Str);
             }
             else
