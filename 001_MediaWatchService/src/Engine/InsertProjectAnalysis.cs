@@ -119,25 +119,25 @@ namespace MediaWatchService.Engine
                     MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfInfo, sShowInfo);
                 }
             }
-            else if (Flag == -1)
+            else if (Flag == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
             {
                 string sShowInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", UpdateInfo.Tid, Flag, "上报下载情况,无法连接服务器");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sShowInfo);
                 MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfInfo, sShowInfo);
             }
-            else if (Flag == -3)
+            else if (Flag == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
             {
                 string sShowInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", UpdateInfo.Tid, Flag, "上报下载情况,解析XML无法找到TID");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sShowInfo);
                 MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfInfo, sShowInfo);
             }
-            else if (Flag == -2)
+            else if (Flag == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
             {
                 string sShowInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", UpdateInfo.Tid, Flag, "上报下载情况,无法解析XML");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sShowInfo);
                 MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfInfo, sShowInfo);
             }
-            else if (Flag == -4)
+            else if (Flag == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
             {
                 string sShowInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", UpdateInfo.Tid, Flag, "上报下载情况,未知错误-4");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sShowInfo);
