@@ -169,10 +169,10 @@ namespace MediaWatchService.Engine
         /// <summary>
         /// 子线程分析和下载整个节目以及大素材
         /// </summary>
-        /// <param name="OItemId"></param>
-        private void AnalyAllAlongItem(object OItemId)
+        /// <param name="OProjectInfo"></param>
+        private void AnalyAllAlongItem(object OProjectInfo)
         {
-            InsertProjectInfo Ipi = OItemId as InsertProjectInfo;
+            InsertProjectInfo Ipi = OProjectInfo as InsertProjectInfo;
             if (Ipi == null)
             {
                 this.m_DealFinished = true;
@@ -180,8 +180,8 @@ namespace MediaWatchService.Engine
             }
 
             string DownUrl = GlobeInstances.SessionDataInstance().UseFulDownUrl;
-            string ProDownUrl = string.Format("{0}itm-{1}/DealerFlag.txt", GlobeVar.ItemRootPath, Ipi.ItemId);
-            int NeedDeal = GetMustAnalysisItem(ProDownUrl);
+            string FlagFileName = string.Format("{0}itm-{1}/DealerFlag.txt", GlobeVar.ItemRootPath, Ipi.ItemId);
+            int NeedDeal = GetMustAnalysisItem(FlagFileName);
             if (NeedDeal == 2)
             {
                 PlayerSession.PlayerInfo pi = GlobeInstances.PlayerSessionInstance().GetLinePlayInfo(Ipi.ScreenCode);
@@ -239,7 +239,7 @@ namespace MediaWatchService.Engine
                         this.m_DealFinished = true;
                         return;
                     }
-                    UpdateDealFlag(ProDownUrl, 1);
+                    UpdateDealFlag(FlagFileName, 1);
                 }
                 else
                 {
@@ -250,7 +250,7 @@ namespace MediaWatchService.Engine
             }
             if (AnalysisProject(Ipi.ItemId))
             {
-                UpdateDealFlag(ProDownUrl, 2);
+                UpdateDealFlag(FlagFileName, 2);
                 UploadServerDownInfo(true);
             }
             else
@@ -317,8 +317,8 @@ namespace MediaWatchService.Engine
 
             foreach (XmlNode node in ShareResourceNode.ChildNodes)
             {
-                string LocalFileNoPath = Application.StartupPath + "/.." + node.InnerText;
-                if (!File.Exists(LocalFileNoPath))
+                string sLocalFile = Application.StartupPath + "/.." + node.InnerText;
+                if (!File.Exists(sLocalFile))
                 {
                     m_DealDownInfo.DealerItem.WaitingFiles.Add(node.InnerText);
                 }
@@ -422,15 +422,15 @@ namespace MediaWatchService.Engine
         /// <returns></returns>
         private int ReadDealFlag(string FileName)
         {
-            FileStream fsDeviceInfo = null;
-            StreamReader srDeviceInfo = null;
+            FileStream fsFlag = null;
+            StreamReader srFlag = null;
             int DealFlag = 0;
             try
             {
-                fsDeviceInfo = new FileStream(FileName, FileMode.Open, FileAccess.Read);
-                srDeviceInfo = new StreamReader(fsDeviceInfo);
-                srDeviceInfo.BaseStream.Seek(0, SeekOrigin.Begin);
-                string Line = srDeviceInfo.ReadLine();
+                fsFlag = new FileStream(FileName, FileMode.Open, FileAccess.Read);
+                srFlag = new StreamReader(fsFlag);
+                srFlag.BaseStream.Seek(0, SeekOrigin.Begin);
+                string Line = srFlag.ReadLine();
                 if (Line == null) Line = string.Empty;
                 int.TryParse(Line.Trim(), out DealFlag);
                 return DealFlag;
@@ -442,10 +442,10 @@ namespace MediaWatchService.Engine
             }
             finally
             {
-                if (srDeviceInfo != null)
-                    srDeviceInfo.Close();
-                if (fsDeviceInfo != null)
-                    fsDeviceInfo.Close();
+                if (srFlag != null)
+                    srFlag.Close();
+                if (fsFlag != null)
+                    fsFlag.Close();
             }
         }
 
@@ -456,13 +456,13 @@ namespace MediaWatchService.Engine
         /// <param name="Flag"></param>
         private void UpdateDealFlag(string FileName, int Flag)
         {
-            FileStream fsRegister = null;
-            StreamWriter swRegister = null;
+            FileStream fsFlag = null;
+            StreamWriter swFlag = null;
             try
             {
-                fsRegister = new FileStream(FileName, FileMode.OpenOrCreate, FileAccess.Write);
-                swRegister = new StreamWriter(fsRegister);
-                swRegister.WriteLine(Flag.ToString());
+                fsFlag = new FileStream(FileName, FileMode.OpenOrCreate, FileAccess.Write);
+                swFlag = new StreamWriter(fsFlag);
+                swFlag.WriteLine(Flag.ToString());
             }
             catch (Exception ex)
             {
@@ -471,10 +471,10 @@ namespace MediaWatchService.Engine
             }
             finally
             {
-                if (swRegister != null)
-                    swRegister.Close();
-                if (fsRegister != null)
-                    fsRegister.Close();
+                if (swFlag != null)
+                    swFlag.Close();
+                if (fsFlag != null)
+                    fsFlag.Close();
             }
         }
 
@@ -484,30 +484,28 @@ namespace MediaWatchService.Engine
         /// <param name="Type"></param>
         /// <param name="DownPath"></param>
         /// <param name="Size"></param>
-        /// <param name="PercentInfo"></param>
+        /// <param name="SpeedInfo"></param>
         /// <param name="DownSize"></param>
-        private void GetFun(int Type, string DownPath, long Size, string PercentInfo, long DownSize)
+        private void GetFun(int Type, string DownPath, long Size, string SpeedInfo, long DownSize)
         {
             string DownUrl = GlobeInstances.SessionDataInstance().UseFulDownUrl;
             string Name = DownPath.Substring(DownUrl.Length, DownPath.Length - DownUrl.Length);
-            long FileSize = Size;
-            long DoneSize = DownSize;
             this.m_DealDownInfo.DealerItem.DealerFiles[0].FileName = Name;
-            this.m_DealDownInfo.DealerItem.DealerFiles[0].FileSize = FileSize;
-            this.m_DealDownInfo.DealerItem.DealerFiles[0].DownedSize = DoneSize;
-            if (string.IsNullOrEmpty(PercentInfo))
+            this.m_DealDownInfo.DealerItem.DealerFiles[0].FileSize = Size;
+            this.m_DealDownInfo.DealerItem.DealerFiles[0].DownedSize = DownSize;
+            if (string.IsNullOrEmpty(SpeedInfo))
             {
                 this.m_DealDownInfo.DownloadSpeed = 0;
             }
             else
             {
-                float.TryParse(PercentInfo.Substring(0, PercentInfo.IndexOf("Kb/s")), out this.m_DealDownInfo.DownloadSpeed);
+                float.TryParse(SpeedInfo.Substring(0, SpeedInfo.IndexOf("Kb/s")), out this.m_DealDownInfo.DownloadSpeed);
             }
 
             if (Type == 2)
             {
                 string Info = string.Format("等待处理的节目个数:{0},正在下载的节目编号:{1},正在下载的文件:{2}",
-                    this.m_DealDownInfo.WaitingItems.Count, this.m_DealDownInfo.DealerItem.ItemId, Name + ",进度:" + Math.Round(DoneSize * 1.0 / FileSize * 100, 2) + "%,平均速度:" + PercentInfo);
+                    this.m_DealDownInfo.WaitingItems.Count, this.m_DealDownInfo.DealerItem.ItemId, Name + ",进度:" + Math.Round(DownSize * 1.0 / Size * 100, 2) + "%,平均速度:" + SpeedInfo);
                 MessageInfoClass.PostSelfMessage((int)MessageTypes.PopMessageOfProgress, Info);
             }
             else
