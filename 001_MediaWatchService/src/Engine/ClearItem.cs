@@ -36,17 +36,17 @@ namespace MediaWatchService.Engine
             ShareRawsList = new List<string>();
             string RetMsg = string.Empty;
 
-            MessageInfoClass.PostSelfMessage(1, "开始清理频道节目文件......");
+            MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "开始清理频道节目文件......");
 
             isClearFinish = false;
             if (!ChannelProc(ref RetMsg))
             {
-                MessageInfoClass.PostSelfMessage(1, RetMsg);
-                MessageInfoClass.PostSelfMessage(1, "退出清理频道节目文件......");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "退出清理频道节目文件......");
             }
             else
             {
-                MessageInfoClass.PostSelfMessage(1, RetMsg);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
 
                 foreach (long ChanelId in ChannelIdList)
                 {
@@ -55,8 +55,8 @@ namespace MediaWatchService.Engine
                     // deletion, so nothing is removed on incomplete data.
                     if (!GetStepsLoadChanelFile(ChanelFile))
                     {
-                        MessageInfoClass.PostSelfMessage(1, "清理节目_频道文件" + ChanelFile + "不存在");
-                        MessageInfoClass.PostSelfMessage(1, "退出清理频道节目文件......");
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_频道文件" + ChanelFile + "不存在");
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "退出清理频道节目文件......");
                         return;
                     }
                 }
@@ -65,7 +65,7 @@ namespace MediaWatchService.Engine
                 //本地创建的节目ID
                 AddLocalItem();
 
-                MessageInfoClass.PostSelfMessage(1, "清理节目_分析频道文件完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_分析频道文件完成");
                 // An item whose project file is missing or malformed adds no shared raws, so its
                 // media becomes eligible for deletion.
                 foreach (long ItemId in ItemList)
@@ -73,7 +73,7 @@ namespace MediaWatchService.Engine
                     AnalysisProject(ItemId);
                 }
 
-                MessageInfoClass.PostSelfMessage(1, "清理节目_分析节目文件完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_分析节目文件完成");
 
                 string[] itmPath = Directory.GetFileSystemEntries(GlobeVar.ItemRootPath);
                 List<string> itmIdList = new List<string>();
@@ -99,13 +99,13 @@ namespace MediaWatchService.Engine
                     }
                 }
 
-                MessageInfoClass.PostSelfMessage(1, "清理节目_删除节目文件完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_删除节目文件完成");
                 // Raw media lives in a raw folder beside the startup folder, the same base used to
                 // build ShareRawsList paths.
                 DeleteShareRaws(string.Format("{0}/../raw", Application.StartupPath));
-                MessageInfoClass.PostSelfMessage(1, "清理节目_删除节目素材完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_删除节目素材完成");
                 isClearFinish = true;
-                MessageInfoClass.PostSelfMessage(1, "清理完成,退出清理......");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理完成,退出清理......");
             }
         }
 
