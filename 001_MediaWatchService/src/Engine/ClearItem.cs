@@ -139,12 +139,12 @@ namespace MediaWatchService.Engine
                 bool bfind = false;
                 // Resolution and color depth reported by the server take precedence; local
                 // hardware values are used only for screens it does not know.
-                foreach (ScreenInfo request2 in serverSeriNoList)
+                foreach (ScreenInfo serverInfo in serverSeriNoList)
                 {
-                    if (item.ScreenCode == request2.Guid)
+                    if (item.ScreenCode == serverInfo.Guid)
                     {
-                        itmObj.Resolution = request2.Resolution;
-                        itmObj.ColorDepth = request2.ColorDepth;
+                        itmObj.Resolution = serverInfo.Resolution;
+                        itmObj.ColorDepth = serverInfo.ColorDepth;
                         bfind = true;
                         break;
                     }
@@ -234,19 +234,19 @@ namespace MediaWatchService.Engine
             XmlNode channelNode = XmlFuns.FindChildNode(rootNode, "Channel");
             if (channelNode == null) return true;
             
-            XmlNode xNodes = XmlFuns.FindChildNode(channelNode, "Steps");
-            if (xNodes == null) return true;
+            XmlNode stepsNode = XmlFuns.FindChildNode(channelNode, "Steps");
+            if (stepsNode == null) return true;
 
-            foreach (XmlNode itemChild in xNodes.ChildNodes)
+            foreach (XmlNode stepNode in stepsNode.ChildNodes)
 			{
-                XmlNode jsChild = XmlFuns.FindChildNode(itemChild, "Items");
-                if (jsChild == null) continue;
+                XmlNode itemsNode = XmlFuns.FindChildNode(stepNode, "Items");
+                if (itemsNode == null) continue;
 
-                foreach (XmlNode jsOneChild in jsChild.ChildNodes)
+                foreach (XmlNode itemNode in itemsNode.ChildNodes)
                 {
                     long itemId = 0;
                     // An unparsable ItemId becomes 0 and is added as item 0.
-                    long.TryParse(XmlFuns.ReadChildNodeText(jsOneChild, "ItemId"), out itemId);
+                    long.TryParse(XmlFuns.ReadChildNodeText(itemNode, "ItemId"), out itemId);
 
                     if (!ItemList.Contains(itemId))
                         ItemList.Add(itemId);
@@ -278,10 +278,10 @@ namespace MediaWatchService.Engine
             XmlNode sceneNode = XmlFuns.FindChildNode(rootNode, "HtmlItem");
             if (sceneNode == null) return false;
 
-            XmlNode xNodes = XmlFuns.FindChildNode(sceneNode, "ShareRaws");
-            if (xNodes == null) return false;
+            XmlNode shareRawsNode = XmlFuns.FindChildNode(sceneNode, "ShareRaws");
+            if (shareRawsNode == null) return false;
 
-            foreach (XmlNode item in xNodes.ChildNodes)
+            foreach (XmlNode item in shareRawsNode.ChildNodes)
             {
                 // Paths in ShareRaws are appended to the parent of the startup folder, so they are
                 // expected to begin with a separator.
