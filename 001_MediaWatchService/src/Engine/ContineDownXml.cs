@@ -159,7 +159,7 @@ namespace MediaWatchService.Engine
             if (m_UrlFileNameDict.Count > TEMP_COUNT)
             {
                 //清除缓存目录数超过30天的文件
-                List<string> DeleteMusicInfo = new List<string>();
+                List<string> DeleteKeys = new List<string>();
                 XmlDocument doc = new XmlDocument();
                 doc.Load(m_LogTempFileName);
 
@@ -169,7 +169,7 @@ namespace MediaWatchService.Engine
                     if (tInfo == null) continue;
                     if (tInfo.DownTime < DateTime.Now.AddDays(-30))
                     {
-                        DeleteMusicInfo.Add(tInfo.Key);
+                        DeleteKeys.Add(tInfo.Key);
                         //删除文件
                         if (File.Exists(m_TempLocalDir + "/" + tInfo.FileName))
                             File.Delete(m_TempLocalDir + "/" + tInfo.FileName);
@@ -181,7 +181,7 @@ namespace MediaWatchService.Engine
 
                 // Keys are collected first and removed afterwards, because removing entries while
                 // enumerating Values would throw.
-                foreach (string key in DeleteMusicInfo)
+                foreach (string key in DeleteKeys)
                 {
                     m_UrlFileNameDict.Remove(key);
                 }
