@@ -73,9 +73,9 @@ namespace MediaWatchService.Engine
                 List<String> LstRemove = new List<String>();
                 XmlDocument XmlDocumentTemp = new XmlDocument();
                 XmlDocumentTemp.Load(m_LogTempFileName);
-                foreach (object Temp in m_UrlFileNameDict.Values)
+                foreach (object Item in m_UrlFileNameDict.Values)
                 {
-                    DownInfo DownInfoTemp = Temp as DownInfo;
+                    DownInfo DownInfoTemp = Item as DownInfo;
                     if (DownInfoTemp == null) continue;
                     if (DownInfoTemp.DownTime < DateTime.Now.AddDays(-30))//1个月之前
                     {
@@ -86,9 +86,9 @@ namespace MediaWatchService.Engine
                         if (XmlTemp != null) XmlTemp.ParentNode.RemoveChild(XmlTemp);
                     }
                 }
-                foreach (String Temp in LstRemove)
+                foreach (String Url in LstRemove)
                 {
-                    m_UrlFileNameDict.Remove(Temp);
+                    m_UrlFileNameDict.Remove(Url);
                 }
                 XmlDocumentTemp.Save(m_LogTempFileName);
             }
@@ -264,14 +264,14 @@ namespace MediaWatchService.Engine
                     if (fileSize > 0 && (nCheckCount == 1 || (nCheckCount % 5 == 0)))
                     {                     
                         PercentInfo = String.Format("{0}%", Math.Round((double)(Sum + StartPoint) / (double)fileSize * 100,2));
-                        double Temp = new TimeSpan(DateTime.Now.Ticks - RecordTime.Ticks).TotalSeconds;
-                        if (Temp > 0.01)
+                        double TimeUse = new TimeSpan(DateTime.Now.Ticks - RecordTime.Ticks).TotalSeconds;
+                        if (TimeUse > 0.01)
                         {
                             // Speed counts only the bytes received in this session; for example,
                             // 512000 bytes over 2 seconds gives 250 kb/s.
-                            double Ret=Math.Round((double)Sum / 1024.0 / Temp, 2);
+                            double Speed=Math.Round((double)Sum / 1024.0 / TimeUse, 2);
                             if (DealFun != null)
-                                DealFun(2, HandleUrl,SizeInfo, PercentInfo, Ret.ToString() + "kb/s");
+                                DealFun(2, HandleUrl,SizeInfo, PercentInfo, Speed.ToString() + "kb/s");
                         }
                     }
 
