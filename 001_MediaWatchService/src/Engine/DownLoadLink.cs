@@ -224,7 +224,7 @@ namespace MediaWatchService.Engine
                     ftpResp.Close();
                 }
 
-                String SizeInfo=string.Format("{0}MB", Math.Round((double)fileSize / 1048576.0, 2));
+                String SizeInfo=string.Format("{0}MB", Math.Round(fileSize / 1048576.0, 2));
 
                 ftpReq = (FtpWebRequest)WebRequest.Create(DownFtpAddr);
                 ftpReq.Method = WebRequestMethods.Ftp.DownloadFile;
@@ -239,7 +239,7 @@ namespace MediaWatchService.Engine
 
                 ftpResp = (FtpWebResponse)ftpReq.GetResponse();
                 Stream fsrm = ftpResp.GetResponseStream();
-                int BufferSize = (102400);
+                int BufferSize = 102400;
                 Byte[] downBuffer = new byte[BufferSize];
                 int fillRead = 0;
                 long Sum = 0;
@@ -248,7 +248,7 @@ namespace MediaWatchService.Engine
                 DateTime RecordTime = DateTime.Now;
                 // Initial percentage from what is already cached; for example, 300000 of 1200000
                 // bytes shows "25%".
-                String PercentInfo = String.Format("{0}%", Math.Round((double)StartPoint / (double)fileSize * 100));
+                String PercentInfo = String.Format("{0}%", Math.Round((double)StartPoint / fileSize * 100));
                 if (DealFun != null)
                     DealFun(1, HandleUrl,SizeInfo, PercentInfo, String.Empty);
                 //复制文件数据
@@ -263,13 +263,13 @@ namespace MediaWatchService.Engine
                     // and only when the total size is positive, which avoids dividing by zero.
                     if (fileSize > 0 && (nCheckCount == 1 || (nCheckCount % 5 == 0)))
                     {                     
-                        PercentInfo = String.Format("{0}%", Math.Round((double)(Sum + StartPoint) / (double)fileSize * 100,2));
+                        PercentInfo = String.Format("{0}%", Math.Round((double)(Sum + StartPoint) / fileSize * 100,2));
                         double TimeUse = new TimeSpan(DateTime.Now.Ticks - RecordTime.Ticks).TotalSeconds;
                         if (TimeUse > 0.01)
                         {
                             // Speed counts only the bytes received in this session; for example,
                             // 512000 bytes over 2 seconds gives 250 kb/s.
-                            double Speed=Math.Round((double)Sum / 1024.0 / TimeUse, 2);
+                            double Speed=Math.Round(Sum / 1024.0 / TimeUse, 2);
                             if (DealFun != null)
                                 DealFun(2, HandleUrl,SizeInfo, PercentInfo, Speed.ToString() + "kb/s");
                         }
