@@ -91,17 +91,17 @@ namespace MediaWatchService.Engine
         /// <summary>
         /// 生成多线程任务
         /// </summary>
-        /// <param name="DownFtpAddr"></param>
+        /// <param name="DownUrl"></param>
         /// <returns></returns>
-        private List<ThreadTaskInfo> GetThreadTaskItems(string DownFtpAddr, int ThreadCount)
+        private List<ThreadTaskInfo> GetThreadTaskItems(string DownUrl, int ThreadCount)
         {
             List<ThreadTaskInfo> Tasks = new List<ThreadTaskInfo>();
 
-            HttpWebRequest mHttpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(DownFtpAddr));
+            HttpWebRequest mHttpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(DownUrl));
             // This is a full GET made only to read ContentLength. If the server sends no length,
             // ContentLength is -1: the file is then fetched whole as one segment of length -1.
-            HttpWebResponse m_HttpWebResponse = (HttpWebResponse)mHttpWebRequest.GetResponse();
-            long totalSize = m_HttpWebResponse.ContentLength;
+            HttpWebResponse mHttpWebResponse = (HttpWebResponse)mHttpWebRequest.GetResponse();
+            long totalSize = mHttpWebResponse.ContentLength;
             m_DownProgressInfo.TotalSizeInfo = totalSize;
 
             // Files under 5 MB (5,242,880 bytes), and files of unknown size, are fetched as a
@@ -112,13 +112,13 @@ namespace MediaWatchService.Engine
             // Integer division of the total size; the remainder goes to the last segment. Example:
             // 12,000,003 bytes over 5 threads gives 2,400,000 per segment, with 3 bytes added to
             // the last one. Sizes and offsets stay long, so files over 2 GB split correctly.
-            long tempsize = totalSize / ThreadCount;
+            long segsize = totalSize / ThreadCount;
             long lastsize = totalSize % ThreadCount;
 
             // The probe response is dropped without reading its body, so this request does not
             // download the file.
             mHttpWebRequest.Abort();
-            m_HttpWebResponse.Close();
+            mHttpWebResponse.Close();
 
             m_DownProgressInfo.AllThreadCount = ThreadCount;
             m_DownProgressInfo.LeftThreadCount = ThreadCount;
@@ -126,16 +126,16 @@ namespace MediaWatchService.Engine
             long downSize, begSize;
             for (int i = 0; i < ThreadCount; i++)
             {
-                // Segments are contiguous and do not overlap: segment i starts at i * tempsize,
+                // Segments are contiguous and do not overlap: segment i starts at i * segsize,
                 // and only the last one is longer.
-                begSize = i * tempsize;
+                begSize = i * segsize;
                 if (lastsize != 0 && ThreadCount - 1 == i)
-                    downSize = tempsize + lastsize;
+                    downSize = segsize + lastsize;
                 else
-                    downSize = tempsize;
+                    downSize = segsize;
 
                 ThreadTaskInfo item = new ThreadTaskInfo();
-                item.DownURL = DownFtpAddr;
+                item.DownURL = DownUrl;
                 item.BegDownIndex = begSize;
                 item.DownLength = downSize;
 
@@ -216,8 +216,8 @@ namespace MediaWatchService.Engine
             DownItem.ItemInfo = ItemInfo;
             DownItem.CallBack = CallBackItem;
             DownItem.autoReset = ManEvent;
-            Thread threadOpPort = new Thread(new ThreadStart(DownItem.DownloadItemFile));
-            threadOpPort.Start();
+            Thread downThread = new Thread(new ThreadStart(DownItem.DownloadItemFile));
+            downThread.Start();
 
             return DownItem;
         }
@@ -235,16 +235,16 @@ namespace MediaWatchService.Engine
         /// <summary>
         /// 文件下载
         /// </summary>
-        /// <param name="DownFtpAddr"></param>
+        /// <param name="DownUrl"></param>
         /// <param name="LocalFileAddr"></param>
         /// <param name="DealFun"></param>
         /// <returns></returns>
-        public bool DownloadFile(string DownFtpAddr, string LocalFileAddr, MuCallBackHttpDownUploadEx DealFun)
+        public bool DownloadFile(string DownUrl, string LocalFileAddr, MuCallBackHttpDownUploadEx DealFun)
         {
             TempDownedSize = 0;
             _tempFiles = new List<string>();
             m_DownProgressInfo = new DownProgressInfo();
-            m_DownProgressInfo.DownURL = DownFtpAddr;
+            m_DownProgressInfo.DownURL = DownUrl;
             m_DownProgressInfo.BeginTime = DateTime.Now;
 
             m_LocalFileAddr = LocalFileAddr;
@@ -252,7 +252,7 @@ namespace MediaWatchService.Engine
 
             try
             {
-                m_Tasks = GetThreadTaskItems(DownFtpAddr, DOWN_THREADCOUNT);
+                m_Tasks = GetThreadTaskItems(DownUrl, DOWN_THREADCOUNT);
             }
             catch (Exception ex)
             {
@@ -341,7 +341,7 @@ namespace MediaWatchService.Engine
         /// </summary>
         public void DownloadItemFile()
         {
-            HttpWebResponse m_HttpWebResponse = null;
+            HttpWebResponse mHttpWebResponse = null;
             FileStream DownFileStream = null;
 
             ContineDownXml.HttpDownXmlInfo xmlInfo = new ContineDownXml.HttpDownXmlInfo();
@@ -384,17 +384,17 @@ namespace MediaWatchService.Engine
 
                 if (ItemInfo.DownLength >= 0) mHttpWebRequest.AddRange(SetBegSize, SetEndSize);
                
-                m_HttpWebResponse = (HttpWebResponse)mHttpWebRequest.GetResponse();
+                mHttpWebResponse = (HttpWebResponse)mHttpWebRequest.GetResponse();
                 // totalSize is the full segment length, counting both resumed and newly requested
                 // bytes.
-                long totalSize = m_HttpWebResponse.ContentLength + begsize;
+                long totalSize = mHttpWebResponse.ContentLength + begsize;
 
-                Stream responseStream = m_HttpWebResponse.GetResponseStream();
+                Stream responseStream = mHttpWebResponse.GetResponseStream();
 
                 int BufferSize = 102400;
-                byte[] m_Buffer = new byte[BufferSize];
+                byte[] buffer = new byte[BufferSize];
 
-                int downingsize = 0;
+                int readcount = 0;
                 int fuzhusize = 0;
                 int readsize = 0;
 
@@ -404,7 +404,7 @@ namespace MediaWatchService.Engine
                 // the shared total, so the percentage includes resumed data.
                 if (CallBack != null) CallBack(1, totalSize, begsize, string.Empty);
 
-                readsize = responseStream.Read(m_Buffer, 0, BufferSize);
+                readsize = responseStream.Read(buffer, 0, BufferSize);
                 fuzhusize = readsize;
 
                 long CurDownSize = 0;
@@ -412,27 +412,27 @@ namespace MediaWatchService.Engine
 
                 while (readsize > 0)
                 {
-                    downingsize = downingsize + 1;
+                    readcount = readcount + 1;
 
                     //输出到文件流
-                    DownFileStream.Write(m_Buffer, 0, readsize);
+                    DownFileStream.Write(buffer, 0, readsize);
 
                     // Progress is reported on the first buffer and then every fifth one.
                     // CurDownSize collects the bytes read in between, so nothing is lost between
                     // reports.
-                    if (totalSize > 0 && (downingsize == 1 || downingsize % 5 == 0))
+                    if (totalSize > 0 && (readcount == 1 || readcount % 5 == 0))
                     {
                         CallBack(2, totalSize, CurDownSize, string.Empty);
                         CurDownSize = 0;
                     }
 
-                    readsize = responseStream.Read(m_Buffer, 0, BufferSize);
+                    readsize = responseStream.Read(buffer, 0, BufferSize);
                     fuzhusize = fuzhusize + readsize;
 
                     CurDownSize = CurDownSize + readsize;
                 }
                 //将File关闭
-                m_HttpWebResponse.Close();
+                mHttpWebResponse.Close();
                 DownFileStream.Close();
                 // Type 3 passes the last batch received after the final type 2 report (all of the
                 // segment when its size is unknown), so the downloaded total reaches the full size.
@@ -444,7 +444,7 @@ namespace MediaWatchService.Engine
                 // On failure, DownState stays false. The partial temp file is kept for the next
                 // resume.
                 if (DownFileStream != null) DownFileStream.Close();
-                if (m_HttpWebResponse != null) m_HttpWebResponse.Close();
+                if (mHttpWebResponse != null) mHttpWebResponse.Close();
             }
             finally
             {
