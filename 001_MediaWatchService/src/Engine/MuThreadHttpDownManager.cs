@@ -166,7 +166,7 @@ namespace MediaWatchService.Engine
                     TempDownedSize += DownedSize;
                     if (m_DownProgressInfo.TotalSizeInfo > 0)
                     {
-                        m_DownProgressInfo.PercentInfo = (string.Format("{0}%", Math.Round(((double)m_DownProgressInfo.DownedSize / (double)m_DownProgressInfo.TotalSizeInfo) * 100, 2)));
+                        m_DownProgressInfo.PercentInfo = string.Format("{0}%", Math.Round(((double)m_DownProgressInfo.DownedSize / m_DownProgressInfo.TotalSizeInfo) * 100, 2));
                         //计算下载速率
                         double timeuse = new TimeSpan(DateTime.Now.Ticks - m_DownProgressInfo.BeginTime.Ticks).TotalSeconds;
                         // The first report can come almost immediately after BeginTime. Skipping
@@ -178,8 +178,7 @@ namespace MediaWatchService.Engine
                                 // Speed is KB per second since BeginTime. Example: 2,048,000 bytes
                                 // in 10 s gives 200Kb/s.
                                 double Speeduse = Math.Round((TempDownedSize / 1024d) / timeuse, 2);
-                                string speedstr = string.Format("{0}Kb/s", Speeduse);
-                                m_DownProgressInfo.SpeedInfo = speedstr;
+                                m_DownProgressInfo.SpeedInfo = string.Format("{0}Kb/s", Speeduse);
 
                                 m_DealFun(2, m_DownProgressInfo);
                             }
