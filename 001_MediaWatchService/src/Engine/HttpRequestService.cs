@@ -70,7 +70,7 @@ namespace MediaWatchService.Engine
             }
             catch (Exception ex)
             {
-                GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, string.Format(ConstDef.SERVER_ASK_INFO, req.Tid, -4, ex.Message));
+                GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, string.Format(ConstDef.SERVER_ASK_INFO, req.Tid, (int)ServerRetCode.RetCode_UnknownError, ex.Message));
                 return (int)ServerRetCode.RetCode_UnknownError;
             }
 
@@ -96,7 +96,7 @@ namespace MediaWatchService.Engine
             }
             catch (Exception ex)
             {
-                GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, string.Format(ConstDef.SERVER_ASK_INFO, req.Tid, -4, ex.Message));
+                GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, string.Format(ConstDef.SERVER_ASK_INFO, req.Tid, (int)ServerRetCode.RetCode_UnknownError, ex.Message));
                 return (int)ServerRetCode.RetCode_UnknownError;
             }
             // The licence checks reach the caller as the return value itself.
