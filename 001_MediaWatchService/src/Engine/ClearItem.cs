@@ -36,17 +36,17 @@ namespace MediaWatchService.Engine
             ShareRawsList = new List<string>();
             string RetMsg = string.Empty;
 
-            MessageInfoClass.PostSelfMessage(1, "开始清理频道节目文件......");
+            MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "开始清理频道节目文件......");
 
             isClearFinish = false;
             if (!ChannelProc(ref RetMsg))
             {
-                MessageInfoClass.PostSelfMessage(1, RetMsg);
-                MessageInfoClass.PostSelfMessage(1, "退出清理频道节目文件......");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "退出清理频道节目文件......");
             }
             else
             {
-                MessageInfoClass.PostSelfMessage(1, RetMsg);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
 
                 foreach (long ChanelId in ChannelIdList)
                 {
@@ -55,8 +55,8 @@ namespace MediaWatchService.Engine
                     // deletion, so nothing is removed on incomplete data.
                     if (!GetStepsLoadChanelFile(ChanelFile))
                     {
-                        MessageInfoClass.PostSelfMessage(1, "清理节目_频道文件" + ChanelFile + "不存在");
-                        MessageInfoClass.PostSelfMessage(1, "退出清理频道节目文件......");
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_频道文件" + ChanelFile + "不存在");
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "退出清理频道节目文件......");
                         return;
                     }
                 }
@@ -65,7 +65,7 @@ namespace MediaWatchService.Engine
                 //本地创建的节目ID
                 AddLocalItem();
 
-                MessageInfoClass.PostSelfMessage(1, "清理节目_分析频道文件完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_分析频道文件完成");
                 // An item whose project file is missing or malformed adds no shared raws, so its
                 // media becomes eligible for deletion.
                 foreach (long ItemId in ItemList)
@@ -73,7 +73,7 @@ namespace MediaWatchService.Engine
                     AnalysisProject(ItemId);
                 }
 
-                MessageInfoClass.PostSelfMessage(1, "清理节目_分析节目文件完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_分析节目文件完成");
 
                 string[] itmPath = Directory.GetFileSystemEntries(GlobeVar.ItemRootPath);
                 List<string> itmIdList = new List<string>();
@@ -99,13 +99,13 @@ namespace MediaWatchService.Engine
                     }
                 }
 
-                MessageInfoClass.PostSelfMessage(1, "清理节目_删除节目文件完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_删除节目文件完成");
                 // Raw media lives in a raw folder beside the startup folder, the same base used to
                 // build ShareRawsList paths.
                 DeleteShareRaws(string.Format("{0}/../raw", Application.StartupPath));
-                MessageInfoClass.PostSelfMessage(1, "清理节目_删除节目素材完成");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理节目_删除节目素材完成");
                 isClearFinish = true;
-                MessageInfoClass.PostSelfMessage(1, "清理完成,退出清理......");
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "清理完成,退出清理......");
             }
         }
 
@@ -139,12 +139,12 @@ namespace MediaWatchService.Engine
                 bool bfind = false;
                 // Resolution and color depth reported by the server take precedence; local
                 // hardware values are used only for screens it does not know.
-                foreach (ScreenInfo request2 in serverSeriNoList)
+                foreach (ScreenInfo serverInfo in serverSeriNoList)
                 {
-                    if (item.ScreenCode == request2.Guid)
+                    if (item.ScreenCode == serverInfo.Guid)
                     {
-                        itmObj.Resolution = request2.Resolution;
-                        itmObj.ColorDepth = request2.ColorDepth;
+                        itmObj.Resolution = serverInfo.Resolution;
+                        itmObj.ColorDepth = serverInfo.ColorDepth;
                         bfind = true;
                         break;
                     }
@@ -234,19 +234,19 @@ namespace MediaWatchService.Engine
             XmlNode channelNode = XmlFuns.FindChildNode(rootNode, "Channel");
             if (channelNode == null) return true;
             
-            XmlNode xNodes = XmlFuns.FindChildNode(channelNode, "Steps");
-            if (xNodes == null) return true;
+            XmlNode stepsNode = XmlFuns.FindChildNode(channelNode, "Steps");
+            if (stepsNode == null) return true;
 
-            foreach (XmlNode itemChild in xNodes.ChildNodes)
+            foreach (XmlNode stepNode in stepsNode.ChildNodes)
 			{
-                XmlNode jsChild = XmlFuns.FindChildNode(itemChild, "Items");
-                if (jsChild == null) continue;
+                XmlNode itemsNode = XmlFuns.FindChildNode(stepNode, "Items");
+                if (itemsNode == null) continue;
 
-                foreach (XmlNode jsOneChild in jsChild.ChildNodes)
+                foreach (XmlNode itemNode in itemsNode.ChildNodes)
                 {
                     long itemId = 0;
                     // An unparsable ItemId becomes 0 and is added as item 0.
-                    long.TryParse(XmlFuns.ReadChildNodeText(jsOneChild, "ItemId"), out itemId);
+                    long.TryParse(XmlFuns.ReadChildNodeText(itemNode, "ItemId"), out itemId);
 
                     if (!ItemList.Contains(itemId))
                         ItemList.Add(itemId);
@@ -278,10 +278,10 @@ namespace MediaWatchService.Engine
             XmlNode sceneNode = XmlFuns.FindChildNode(rootNode, "HtmlItem");
             if (sceneNode == null) return false;
 
-            XmlNode xNodes = XmlFuns.FindChildNode(sceneNode, "ShareRaws");
-            if (xNodes == null) return false;
+            XmlNode shareRawsNode = XmlFuns.FindChildNode(sceneNode, "ShareRaws");
+            if (shareRawsNode == null) return false;
 
-            foreach (XmlNode item in xNodes.ChildNodes)
+            foreach (XmlNode item in shareRawsNode.ChildNodes)
             {
                 // Paths in ShareRaws are appended to the parent of the startup folder, so they are
                 // expected to begin with a separator.
