@@ -9,7 +9,7 @@ namespace MediaWatchService.ClientProtocol
         {
             // Message type id for heartbeat; ReturnCode goes into a Body element appended to the
             // base document.
-            Tid = 1001;
+            Tid = Engine.ConstDef.PROTOCOL_HEARTBEAT;
         }
 
         public override XmlDocument ObjectToXml()

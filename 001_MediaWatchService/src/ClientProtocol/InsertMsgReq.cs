@@ -19,7 +19,7 @@ namespace MediaWatchService.ClientProtocol
 
         public InsertMsgReq()
         {
-            this.Tid = 1005;
+            this.Tid = ConstDef.PROTOCOL_INSERTMSG;
         }
 
         public override XmlDocument ObjectToXml()

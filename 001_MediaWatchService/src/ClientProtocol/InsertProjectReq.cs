@@ -9,7 +9,7 @@ namespace MediaWatchService.ClientProtocol
         public long ProjectId;
         public InsertProjectReq()
         {
-            this.Tid = 1006;
+            this.Tid = ConstDef.PROTOCOL_INSERTPROJECT;
         }
         public override System.Xml.XmlDocument ObjectToXml()
         {

@@ -15,7 +15,7 @@ namespace MediaWatchService.ClientProtocol
 
         public ProjectUpdateReq()
         {
-            this.Tid = 1002;
+            this.Tid = ConstDef.PROTOCOL_PROJECTUPDATE;
         }
 
         public override XmlDocument ObjectToXml()

@@ -7,7 +7,7 @@ namespace MediaWatchService.ClientProtocol
         public StartPlayReq()
         {           
             // Message type id for start-play; the request carries only what the base class writes.
-            Tid = 1003;
+            Tid = Engine.ConstDef.PROTOCOL_STARTPLAY;
         }
 
         public override XmlDocument ObjectToXml()

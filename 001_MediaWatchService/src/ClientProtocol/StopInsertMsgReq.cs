@@ -11,7 +11,7 @@ namespace MediaWatchService.ClientProtocol
         public StopInsertMsgReq()
         {
             // Tid 1008 tells the player which command this is.
-            Tid = 1008;
+            Tid = ConstDef.PROTOCOL_STOPINSERTMSG;
         } 
 
         public override XmlDocument ObjectToXml()

@@ -8,7 +8,7 @@ namespace MediaWatchService.ClientProtocol
 
         public StopInsertProjectReq()
         {
-            Tid = 1007;
+            Tid = Engine.ConstDef.PROTOCOL_STOPINSERTPROJECT;
         }
 
         #endregion

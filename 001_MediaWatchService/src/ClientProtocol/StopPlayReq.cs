@@ -7,7 +7,7 @@ namespace MediaWatchService.ClientProtocol
         public StopPlayReq()
         {
             // Message type id for stop-play; the request carries only what the base class writes.
-            Tid = 1004;
+            Tid = Engine.ConstDef.PROTOCOL_STOPPLAY;
         }
 
         public override XmlDocument ObjectToXml()
