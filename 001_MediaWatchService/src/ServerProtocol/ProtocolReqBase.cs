@@ -24,7 +24,7 @@ namespace MediaWatchService.ServerProtocol
             // re-login carries the old session.
             m_SessionId = GlobeInstances.SessionDataInstance().SessionId;
             m_SendTime = DateTime.Now;
-            m_Version = "1.0";
+            m_Version = ConstDef.SERVER_PROTOCOL_VERSION;
         }
 
         /// <summary>
