@@ -36,14 +36,14 @@ namespace MediaWatchService.ServerProtocol
 
             // Only one Command element is ever written, so one request reports the result of one
             // command.
-            XmlNode listchildNode0 = XmlFuns.AddChildNode(BodyNode, "ExecutedCommands");
-            XmlNode xmlNode34 = XmlFuns.AddChildNode(listchildNode0, "Command");
+            XmlNode CommandsNode = XmlFuns.AddChildNode(BodyNode, "ExecutedCommands");
+            XmlNode CommandNode = XmlFuns.AddChildNode(CommandsNode, "Command");
             // SeqNo goes through the double overload of EditChildNodeValue; values above 2^53 can
             // lose precision there.
-            XmlFuns.EditChildNodeValue(xmlNode34, "SeqNo", (double)SeqNo);
+            XmlFuns.EditChildNodeValue(CommandNode, "SeqNo", (double)SeqNo);
             // The byte code is widened to int so it is written as a number.
-            XmlFuns.EditChildNodeValue(xmlNode34, "ExecCode", (int)ExecCode);
-            XmlFuns.EditChildNodeValue(xmlNode34, "ExecMsg", ExecMsg);
+            XmlFuns.EditChildNodeValue(CommandNode, "ExecCode", (int)ExecCode);
+            XmlFuns.EditChildNodeValue(CommandNode, "ExecMsg", ExecMsg);
             
             return doc;
         }
