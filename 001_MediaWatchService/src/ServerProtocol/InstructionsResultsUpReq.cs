@@ -40,9 +40,9 @@ namespace MediaWatchService.ServerProtocol
             XmlNode CommandNode = XmlFuns.AddChildNode(CommandsNode, "Command");
             // SeqNo goes through the double overload of EditChildNodeValue; values above 2^53 can
             // lose precision there.
-            XmlFuns.EditChildNodeValue(CommandNode, "SeqNo", (double)SeqNo);
+            XmlFuns.EditChildNodeValue(CommandNode, "SeqNo", SeqNo);
             // The byte code is widened to int so it is written as a number.
-            XmlFuns.EditChildNodeValue(CommandNode, "ExecCode", (int)ExecCode);
+            XmlFuns.EditChildNodeValue(CommandNode, "ExecCode", ExecCode);
             XmlFuns.EditChildNodeValue(CommandNode, "ExecMsg", ExecMsg);
             
             return doc;

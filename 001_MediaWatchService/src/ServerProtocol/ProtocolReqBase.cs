@@ -118,7 +118,7 @@ namespace MediaWatchService.ServerProtocol
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "Guid", si.Guid);
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "Resolution", si.Resolution);
                 // The color depth is written as its integer value, not as a name.
-                XmlFuns.EditChildNodeValue(ScreenBodyNode, "ColorDepth", (int)si.ColorDepth);
+                XmlFuns.EditChildNodeValue(ScreenBodyNode, "ColorDepth", si.ColorDepth);
             }
             return doc;
         }

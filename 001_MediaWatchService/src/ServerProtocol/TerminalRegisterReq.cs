@@ -49,7 +49,7 @@ namespace MediaWatchService.ServerProtocol
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "ScreenName", si.ScreenName);
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "Guid", si.Guid);
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "Resolution", si.Resolution);
-                XmlFuns.EditChildNodeValue(ScreenBodyNode, "ColorDepth", (int)si.ColorDepth);
+                XmlFuns.EditChildNodeValue(ScreenBodyNode, "ColorDepth", si.ColorDepth);
             }
             return doc;
         }
