@@ -19,9 +19,7 @@ namespace MediaWatchService.ClientProtocol
         */
         override public XmlDocument ObjectToXml()
         {
-            XmlDocument ExcludeDoc = base.ObjectToXml();
-
-            return ExcludeDoc;
+            return base.ObjectToXml();
         }
         #endregion
     }

@@ -12,9 +12,7 @@ namespace MediaWatchService.ClientProtocol
 
         public override XmlDocument ObjectToXml()
         {
-            XmlDocument doc = base.ObjectToXml();
-
-            return doc;
+            return base.ObjectToXml();
         }
     }
 }
