@@ -31,8 +31,7 @@ namespace MediaWatchService.ServerProtocol
                     {
                         // long.Parse throws on a non-numeric entry, so one bad node fails the
                         // whole reply.
-                        long SeqNo = long.Parse(nodeOne.InnerText);
-                        SeqNoList.Add(SeqNo);
+                        SeqNoList.Add(long.Parse(nodeOne.InnerText));
                     }
                 }
 
