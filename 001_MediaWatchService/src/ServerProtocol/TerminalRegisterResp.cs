@@ -21,11 +21,11 @@ namespace MediaWatchService.ServerProtocol
             // fields.
             base.XmlToObject(doc);
             XmlNode root = XmlFuns.GetRootNode(doc);
-            XmlNode childnode = XmlFuns.FindChildNode(root, "Body");
+            XmlNode bodyNode = XmlFuns.FindChildNode(root, "Body");
             // A reply without a Body leaves RegisterCode null instead of throwing.
-            if (childnode != null)
+            if (bodyNode != null)
             {
-                RegisterCode = XmlFuns.ReadChildNodeText(childnode, "RegisterCode");
+                RegisterCode = XmlFuns.ReadChildNodeText(bodyNode, "RegisterCode");
             }
         } 
     }
