@@ -11,7 +11,7 @@ namespace MediaWatchService.ClientProtocol
         /// <summary>
         /// ReturnCode,返回码
         /// </summary>
-        public int ReturnCode = new int();
+        public int ReturnCode = 0;
 
         /// <summary>
         /// Xml串文件转换为实例
