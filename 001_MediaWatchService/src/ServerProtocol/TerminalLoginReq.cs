@@ -23,7 +23,6 @@ namespace MediaWatchService.ServerProtocol
         public TerminalLoginReq()
         {
             this.Tid = 10002;
-            return;
         }
 
 
