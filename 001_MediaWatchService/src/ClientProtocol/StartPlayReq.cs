@@ -7,14 +7,12 @@ namespace MediaWatchService.ClientProtocol
         public StartPlayReq()
         {           
             // Message type id for start-play; the request carries only what the base class writes.
-            Tid = 1003;
+            Tid = Engine.ConstDef.PROTOCOL_STARTPLAY;
         }
 
         public override XmlDocument ObjectToXml()
         {           
-            XmlDocument doc = base.ObjectToXml();
-                       
-            return doc;
+            return base.ObjectToXml();
         }
 
         

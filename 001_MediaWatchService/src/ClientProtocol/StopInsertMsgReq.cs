@@ -11,13 +11,12 @@ namespace MediaWatchService.ClientProtocol
         public StopInsertMsgReq()
         {
             // Tid 1008 tells the player which command this is.
-            Tid = 1008;
+            Tid = ConstDef.PROTOCOL_STOPINSERTMSG;
         } 
 
         public override XmlDocument ObjectToXml()
         {
-            XmlDocument doc = base.ObjectToXml();
-            return doc;
+            return base.ObjectToXml();
         }
     }
 }

@@ -8,7 +8,7 @@ namespace MediaWatchService.ClientProtocol
 
         public StopInsertProjectReq()
         {
-            Tid = 1007;
+            Tid = Engine.ConstDef.PROTOCOL_STOPINSERTPROJECT;
         }
 
         #endregion
@@ -19,9 +19,7 @@ namespace MediaWatchService.ClientProtocol
         */
         override public XmlDocument ObjectToXml()
         {
-            XmlDocument ExcludeDoc = base.ObjectToXml();
-
-            return ExcludeDoc;
+            return base.ObjectToXml();
         }
         #endregion
     }

@@ -7,14 +7,12 @@ namespace MediaWatchService.ClientProtocol
         public StopPlayReq()
         {
             // Message type id for stop-play; the request carries only what the base class writes.
-            Tid = 1004;
+            Tid = Engine.ConstDef.PROTOCOL_STOPPLAY;
         }
 
         public override XmlDocument ObjectToXml()
         {
-            XmlDocument doc = base.ObjectToXml();
-
-            return doc;
+            return base.ObjectToXml();
         }
     }
 }

@@ -24,7 +24,7 @@ namespace MediaWatchService.ServerProtocol
             // re-login carries the old session.
             m_SessionId = GlobeInstances.SessionDataInstance().SessionId;
             m_SendTime = DateTime.Now;
-            m_Version = "1.0";
+            m_Version = ConstDef.SERVER_PROTOCOL_VERSION;
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace MediaWatchService.ServerProtocol
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "Guid", si.Guid);
                 XmlFuns.EditChildNodeValue(ScreenBodyNode, "Resolution", si.Resolution);
                 // The color depth is written as its integer value, not as a name.
-                XmlFuns.EditChildNodeValue(ScreenBodyNode, "ColorDepth", (int)si.ColorDepth);
+                XmlFuns.EditChildNodeValue(ScreenBodyNode, "ColorDepth", si.ColorDepth);
             }
             return doc;
         }
