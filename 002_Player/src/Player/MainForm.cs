@@ -1384,12 +1384,12 @@ namespace Player.Player
         /// <param name="obj"></param>
         private void HeartBeat(object obj)
         {
-            HeartBeatResp sTid1001GetConfigure = obj as HeartBeatResp;
+            HeartBeatResp heartBeatResp = obj as HeartBeatResp;
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1001GetConfigure.Tid, 
-                sTid1001GetConfigure.ScreenCode,
-                sTid1001GetConfigure.PipeName,
+                heartBeatResp.Tid, 
+                heartBeatResp.ScreenCode,
+                heartBeatResp.PipeName,
                 "收到心跳监控回包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1400,8 +1400,8 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void ProjectUpdate(object obj)
         {
-            ProjectUpdateResp sTid1002GetConfigure = obj as ProjectUpdateResp;
-            long chanelId = sTid1002GetConfigure.ChanelId;
+            ProjectUpdateResp projectUpdateResp = obj as ProjectUpdateResp;
+            long chanelId = projectUpdateResp.ChanelId;
 
             // Loads the new channel completely before touching the live lists. The old lists are
             // then cleared and replaced with the new ones.
@@ -1417,18 +1417,18 @@ namespace Player.Player
             fCurrentProject.CurrNormalProjectInfo = new NormalProjectInfo();
             fCurrentProject.CurrInsertProjectInfo = new InsertProjectInfo();
             //回复客户端
-            ProjectUpdateReq sTid1002SetConfigure = new ProjectUpdateReq();
-            sTid1002SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1002GetConfigure.PipeName, sTid1002SetConfigure);
+            ProjectUpdateReq projectUpdateReq = new ProjectUpdateReq();
+            projectUpdateReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(projectUpdateResp.PipeName, projectUpdateReq);
             // The channel id is saved so the next start loads the same channel.
             AppConfig.Instace().ChanelId = chanelId;
             AppConfig.Instace().SaveCfg();
             //树形列表初始化
             InitTree(loadChnItm);
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},频道号:{3},详细信息:{4}",
-                sTid1002GetConfigure.Tid,
-                sTid1002GetConfigure.ScreenCode,
-                sTid1002GetConfigure.PipeName,
+                projectUpdateResp.Tid,
+                projectUpdateResp.ScreenCode,
+                projectUpdateResp.PipeName,
                 chanelId,
                 "收到更新频道包"
                 );
@@ -1440,7 +1440,7 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StartPlay(object obj)
         {
-            StartPlayResp sTid1003GetConfigure = obj as StartPlayResp;
+            StartPlayResp startPlayResp = obj as StartPlayResp;
 
             // Runs one schedule step at once so the page changes before the 1.5 s timer's first
             // tick.
@@ -1451,14 +1451,14 @@ namespace Player.Player
                 tTimer.Start();
             }
             //回复客户端
-            StartPlayReq sTid1003SetConfigure = new StartPlayReq();
-            sTid1003SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1003GetConfigure.PipeName, sTid1003SetConfigure);
+            StartPlayReq startPlayReq = new StartPlayReq();
+            startPlayReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(startPlayResp.PipeName, startPlayReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1003GetConfigure.Tid,
-                sTid1003GetConfigure.ScreenCode,
-                sTid1003GetConfigure.PipeName,
+                startPlayResp.Tid,
+                startPlayResp.ScreenCode,
+                startPlayResp.PipeName,
                 "收到开始播放包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1469,7 +1469,7 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StopPlay(object obj)
         {
-            StopPlayResp sTid1004GetConfigure = obj as StopPlayResp;
+            StopPlayResp stopPlayResp = obj as StopPlayResp;
             // The default page is only shown when the timer was running, so a second stop command
             // does not reload it.
             if (tTimer.Enabled)
@@ -1485,14 +1485,14 @@ namespace Player.Player
             // command picks the current slot again.
             fCurrentProject.Type = 1;
             //回复客户端
-            StopPlayReq sTid1004SetConfigure = new StopPlayReq();
-            sTid1004SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1004GetConfigure.PipeName, sTid1004SetConfigure);
+            StopPlayReq stopPlayReq = new StopPlayReq();
+            stopPlayReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(stopPlayResp.PipeName, stopPlayReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1004GetConfigure.Tid,
-                sTid1004GetConfigure.ScreenCode,
-                sTid1004GetConfigure.PipeName,
+                stopPlayResp.Tid,
+                stopPlayResp.ScreenCode,
+                stopPlayResp.PipeName,
                 "收到停止播放包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1503,30 +1503,30 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void InsertMsg(object obj)
         {
-            InsertMsgResp sTid1005GetConfigure = obj as InsertMsgResp;
+            InsertMsgResp insertMsgResp = obj as InsertMsgResp;
 
             // Any scrolling message still running is stopped before the new one starts, so only
             // one is ever shown.
             MainPlayerPanelEx.StopMessage();
-            MainPlayerPanelEx.StartMessage(sTid1005GetConfigure.PlayTime,
-                        sTid1005GetConfigure.PlaySpeed,
-                        sTid1005GetConfigure.ContentText,
-                        sTid1005GetConfigure.FontName,
-                        sTid1005GetConfigure.FontSize,
-                        sTid1005GetConfigure.FontColor,
-                        sTid1005GetConfigure.BgColor,
-                        sTid1005GetConfigure.Height);
+            MainPlayerPanelEx.StartMessage(insertMsgResp.PlayTime,
+                        insertMsgResp.PlaySpeed,
+                        insertMsgResp.ContentText,
+                        insertMsgResp.FontName,
+                        insertMsgResp.FontSize,
+                        insertMsgResp.FontColor,
+                        insertMsgResp.BgColor,
+                        insertMsgResp.Height);
             // Stored so the heartbeat can report the text currently shown.
-            strInsertMsg = sTid1005GetConfigure.ContentText;
+            strInsertMsg = insertMsgResp.ContentText;
 
-            InsertMsgReq sTid1005SetConfigure = new InsertMsgReq();
-            sTid1005SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1005GetConfigure.PipeName, sTid1005SetConfigure);
+            InsertMsgReq insertMsgReq = new InsertMsgReq();
+            insertMsgReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(insertMsgResp.PipeName, insertMsgReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1005GetConfigure.Tid,
-                sTid1005GetConfigure.ScreenCode,
-                sTid1005GetConfigure.PipeName,
+                insertMsgResp.Tid,
+                insertMsgResp.ScreenCode,
+                insertMsgResp.PipeName,
                 "收到插播消息包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1538,18 +1538,18 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StopInsertMsg(object obj)
         {
-            StopInsertMsgResp sTid1008GetConfigure = obj as StopInsertMsgResp;
+            StopInsertMsgResp stopInsertMsgResp = obj as StopInsertMsgResp;
 
             MainPlayerPanelEx.StopMessage();
             strInsertMsg = string.Empty;
-            StopInsertMsgReq sTid1008SetConfigure = new StopInsertMsgReq();
-            sTid1008SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1008GetConfigure.PipeName, sTid1008SetConfigure);
+            StopInsertMsgReq stopInsertMsgReq = new StopInsertMsgReq();
+            stopInsertMsgReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(stopInsertMsgResp.PipeName, stopInsertMsgReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1008GetConfigure.Tid,
-                sTid1008GetConfigure.ScreenCode,
-                sTid1008GetConfigure.PipeName,
+                stopInsertMsgResp.Tid,
+                stopInsertMsgResp.ScreenCode,
+                stopInsertMsgResp.PipeName,
                 "收到停止插播消息包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1560,29 +1560,29 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void InsertProject(object obj)
         {
-            InsertProjectResp sTid1006GetConfigure = obj as InsertProjectResp;
+            InsertProjectResp insertProjectResp = obj as InsertProjectResp;
 
             // Type 2 takes over the 1.5 s timer from the schedule until PlayTime seconds pass or a
             // stop-insert command arrives.
             fCurrentProject.Type = 2;
             fCurrentProject.CurrInsertProjectInfo = new InsertProjectInfo();
-            fCurrentProject.CurrInsertProjectInfo.PlayTime = sTid1006GetConfigure.PlayTime;
+            fCurrentProject.CurrInsertProjectInfo.PlayTime = insertProjectResp.PlayTime;
             // ProjectId is parsed through its string form into the long key that ProjectList uses.
             // LoadItm must run first so the project is in the table. A project that does not load
             // leaves ProjectInfo null, and the next tick then ends the insert.
-            loadChnItm.LoadItm(long.Parse(sTid1006GetConfigure.ProjectId.ToString()));
-            fCurrentProject.CurrInsertProjectInfo.ProjectInfo = loadChnItm.ProjectList[long.Parse(sTid1006GetConfigure.ProjectId.ToString())] as ProjectPropertyInfo;
+            loadChnItm.LoadItm(long.Parse(insertProjectResp.ProjectId.ToString()));
+            fCurrentProject.CurrInsertProjectInfo.ProjectInfo = loadChnItm.ProjectList[long.Parse(insertProjectResp.ProjectId.ToString())] as ProjectPropertyInfo;
             ChangeProgram_Insert();
-            InsertProjectReq sTid1006SetConfigure = new InsertProjectReq();
-            sTid1006SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1006GetConfigure.PipeName, sTid1006SetConfigure);
+            InsertProjectReq insertProjectReq = new InsertProjectReq();
+            insertProjectReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(insertProjectResp.PipeName, insertProjectReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},节目ID:{3},播放时间:{4},详细信息:{5}",
-                sTid1006GetConfigure.Tid,
-                sTid1006GetConfigure.ScreenCode,
-                sTid1006GetConfigure.PipeName,
-                sTid1006GetConfigure.ProjectId,
-                sTid1006GetConfigure.PlayTime,
+                insertProjectResp.Tid,
+                insertProjectResp.ScreenCode,
+                insertProjectResp.PipeName,
+                insertProjectResp.ProjectId,
+                insertProjectResp.PlayTime,
                 "收到插播节目包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1716,7 +1716,7 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StopInsertProject(object obj)
         {
-            StopInsertProjectResp sTid1007GetConfigure = obj as StopInsertProjectResp;
+            StopInsertProjectResp stopInsertProjectResp = obj as StopInsertProjectResp;
 
             // Only the state is reset here. The inserted page stays on screen until the next
             // tick's PlayTick switches slots, because a reset state makes isNextStep see a new
@@ -1724,14 +1724,14 @@ namespace Player.Player
             fCurrentProject.Type = 1;
             fCurrentProject.CurrInsertProjectInfo = new InsertProjectInfo();
             fCurrentProject.CurrNormalProjectInfo = new NormalProjectInfo();
-            StopInsertProjectReq sTid1007SetConfigure = new StopInsertProjectReq();
-            sTid1007SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1007GetConfigure.PipeName, sTid1007SetConfigure);
+            StopInsertProjectReq stopInsertProjectReq = new StopInsertProjectReq();
+            stopInsertProjectReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(stopInsertProjectResp.PipeName, stopInsertProjectReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1007GetConfigure.Tid,
-                sTid1007GetConfigure.ScreenCode,
-                sTid1007GetConfigure.PipeName,
+                stopInsertProjectResp.Tid,
+                stopInsertProjectResp.ScreenCode,
+                stopInsertProjectResp.PipeName,
                 "收到停止插播节目包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -2932,9 +2932,9 @@ namespace Player.Player
                             停止播放ToolStripMenuItem_Click(null, null);
                             break;
                             case 12:
-                            CmdReq sTid3 = new CmdReq();
-                            sTid3.MsgType = 1;
-                            ClassPipe.SendProData("\\\\.\\pipe\\ValsatoPipeServer7758521\\", sTid3);
+                            CmdReq cmdReq = new CmdReq();
+                            cmdReq.MsgType = 1;
+                            ClassPipe.SendProData("\\\\.\\pipe\\ValsatoPipeServer7758521\\", cmdReq);
                             break;
                     }
                     break;
