@@ -784,7 +784,7 @@ namespace Player.Player
             #region 窗口显示
             string strFlag = string.Empty;
             string strPostion = string.Empty;
-            string strWind = string.Empty;
+            string strWidth = string.Empty;
             string strHeight = string.Empty;
             // ShowSet is "flag;x,y;width;height". With flag 1 and all parts present, the form is
             // borderless at that exact place and size. Otherwise it goes full screen.
@@ -795,12 +795,12 @@ namespace Player.Player
                 {
                     strFlag = strAry[0];
                     strPostion = strAry[1];
-                    strWind = strAry[2];
+                    strWidth = strAry[2];
                     strHeight = strAry[3];
                 }
 
             }
-            if (!string.IsNullOrEmpty(strFlag) && strFlag == "1" && !string.IsNullOrEmpty(strPostion) && !string.IsNullOrEmpty(strWind) && !string.IsNullOrEmpty(strHeight))
+            if (!string.IsNullOrEmpty(strFlag) && strFlag == "1" && !string.IsNullOrEmpty(strPostion) && !string.IsNullOrEmpty(strWidth) && !string.IsNullOrEmpty(strHeight))
             {
                 this.FormBorderStyle = FormBorderStyle.None;
                 this.PanelLeft.Visible = false;
@@ -811,7 +811,7 @@ namespace Player.Player
                 // indexing [1] throws.
                 int.TryParse(strPostion.Split(',')[0], out left);
                 int.TryParse(strPostion.Split(',')[1], out top);
-                int.TryParse(strWind, out width);
+                int.TryParse(strWidth, out width);
                 int.TryParse(strHeight, out height);
                 this.Location = new Point(left, top);
                 this.Width = width;
@@ -1833,11 +1833,11 @@ namespace Player.Player
             // overlaps it.
             for (int i = 0; i < 7; i++)
             {
-                bool bcou = false;
+                bool bHasStep = false;
                 DateTime dt = DateTime.Today.AddDays(i);
-                Node nodeProject = new Node();
-                nodeProject.Text = dt.ToString("yyyy-MM-dd");
-                nodeProject.ImageIndex = 0;
+                Node nodeDay = new Node();
+                nodeDay.Text = dt.ToString("yyyy-MM-dd");
+                nodeDay.ImageIndex = 0;
                 foreach (ChnStep item in stepList)
                 {
                     if (item.BeginTime.Date <= dt && dt <= item.EndTime.Date)
@@ -1869,16 +1869,16 @@ namespace Player.Player
                         Node nodeDuan = new Node();
                         nodeDuan.Text = strBegTime + "-" + strEndTime;
                         nodeDuan.ImageIndex = 1;
-                        nodeProject.Nodes.Add(nodeDuan);
+                        nodeDay.Nodes.Add(nodeDuan);
                         // Only today's currently running slot, and the playing programme inside
                         // it, are marked red. bFind marks just the first matching entry when a
                         // programme appears twice.
                         if (item.BeginTime <= DateTime.Now && DateTime.Now <= item.EndTime && i == 0)
                         {
-                            nodeProject.Expanded = true;
+                            nodeDay.Expanded = true;
                             nodeDuan.Expanded = true;
-                            nodeProject.Style = new ElementStyle();
-                            nodeProject.Style.TextColor = Color.Red;
+                            nodeDay.Style = new ElementStyle();
+                            nodeDay.Style.TextColor = Color.Red;
                             nodeDuan.Style = new ElementStyle();
                             nodeDuan.Style.TextColor = Color.Red;
                         }
@@ -1909,13 +1909,13 @@ namespace Player.Player
 
                         }
 
-                        if (!bcou) bcou = true;
+                        if (!bHasStep) bHasStep = true;
                     }
 
                 }
-                if (bcou)
+                if (bHasStep)
                 {
-                    AdTree.Nodes.Add(nodeProject);
+                    AdTree.Nodes.Add(nodeDay);
                 }
             }
         }
