@@ -2209,7 +2209,7 @@ namespace Player.Player
             // "ItmTemp". Example: C:\P\Player gives C:\P\PlayerItmTemp. Any leftover from an
             // earlier import is deleted first.
             string strTemPath = string.Format("{0}\\..\\{1}ItmTemp", Application.StartupPath, Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1));
-            string strTemPath1 = string.Format("{0}\\..\\", Application.StartupPath);
+            string strParentPath = string.Format("{0}\\..\\", Application.StartupPath);
             try
             {
                 if (Directory.Exists(strTemPath))
@@ -2227,7 +2227,7 @@ namespace Player.Player
                 ShowFun("导入节目文件解压出错！");
                 return;
             }
-            ProjectPropertyInfo lastIpi = null;
+            ProjectPropertyInfo firstItm = null;
             try
             {
                 string strXmlPath = string.Format("{0}\\itm\\", strTemPath);
@@ -2285,9 +2285,8 @@ namespace Player.Player
                             GlobeInstances.LocalXmlDealInstance().AddLocalXmlItm(itmNew.ItemId);
                         }));
 
-                        // The first valid project in the package is the one played after import,
-                        // despite the variable's name.
-                        if (lastIpi == null) lastIpi = itmNew;
+                        // The first valid project in the package is the one played after import.
+                        if (firstItm == null) firstItm = itmNew;
 
                         string strDealerFlag = string.Format("{0}{1}\\DealerFlag.txt", strXmlPath, Path.GetFileName(item));
                         FileStream fileFlag = null;
@@ -2322,9 +2321,9 @@ namespace Player.Player
             // The extracted tree is copied over the install's parent folder. The programme folders
             // then land where the itm- paths in Play expect them, and the temporary copy is
             // removed.
-            ToolFuns.CopyFolder(strTemPath, strTemPath1);
+            ToolFuns.CopyFolder(strTemPath, strParentPath);
             ToolFuns.DeleteDir(strTemPath);
-            if (lastIpi == null)
+            if (firstItm == null)
             {
                 SetEnabled();
                 return;
@@ -2335,14 +2334,14 @@ namespace Player.Player
             {
                 fCurrentProject.Type = 3;
                 fCurrentProject.CurrLocalProjectInfo = new LocalProjectInfo();
-                fCurrentProject.CurrLocalProjectInfo.ProjectInfo = lastIpi;
-                GlobeInstances.PlayLogerInstance().WriteLog("本地节目开始播放,ID：" + lastIpi.ItemId + "名称" + lastIpi.ItemName);
-                if (lastIpi.ScreenItemList != null && lastIpi.ScreenItemList.Count > 0)
+                fCurrentProject.CurrLocalProjectInfo.ProjectInfo = firstItm;
+                GlobeInstances.PlayLogerInstance().WriteLog("本地节目开始播放,ID：" + firstItm.ItemId + "名称" + firstItm.ItemName);
+                if (firstItm.ScreenItemList != null && firstItm.ScreenItemList.Count > 0)
                 {
-                    fCurrentProject.CurrLocalProjectInfo.CurrScreenItem = lastIpi.ScreenItemList[0];
+                    fCurrentProject.CurrLocalProjectInfo.CurrScreenItem = firstItm.ScreenItemList[0];
                     fCurrentProject.CurrLocalProjectInfo.ProjectBegTime = DateTime.Now;
                     fCurrentProject.CurrLocalProjectInfo.ScreenBegTime = DateTime.Now;
-                    GlobeInstances.PlayLogerInstance().WriteLog("本地节目第一个场景,ID：" + lastIpi.ScreenItemList[0].Id + "名称" + lastIpi.ScreenItemList[0].FileName);
+                    GlobeInstances.PlayLogerInstance().WriteLog("本地节目第一个场景,ID：" + firstItm.ScreenItemList[0].Id + "名称" + firstItm.ScreenItemList[0].FileName);
                     Play(fCurrentProject, 0);
                 }
             }));
