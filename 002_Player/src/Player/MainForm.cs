@@ -2403,8 +2403,8 @@ namespace Player.Player
                 SetMouse(true);
             }
             string url = string.Empty;
-            bool IsTerMinal = false;
-            if (FrmOpenUrl.ShowFrmOpenUrl(ref url, IsTerMinal))
+            bool bTopMost = false;
+            if (FrmOpenUrl.ShowFrmOpenUrl(ref url, bTopMost))
             {
                 // Type 4 has no tick handler, so the URL stays until another mode is chosen.
                 fCurrentProject.Type = 4;
@@ -2466,52 +2466,52 @@ namespace Player.Player
             int iWidth = rect.Width;
             int iheight = rect.Height;
             Image myImage = new Bitmap(iWidth, iheight);
-            Graphics gg = Graphics.FromImage(myImage);
-            gg.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(iWidth, iheight));
-            gg.Dispose();
-            bool bv = true;
+            Graphics graphics = Graphics.FromImage(myImage);
+            graphics.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(iWidth, iheight));
+            graphics.Dispose();
+            bool bValidFormat = true;
             this.saveFileCutScreen.Title = "截图保存";
             this.saveFileCutScreen.Filter = "jpeg|*.jpg|bmp|*.bmp|gif|*.gif";
             if (saveFileCutScreen.ShowDialog() == DialogResult.OK)
             {
-                string st = saveFileCutScreen.FileName.ToString();
-                if (st != "")
+                string strFileName = saveFileCutScreen.FileName.ToString();
+                if (strFileName != "")
                 {
-                    if (st != null)
+                    if (strFileName != null)
                     {
                         // The format comes from the extension and is case-sensitive, so ".JPG" is
                         // rejected. A name without a dot gives a whole-name suffix, which also
                         // falls to the rejection message.
-                        string postfix = st.Substring(st.LastIndexOf(".") + 1).ToString();
-                        System.Drawing.Imaging.ImageFormat imgmat = null;
+                        string postfix = strFileName.Substring(strFileName.LastIndexOf(".") + 1).ToString();
+                        System.Drawing.Imaging.ImageFormat imgFormat = null;
                         if (postfix != "")
                         {
                             switch (postfix)
                             {
                                 case "jpg":
-                                    imgmat = System.Drawing.Imaging.ImageFormat.Jpeg;
+                                    imgFormat = System.Drawing.Imaging.ImageFormat.Jpeg;
                                     break;
                                 case "bmp":
-                                    imgmat = System.Drawing.Imaging.ImageFormat.Bmp;
+                                    imgFormat = System.Drawing.Imaging.ImageFormat.Bmp;
                                     break;
                                 case "gif":
-                                    imgmat = System.Drawing.Imaging.ImageFormat.Gif;
+                                    imgFormat = System.Drawing.Imaging.ImageFormat.Gif;
                                     break;
                                 default:
                                     MessageBox.Show("只能存取为: jpg,bmp,gif 格式");
-                                    bv = false;
+                                    bValidFormat = false;
                                     break;
                             }
                         }
-                        if (imgmat == null)
+                        if (imgFormat == null)
                         {
-                            imgmat = System.Drawing.Imaging.ImageFormat.Jpeg;
+                            imgFormat = System.Drawing.Imaging.ImageFormat.Jpeg;
                         }
-                        if (bv)
+                        if (bValidFormat)
                         {
                             try
                             {
-                                myImage.Save(st, imgmat);
+                                myImage.Save(strFileName, imgFormat);
                             }
                             catch
                             {
