@@ -1748,7 +1748,6 @@ namespace Player.Player
                 // Looks for a default page whose name carries the primary screen's resolution,
                 // such as default.1920x1080.html. If that file does not exist it falls back to the
                 // 1024x768 page.
-                ScreenItem screenItem = new ScreenItem();
                 int iWidth = Screen.PrimaryScreen.Bounds.Width;
                 int iheight = Screen.PrimaryScreen.Bounds.Height;
                 string resolution = iWidth.ToString() + "x" + iheight.ToString();
@@ -2447,8 +2446,7 @@ namespace Player.Player
             {
                 SetMouse(true);
             }
-            bool bTopMost=this.TopMost;
-            FrmHotKeySet.ShowFrmHotKeySet(bTopMost);
+            FrmHotKeySet.ShowFrmHotKeySet(this.TopMost);
             if (this.WindowState == FormWindowState.Maximized)
             {
                 SetMouse(false);
@@ -2474,7 +2472,7 @@ namespace Player.Player
             this.saveFileCutScreen.Filter = "jpeg|*.jpg|bmp|*.bmp|gif|*.gif";
             if (saveFileCutScreen.ShowDialog() == DialogResult.OK)
             {
-                string strFileName = saveFileCutScreen.FileName.ToString();
+                string strFileName = saveFileCutScreen.FileName;
                 if (strFileName != "")
                 {
                     if (strFileName != null)
@@ -2482,7 +2480,7 @@ namespace Player.Player
                         // The format comes from the extension and is case-sensitive, so ".JPG" is
                         // rejected. A name without a dot gives a whole-name suffix, which also
                         // falls to the rejection message.
-                        string postfix = strFileName.Substring(strFileName.LastIndexOf(".") + 1).ToString();
+                        string postfix = strFileName.Substring(strFileName.LastIndexOf(".") + 1);
                         System.Drawing.Imaging.ImageFormat imgFormat = null;
                         if (postfix != "")
                         {
@@ -2531,8 +2529,7 @@ namespace Player.Player
             {
                 SetMouse(true);
             }
-            bool bTopMost = this.TopMost;
-            FrmInsertProject.ShowFrmInsertProject(bTopMost);
+            FrmInsertProject.ShowFrmInsertProject(this.TopMost);
             if (this.WindowState == FormWindowState.Maximized)
             {
                 SetMouse(false);
@@ -2561,8 +2558,7 @@ namespace Player.Player
             {
                 SetMouse(true);
             }
-            bool bTopMost = this.TopMost;
-            About.ShowAbout(bTopMost);
+            About.ShowAbout(this.TopMost);
             if (this.WindowState == FormWindowState.Maximized)
             {
                 SetMouse(false);
