@@ -784,7 +784,7 @@ namespace Player.Player
             #region 窗口显示
             string strFlag = string.Empty;
             string strPostion = string.Empty;
-            string strWind = string.Empty;
+            string strWidth = string.Empty;
             string strHeight = string.Empty;
             // ShowSet is "flag;x,y;width;height". With flag 1 and all parts present, the form is
             // borderless at that exact place and size. Otherwise it goes full screen.
@@ -795,12 +795,12 @@ namespace Player.Player
                 {
                     strFlag = strAry[0];
                     strPostion = strAry[1];
-                    strWind = strAry[2];
+                    strWidth = strAry[2];
                     strHeight = strAry[3];
                 }
 
             }
-            if (!string.IsNullOrEmpty(strFlag) && strFlag == "1" && !string.IsNullOrEmpty(strPostion) && !string.IsNullOrEmpty(strWind) && !string.IsNullOrEmpty(strHeight))
+            if (!string.IsNullOrEmpty(strFlag) && strFlag == "1" && !string.IsNullOrEmpty(strPostion) && !string.IsNullOrEmpty(strWidth) && !string.IsNullOrEmpty(strHeight))
             {
                 this.FormBorderStyle = FormBorderStyle.None;
                 this.PanelLeft.Visible = false;
@@ -811,7 +811,7 @@ namespace Player.Player
                 // indexing [1] throws.
                 int.TryParse(strPostion.Split(',')[0], out left);
                 int.TryParse(strPostion.Split(',')[1], out top);
-                int.TryParse(strWind, out width);
+                int.TryParse(strWidth, out width);
                 int.TryParse(strHeight, out height);
                 this.Location = new Point(left, top);
                 this.Width = width;
@@ -1384,12 +1384,12 @@ namespace Player.Player
         /// <param name="obj"></param>
         private void HeartBeat(object obj)
         {
-            HeartBeatResp sTid1001GetConfigure = obj as HeartBeatResp;
+            HeartBeatResp heartBeatResp = obj as HeartBeatResp;
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1001GetConfigure.Tid, 
-                sTid1001GetConfigure.ScreenCode,
-                sTid1001GetConfigure.PipeName,
+                heartBeatResp.Tid, 
+                heartBeatResp.ScreenCode,
+                heartBeatResp.PipeName,
                 "收到心跳监控回包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1400,8 +1400,8 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void ProjectUpdate(object obj)
         {
-            ProjectUpdateResp sTid1002GetConfigure = obj as ProjectUpdateResp;
-            long chanelId = sTid1002GetConfigure.ChanelId;
+            ProjectUpdateResp projectUpdateResp = obj as ProjectUpdateResp;
+            long chanelId = projectUpdateResp.ChanelId;
 
             // Loads the new channel completely before touching the live lists. The old lists are
             // then cleared and replaced with the new ones.
@@ -1417,18 +1417,18 @@ namespace Player.Player
             fCurrentProject.CurrNormalProjectInfo = new NormalProjectInfo();
             fCurrentProject.CurrInsertProjectInfo = new InsertProjectInfo();
             //回复客户端
-            ProjectUpdateReq sTid1002SetConfigure = new ProjectUpdateReq();
-            sTid1002SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1002GetConfigure.PipeName, sTid1002SetConfigure);
+            ProjectUpdateReq projectUpdateReq = new ProjectUpdateReq();
+            projectUpdateReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(projectUpdateResp.PipeName, projectUpdateReq);
             // The channel id is saved so the next start loads the same channel.
             AppConfig.Instace().ChanelId = chanelId;
             AppConfig.Instace().SaveCfg();
             //树形列表初始化
             InitTree(loadChnItm);
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},频道号:{3},详细信息:{4}",
-                sTid1002GetConfigure.Tid,
-                sTid1002GetConfigure.ScreenCode,
-                sTid1002GetConfigure.PipeName,
+                projectUpdateResp.Tid,
+                projectUpdateResp.ScreenCode,
+                projectUpdateResp.PipeName,
                 chanelId,
                 "收到更新频道包"
                 );
@@ -1440,7 +1440,7 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StartPlay(object obj)
         {
-            StartPlayResp sTid1003GetConfigure = obj as StartPlayResp;
+            StartPlayResp startPlayResp = obj as StartPlayResp;
 
             // Runs one schedule step at once so the page changes before the 1.5 s timer's first
             // tick.
@@ -1451,14 +1451,14 @@ namespace Player.Player
                 tTimer.Start();
             }
             //回复客户端
-            StartPlayReq sTid1003SetConfigure = new StartPlayReq();
-            sTid1003SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1003GetConfigure.PipeName, sTid1003SetConfigure);
+            StartPlayReq startPlayReq = new StartPlayReq();
+            startPlayReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(startPlayResp.PipeName, startPlayReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1003GetConfigure.Tid,
-                sTid1003GetConfigure.ScreenCode,
-                sTid1003GetConfigure.PipeName,
+                startPlayResp.Tid,
+                startPlayResp.ScreenCode,
+                startPlayResp.PipeName,
                 "收到开始播放包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1469,7 +1469,7 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StopPlay(object obj)
         {
-            StopPlayResp sTid1004GetConfigure = obj as StopPlayResp;
+            StopPlayResp stopPlayResp = obj as StopPlayResp;
             // The default page is only shown when the timer was running, so a second stop command
             // does not reload it.
             if (tTimer.Enabled)
@@ -1485,14 +1485,14 @@ namespace Player.Player
             // command picks the current slot again.
             fCurrentProject.Type = 1;
             //回复客户端
-            StopPlayReq sTid1004SetConfigure = new StopPlayReq();
-            sTid1004SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1004GetConfigure.PipeName, sTid1004SetConfigure);
+            StopPlayReq stopPlayReq = new StopPlayReq();
+            stopPlayReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(stopPlayResp.PipeName, stopPlayReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1004GetConfigure.Tid,
-                sTid1004GetConfigure.ScreenCode,
-                sTid1004GetConfigure.PipeName,
+                stopPlayResp.Tid,
+                stopPlayResp.ScreenCode,
+                stopPlayResp.PipeName,
                 "收到停止播放包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1503,30 +1503,30 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void InsertMsg(object obj)
         {
-            InsertMsgResp sTid1005GetConfigure = obj as InsertMsgResp;
+            InsertMsgResp insertMsgResp = obj as InsertMsgResp;
 
             // Any scrolling message still running is stopped before the new one starts, so only
             // one is ever shown.
             MainPlayerPanelEx.StopMessage();
-            MainPlayerPanelEx.StartMessage(sTid1005GetConfigure.PlayTime,
-                        sTid1005GetConfigure.PlaySpeed,
-                        sTid1005GetConfigure.ContentText,
-                        sTid1005GetConfigure.FontName,
-                        sTid1005GetConfigure.FontSize,
-                        sTid1005GetConfigure.FontColor,
-                        sTid1005GetConfigure.BgColor,
-                        sTid1005GetConfigure.Height);
+            MainPlayerPanelEx.StartMessage(insertMsgResp.PlayTime,
+                        insertMsgResp.PlaySpeed,
+                        insertMsgResp.ContentText,
+                        insertMsgResp.FontName,
+                        insertMsgResp.FontSize,
+                        insertMsgResp.FontColor,
+                        insertMsgResp.BgColor,
+                        insertMsgResp.Height);
             // Stored so the heartbeat can report the text currently shown.
-            strInsertMsg = sTid1005GetConfigure.ContentText;
+            strInsertMsg = insertMsgResp.ContentText;
 
-            InsertMsgReq sTid1005SetConfigure = new InsertMsgReq();
-            sTid1005SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1005GetConfigure.PipeName, sTid1005SetConfigure);
+            InsertMsgReq insertMsgReq = new InsertMsgReq();
+            insertMsgReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(insertMsgResp.PipeName, insertMsgReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1005GetConfigure.Tid,
-                sTid1005GetConfigure.ScreenCode,
-                sTid1005GetConfigure.PipeName,
+                insertMsgResp.Tid,
+                insertMsgResp.ScreenCode,
+                insertMsgResp.PipeName,
                 "收到插播消息包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1538,18 +1538,18 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StopInsertMsg(object obj)
         {
-            StopInsertMsgResp sTid1008GetConfigure = obj as StopInsertMsgResp;
+            StopInsertMsgResp stopInsertMsgResp = obj as StopInsertMsgResp;
 
             MainPlayerPanelEx.StopMessage();
             strInsertMsg = string.Empty;
-            StopInsertMsgReq sTid1008SetConfigure = new StopInsertMsgReq();
-            sTid1008SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1008GetConfigure.PipeName, sTid1008SetConfigure);
+            StopInsertMsgReq stopInsertMsgReq = new StopInsertMsgReq();
+            stopInsertMsgReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(stopInsertMsgResp.PipeName, stopInsertMsgReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1008GetConfigure.Tid,
-                sTid1008GetConfigure.ScreenCode,
-                sTid1008GetConfigure.PipeName,
+                stopInsertMsgResp.Tid,
+                stopInsertMsgResp.ScreenCode,
+                stopInsertMsgResp.PipeName,
                 "收到停止插播消息包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1560,29 +1560,29 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void InsertProject(object obj)
         {
-            InsertProjectResp sTid1006GetConfigure = obj as InsertProjectResp;
+            InsertProjectResp insertProjectResp = obj as InsertProjectResp;
 
             // Type 2 takes over the 1.5 s timer from the schedule until PlayTime seconds pass or a
             // stop-insert command arrives.
             fCurrentProject.Type = 2;
             fCurrentProject.CurrInsertProjectInfo = new InsertProjectInfo();
-            fCurrentProject.CurrInsertProjectInfo.PlayTime = sTid1006GetConfigure.PlayTime;
+            fCurrentProject.CurrInsertProjectInfo.PlayTime = insertProjectResp.PlayTime;
             // ProjectId is parsed through its string form into the long key that ProjectList uses.
             // LoadItm must run first so the project is in the table. A project that does not load
             // leaves ProjectInfo null, and the next tick then ends the insert.
-            loadChnItm.LoadItm(long.Parse(sTid1006GetConfigure.ProjectId.ToString()));
-            fCurrentProject.CurrInsertProjectInfo.ProjectInfo = loadChnItm.ProjectList[long.Parse(sTid1006GetConfigure.ProjectId.ToString())] as ProjectPropertyInfo;
+            loadChnItm.LoadItm(long.Parse(insertProjectResp.ProjectId.ToString()));
+            fCurrentProject.CurrInsertProjectInfo.ProjectInfo = loadChnItm.ProjectList[long.Parse(insertProjectResp.ProjectId.ToString())] as ProjectPropertyInfo;
             ChangeProgram_Insert();
-            InsertProjectReq sTid1006SetConfigure = new InsertProjectReq();
-            sTid1006SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1006GetConfigure.PipeName, sTid1006SetConfigure);
+            InsertProjectReq insertProjectReq = new InsertProjectReq();
+            insertProjectReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(insertProjectResp.PipeName, insertProjectReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},节目ID:{3},播放时间:{4},详细信息:{5}",
-                sTid1006GetConfigure.Tid,
-                sTid1006GetConfigure.ScreenCode,
-                sTid1006GetConfigure.PipeName,
-                sTid1006GetConfigure.ProjectId,
-                sTid1006GetConfigure.PlayTime,
+                insertProjectResp.Tid,
+                insertProjectResp.ScreenCode,
+                insertProjectResp.PipeName,
+                insertProjectResp.ProjectId,
+                insertProjectResp.PlayTime,
                 "收到插播节目包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1716,7 +1716,7 @@ namespace Player.Player
         /// <param name="eventArg"></param>
         public void StopInsertProject(object obj)
         {
-            StopInsertProjectResp sTid1007GetConfigure = obj as StopInsertProjectResp;
+            StopInsertProjectResp stopInsertProjectResp = obj as StopInsertProjectResp;
 
             // Only the state is reset here. The inserted page stays on screen until the next
             // tick's PlayTick switches slots, because a reset state makes isNextStep see a new
@@ -1724,14 +1724,14 @@ namespace Player.Player
             fCurrentProject.Type = 1;
             fCurrentProject.CurrInsertProjectInfo = new InsertProjectInfo();
             fCurrentProject.CurrNormalProjectInfo = new NormalProjectInfo();
-            StopInsertProjectReq sTid1007SetConfigure = new StopInsertProjectReq();
-            sTid1007SetConfigure.ReturnCode = 0;//成功
-            ClassPipe.SendProData(sTid1007GetConfigure.PipeName, sTid1007SetConfigure);
+            StopInsertProjectReq stopInsertProjectReq = new StopInsertProjectReq();
+            stopInsertProjectReq.ReturnCode = 0;//成功
+            ClassPipe.SendProData(stopInsertProjectResp.PipeName, stopInsertProjectReq);
 
             string strRet = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-                sTid1007GetConfigure.Tid,
-                sTid1007GetConfigure.ScreenCode,
-                sTid1007GetConfigure.PipeName,
+                stopInsertProjectResp.Tid,
+                stopInsertProjectResp.ScreenCode,
+                stopInsertProjectResp.PipeName,
                 "收到停止插播节目包"
                 );
             GlobeInstances.LoggerInstance().WriteLog(strRet);
@@ -1748,7 +1748,6 @@ namespace Player.Player
                 // Looks for a default page whose name carries the primary screen's resolution,
                 // such as default.1920x1080.html. If that file does not exist it falls back to the
                 // 1024x768 page.
-                ScreenItem screenItem = new ScreenItem();
                 int iWidth = Screen.PrimaryScreen.Bounds.Width;
                 int iheight = Screen.PrimaryScreen.Bounds.Height;
                 string resolution = iWidth.ToString() + "x" + iheight.ToString();
@@ -1833,11 +1832,11 @@ namespace Player.Player
             // overlaps it.
             for (int i = 0; i < 7; i++)
             {
-                bool bcou = false;
+                bool bHasStep = false;
                 DateTime dt = DateTime.Today.AddDays(i);
-                Node nodeProject = new Node();
-                nodeProject.Text = dt.ToString("yyyy-MM-dd");
-                nodeProject.ImageIndex = 0;
+                Node nodeDay = new Node();
+                nodeDay.Text = dt.ToString("yyyy-MM-dd");
+                nodeDay.ImageIndex = 0;
                 foreach (ChnStep item in stepList)
                 {
                     if (item.BeginTime.Date <= dt && dt <= item.EndTime.Date)
@@ -1869,16 +1868,16 @@ namespace Player.Player
                         Node nodeDuan = new Node();
                         nodeDuan.Text = strBegTime + "-" + strEndTime;
                         nodeDuan.ImageIndex = 1;
-                        nodeProject.Nodes.Add(nodeDuan);
+                        nodeDay.Nodes.Add(nodeDuan);
                         // Only today's currently running slot, and the playing programme inside
                         // it, are marked red. bFind marks just the first matching entry when a
                         // programme appears twice.
                         if (item.BeginTime <= DateTime.Now && DateTime.Now <= item.EndTime && i == 0)
                         {
-                            nodeProject.Expanded = true;
+                            nodeDay.Expanded = true;
                             nodeDuan.Expanded = true;
-                            nodeProject.Style = new ElementStyle();
-                            nodeProject.Style.TextColor = Color.Red;
+                            nodeDay.Style = new ElementStyle();
+                            nodeDay.Style.TextColor = Color.Red;
                             nodeDuan.Style = new ElementStyle();
                             nodeDuan.Style.TextColor = Color.Red;
                         }
@@ -1909,13 +1908,13 @@ namespace Player.Player
 
                         }
 
-                        if (!bcou) bcou = true;
+                        if (!bHasStep) bHasStep = true;
                     }
 
                 }
-                if (bcou)
+                if (bHasStep)
                 {
-                    AdTree.Nodes.Add(nodeProject);
+                    AdTree.Nodes.Add(nodeDay);
                 }
             }
         }
@@ -2209,7 +2208,7 @@ namespace Player.Player
             // "ItmTemp". Example: C:\P\Player gives C:\P\PlayerItmTemp. Any leftover from an
             // earlier import is deleted first.
             string strTemPath = string.Format("{0}\\..\\{1}ItmTemp", Application.StartupPath, Application.StartupPath.Substring(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar) + 1));
-            string strTemPath1 = string.Format("{0}\\..\\", Application.StartupPath);
+            string strParentPath = string.Format("{0}\\..\\", Application.StartupPath);
             try
             {
                 if (Directory.Exists(strTemPath))
@@ -2227,7 +2226,7 @@ namespace Player.Player
                 ShowFun("导入节目文件解压出错！");
                 return;
             }
-            ProjectPropertyInfo lastIpi = null;
+            ProjectPropertyInfo firstItm = null;
             try
             {
                 string strXmlPath = string.Format("{0}\\itm\\", strTemPath);
@@ -2285,9 +2284,8 @@ namespace Player.Player
                             GlobeInstances.LocalXmlDealInstance().AddLocalXmlItm(itmNew.ItemId);
                         }));
 
-                        // The first valid project in the package is the one played after import,
-                        // despite the variable's name.
-                        if (lastIpi == null) lastIpi = itmNew;
+                        // The first valid project in the package is the one played after import.
+                        if (firstItm == null) firstItm = itmNew;
 
                         string strDealerFlag = string.Format("{0}{1}\\DealerFlag.txt", strXmlPath, Path.GetFileName(item));
                         FileStream fileFlag = null;
@@ -2322,9 +2320,9 @@ namespace Player.Player
             // The extracted tree is copied over the install's parent folder. The programme folders
             // then land where the itm- paths in Play expect them, and the temporary copy is
             // removed.
-            ToolFuns.CopyFolder(strTemPath, strTemPath1);
+            ToolFuns.CopyFolder(strTemPath, strParentPath);
             ToolFuns.DeleteDir(strTemPath);
-            if (lastIpi == null)
+            if (firstItm == null)
             {
                 SetEnabled();
                 return;
@@ -2335,14 +2333,14 @@ namespace Player.Player
             {
                 fCurrentProject.Type = 3;
                 fCurrentProject.CurrLocalProjectInfo = new LocalProjectInfo();
-                fCurrentProject.CurrLocalProjectInfo.ProjectInfo = lastIpi;
-                GlobeInstances.PlayLogerInstance().WriteLog("本地节目开始播放,ID：" + lastIpi.ItemId + "名称" + lastIpi.ItemName);
-                if (lastIpi.ScreenItemList != null && lastIpi.ScreenItemList.Count > 0)
+                fCurrentProject.CurrLocalProjectInfo.ProjectInfo = firstItm;
+                GlobeInstances.PlayLogerInstance().WriteLog("本地节目开始播放,ID：" + firstItm.ItemId + "名称" + firstItm.ItemName);
+                if (firstItm.ScreenItemList != null && firstItm.ScreenItemList.Count > 0)
                 {
-                    fCurrentProject.CurrLocalProjectInfo.CurrScreenItem = lastIpi.ScreenItemList[0];
+                    fCurrentProject.CurrLocalProjectInfo.CurrScreenItem = firstItm.ScreenItemList[0];
                     fCurrentProject.CurrLocalProjectInfo.ProjectBegTime = DateTime.Now;
                     fCurrentProject.CurrLocalProjectInfo.ScreenBegTime = DateTime.Now;
-                    GlobeInstances.PlayLogerInstance().WriteLog("本地节目第一个场景,ID：" + lastIpi.ScreenItemList[0].Id + "名称" + lastIpi.ScreenItemList[0].FileName);
+                    GlobeInstances.PlayLogerInstance().WriteLog("本地节目第一个场景,ID：" + firstItm.ScreenItemList[0].Id + "名称" + firstItm.ScreenItemList[0].FileName);
                     Play(fCurrentProject, 0);
                 }
             }));
@@ -2404,8 +2402,8 @@ namespace Player.Player
                 SetMouse(true);
             }
             string url = string.Empty;
-            bool IsTerMinal = false;
-            if (FrmOpenUrl.ShowFrmOpenUrl(ref url, IsTerMinal))
+            bool bTopMost = false;
+            if (FrmOpenUrl.ShowFrmOpenUrl(ref url, bTopMost))
             {
                 // Type 4 has no tick handler, so the URL stays until another mode is chosen.
                 fCurrentProject.Type = 4;
@@ -2448,8 +2446,7 @@ namespace Player.Player
             {
                 SetMouse(true);
             }
-            bool bTopMost=this.TopMost;
-            FrmHotKeySet.ShowFrmHotKeySet(bTopMost);
+            FrmHotKeySet.ShowFrmHotKeySet(this.TopMost);
             if (this.WindowState == FormWindowState.Maximized)
             {
                 SetMouse(false);
@@ -2467,52 +2464,52 @@ namespace Player.Player
             int iWidth = rect.Width;
             int iheight = rect.Height;
             Image myImage = new Bitmap(iWidth, iheight);
-            Graphics gg = Graphics.FromImage(myImage);
-            gg.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(iWidth, iheight));
-            gg.Dispose();
-            bool bv = true;
+            Graphics graphics = Graphics.FromImage(myImage);
+            graphics.CopyFromScreen(new Point(0, 0), new Point(0, 0), new Size(iWidth, iheight));
+            graphics.Dispose();
+            bool bValidFormat = true;
             this.saveFileCutScreen.Title = "截图保存";
             this.saveFileCutScreen.Filter = "jpeg|*.jpg|bmp|*.bmp|gif|*.gif";
             if (saveFileCutScreen.ShowDialog() == DialogResult.OK)
             {
-                string st = saveFileCutScreen.FileName.ToString();
-                if (st != "")
+                string strFileName = saveFileCutScreen.FileName;
+                if (strFileName != "")
                 {
-                    if (st != null)
+                    if (strFileName != null)
                     {
                         // The format comes from the extension and is case-sensitive, so ".JPG" is
                         // rejected. A name without a dot gives a whole-name suffix, which also
                         // falls to the rejection message.
-                        string postfix = st.Substring(st.LastIndexOf(".") + 1).ToString();
-                        System.Drawing.Imaging.ImageFormat imgmat = null;
+                        string postfix = strFileName.Substring(strFileName.LastIndexOf(".") + 1);
+                        System.Drawing.Imaging.ImageFormat imgFormat = null;
                         if (postfix != "")
                         {
                             switch (postfix)
                             {
                                 case "jpg":
-                                    imgmat = System.Drawing.Imaging.ImageFormat.Jpeg;
+                                    imgFormat = System.Drawing.Imaging.ImageFormat.Jpeg;
                                     break;
                                 case "bmp":
-                                    imgmat = System.Drawing.Imaging.ImageFormat.Bmp;
+                                    imgFormat = System.Drawing.Imaging.ImageFormat.Bmp;
                                     break;
                                 case "gif":
-                                    imgmat = System.Drawing.Imaging.ImageFormat.Gif;
+                                    imgFormat = System.Drawing.Imaging.ImageFormat.Gif;
                                     break;
                                 default:
                                     MessageBox.Show("只能存取为: jpg,bmp,gif 格式");
-                                    bv = false;
+                                    bValidFormat = false;
                                     break;
                             }
                         }
-                        if (imgmat == null)
+                        if (imgFormat == null)
                         {
-                            imgmat = System.Drawing.Imaging.ImageFormat.Jpeg;
+                            imgFormat = System.Drawing.Imaging.ImageFormat.Jpeg;
                         }
-                        if (bv)
+                        if (bValidFormat)
                         {
                             try
                             {
-                                myImage.Save(st, imgmat);
+                                myImage.Save(strFileName, imgFormat);
                             }
                             catch
                             {
@@ -2532,8 +2529,7 @@ namespace Player.Player
             {
                 SetMouse(true);
             }
-            bool bTopMost = this.TopMost;
-            FrmInsertProject.ShowFrmInsertProject(bTopMost);
+            FrmInsertProject.ShowFrmInsertProject(this.TopMost);
             if (this.WindowState == FormWindowState.Maximized)
             {
                 SetMouse(false);
@@ -2562,8 +2558,7 @@ namespace Player.Player
             {
                 SetMouse(true);
             }
-            bool bTopMost = this.TopMost;
-            About.ShowAbout(bTopMost);
+            About.ShowAbout(this.TopMost);
             if (this.WindowState == FormWindowState.Maximized)
             {
                 SetMouse(false);
@@ -2932,9 +2927,9 @@ namespace Player.Player
                             停止播放ToolStripMenuItem_Click(null, null);
                             break;
                             case 12:
-                            CmdReq sTid3 = new CmdReq();
-                            sTid3.MsgType = 1;
-                            ClassPipe.SendProData("\\\\.\\pipe\\ValsatoPipeServer7758521\\", sTid3);
+                            CmdReq cmdReq = new CmdReq();
+                            cmdReq.MsgType = 1;
+                            ClassPipe.SendProData("\\\\.\\pipe\\ValsatoPipeServer7758521\\", cmdReq);
                             break;
                     }
                     break;
