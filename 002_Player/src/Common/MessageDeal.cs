@@ -85,63 +85,63 @@ namespace Player.Common
             switch (iTid) {
             case 1001://IPC Hearbeat
                 {
-                    Protocol.HeartBeatResp H = new Protocol.HeartBeatResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1001Do(H);
+                    Protocol.HeartBeatResp resp = new Protocol.HeartBeatResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1001Do(resp);
                 }
                 break;
             case 1002:
                 {
-                    Protocol.ProjectUpdateResp H = new Protocol.ProjectUpdateResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1002Do(H);
+                    Protocol.ProjectUpdateResp resp = new Protocol.ProjectUpdateResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1002Do(resp);
                 }
                 break;
 
             case 1003://IPC request program start play 
                 {
-                    Protocol.StartPlayResp H = new Protocol.StartPlayResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1003Do(H);
+                    Protocol.StartPlayResp resp = new Protocol.StartPlayResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1003Do(resp);
                 }
                 break;
 
             case 1004://IPC request program stop play
                 {
-                    Protocol.StopPlayResp H = new Protocol.StopPlayResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1004Do(H);
+                    Protocol.StopPlayResp resp = new Protocol.StopPlayResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1004Do(resp);
                 }
                 break;
 
             case 1005:
                 {
-                    Protocol.InsertMsgResp H = new Protocol.InsertMsgResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1005Do(H);
+                    Protocol.InsertMsgResp resp = new Protocol.InsertMsgResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1005Do(resp);
                 }
                 break;
 
             case 1006:
                 {
-                    Protocol.InsertProjectResp H = new Protocol.InsertProjectResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1006Do(H);
+                    Protocol.InsertProjectResp resp = new Protocol.InsertProjectResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1006Do(resp);
                 }
                 break;
             case 1007:
                 {
-                    Protocol.StopInsertProjectResp H = new Protocol.StopInsertProjectResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1007Do(H);
+                    Protocol.StopInsertProjectResp resp = new Protocol.StopInsertProjectResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1007Do(resp);
                 }
                 break;
 
             case 1008:
                 {
-                    Protocol.StopInsertMsgResp H = new Protocol.StopInsertMsgResp();
-                    H.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1008Do(H);
+                    Protocol.StopInsertMsgResp resp = new Protocol.StopInsertMsgResp();
+                    resp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1008Do(resp);
                 }
                 break;
             }
