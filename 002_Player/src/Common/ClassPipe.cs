@@ -174,7 +174,7 @@ namespace Player.Common
                     {
                         XmlDocument doc = ReadPipeInfo(m_HPipe);
                         if (doc != null)
-                            GlobeInstances.MessageDealInstance().PeekMessage(doc, 1025);
+                            GlobeInstances.MessageDealInstance().PeekMessage(doc, MessageDeal.WM_RECEIVE_PIPEMSG);
                         DisconnectNamedPipe(m_HPipe);
                     }
                 }
