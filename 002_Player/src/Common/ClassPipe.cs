@@ -205,7 +205,7 @@ namespace Player.Common
                     if (cbRead != 4)
                         return null;
                     System.UInt32 len = BitConverter.ToUInt32(buf, 0);// 接收到的数据长度
-                    MemoryStream m_Stream = new MemoryStream();
+                    MemoryStream stream = new MemoryStream();
                     byte[] abData = new byte[1024 * 64];
                     uint total = 0;
                     // Reads in chunks of up to 64 KB until len bytes have arrived. For example,
@@ -217,14 +217,14 @@ namespace Player.Common
                         cbRead = 0;
                         if (ReadFile(HPipe, abData, toRead, ref cbRead, IntPtr.Zero) != true || cbRead == 0)
                             return null;
-                        m_Stream.Write(abData, 0, (int)cbRead);
+                        stream.Write(abData, 0, (int)cbRead);
                         total += cbRead;
                     }
-                    m_Stream.Position = 0;
+                    stream.Position = 0;
                     XmlDocument xmldoc = new XmlDocument();
                     // With no resolver, loading fetches no external DTDs or entities.
                     xmldoc.XmlResolver = null;
-                    xmldoc.Load(m_Stream);
+                    xmldoc.Load(stream);
                     return xmldoc;
                 }
                 return null;
@@ -255,16 +255,16 @@ namespace Player.Common
             {
                 try
                 {
-                    System.IO.MemoryStream m_Stream = new System.IO.MemoryStream();
-                    xmldoc.Save(m_Stream);
+                    System.IO.MemoryStream stream = new System.IO.MemoryStream();
+                    xmldoc.Save(stream);
                     // For example, a 300-byte document is sent as 304 bytes: the length 300 first,
                     // then the XML.
-                    int len = (int)m_Stream.Length;
-                    byte[] tmp = System.BitConverter.GetBytes(len);
+                    int len = (int)stream.Length;
+                    byte[] lenBytes = System.BitConverter.GetBytes(len);
                     byte[] data = new byte[len + 4];//数据包大小
-                    System.Array.Copy(tmp, 0, data, 0, 4);//设置数据长度
-                    m_Stream.Seek(0, System.IO.SeekOrigin.Begin);
-                    m_Stream.Read(data, 4, len);
+                    System.Array.Copy(lenBytes, 0, data, 0, 4);//设置数据长度
+                    stream.Seek(0, System.IO.SeekOrigin.Begin);
+                    stream.Read(data, 4, len);
                     uint cbWritten = 0;
                     return WriteFile(clientHPipe, data, (uint)data.Length, ref cbWritten, IntPtr.Zero);
                 }
