@@ -77,8 +77,8 @@ namespace Player.Common
             Int64.TryParse(ToolFuns.ReadChildNodeText(rootnode, "PlayTime"), out playtime);
             itm.PlayTime = playtime;
             itm.DefaultResolution = ToolFuns.ReadChildNodeText(rootnode, "DefaultResolution");
-            XmlNode defnode = ToolFuns.FindChildNode(rootnode, "SupportResolutions");
-            foreach (XmlNode item in defnode.ChildNodes)
+            XmlNode resolutionsnode = ToolFuns.FindChildNode(rootnode, "SupportResolutions");
+            foreach (XmlNode item in resolutionsnode.ChildNodes)
             {
                 string ResolutionStr = item.InnerText;
                 itm.ResolutionList.Add(ResolutionStr);
@@ -99,12 +99,12 @@ namespace Player.Common
                 // Only the ${RESOLUTION} placeholder is replaced. For example,
                 // "page_${RESOLUTION}.html" on a 1920x1080 screen becomes "page_1920x1080.html".
                 screenitem.FileName = ToolFuns.ReadChildNodeText(item, "FileName").Replace("${RESOLUTION}", curResolution);
-                long inid;
-                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "Id"), out inid);
-                screenitem.Id = inid;
-                long sp;
-                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "PlayTime"), out sp);
-                screenitem.PlayTime = sp;
+                long pageid;
+                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "Id"), out pageid);
+                screenitem.Id = pageid;
+                long pageplaytime;
+                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "PlayTime"), out pageplaytime);
+                screenitem.PlayTime = pageplaytime;
                 itm.ScreenItemList.Add(screenitem);
             }
             return itm;
@@ -134,8 +134,8 @@ namespace Player.Common
             Int64.TryParse(ToolFuns.ReadChildNodeText(rootnode, "PlayTime"), out playtime);
             itm.PlayTime = playtime;
             itm.DefaultResolution = ToolFuns.ReadChildNodeText(rootnode, "DefaultResolution");
-            XmlNode defnode = ToolFuns.FindChildNode(rootnode, "SupportResolutions");
-            foreach (XmlNode item in defnode.ChildNodes)
+            XmlNode resolutionsnode = ToolFuns.FindChildNode(rootnode, "SupportResolutions");
+            foreach (XmlNode item in resolutionsnode.ChildNodes)
             {
                 string ResolutionStr = item.InnerText;
                 itm.ResolutionList.Add(ResolutionStr);
@@ -155,12 +155,12 @@ namespace Player.Common
               
                 }
                 screenitem.FileName = ToolFuns.ReadChildNodeText(item, "FileName").Replace("${RESOLUTION}", curResolution);
-                long inid;
-                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "Id"), out inid);
-                screenitem.Id = inid;
-                long sp;
-                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "PlayTime"), out sp);
-                screenitem.PlayTime = sp;
+                long pageid;
+                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "Id"), out pageid);
+                screenitem.Id = pageid;
+                long pageplaytime;
+                Int64.TryParse(ToolFuns.ReadChildNodeText(item, "PlayTime"), out pageplaytime);
+                screenitem.PlayTime = pageplaytime;
                 itm.ScreenItemList.Add(screenitem);
             }
             return itm;
