@@ -41,8 +41,7 @@ namespace Player.Common
                 {
                     long itemid;
                     Int64.TryParse(ToolFuns.ReadChildNodeText(item, "ItemId"), out itemid);
-                    ProjectPropertyInfo itm = LoadItm(itemid);
-                    LocalProjectList.Add(itm);
+                    LocalProjectList.Add(LoadItm(itemid));
                 }
             }
             else
@@ -80,8 +79,7 @@ namespace Player.Common
             XmlNode resolutionsnode = ToolFuns.FindChildNode(rootnode, "SupportResolutions");
             foreach (XmlNode item in resolutionsnode.ChildNodes)
             {
-                string ResolutionStr = item.InnerText;
-                itm.ResolutionList.Add(ResolutionStr);
+                itm.ResolutionList.Add(item.InnerText);
             }
             XmlNode pagenode = ToolFuns.FindChildNode(rootnode, "Pages");
             foreach (XmlNode item in pagenode.ChildNodes)
@@ -137,8 +135,7 @@ namespace Player.Common
             XmlNode resolutionsnode = ToolFuns.FindChildNode(rootnode, "SupportResolutions");
             foreach (XmlNode item in resolutionsnode.ChildNodes)
             {
-                string ResolutionStr = item.InnerText;
-                itm.ResolutionList.Add(ResolutionStr);
+                itm.ResolutionList.Add(item.InnerText);
             }
             XmlNode pagenode = ToolFuns.FindChildNode(rootnode, "Pages");
             foreach (XmlNode item in pagenode.ChildNodes)
