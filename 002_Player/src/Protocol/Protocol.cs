@@ -261,9 +261,9 @@ namespace Player.Protocol
             ToolFuns.EditChildNodeValue(bodyNode, "CurrentProjectName", CurrentProjectName);
             // The long ids are written through the double overload; values beyond 2^53 lose
             // precision in that conversion.
-            ToolFuns.EditChildNodeValue(bodyNode, "ItemId", (double)ItemId);
+            ToolFuns.EditChildNodeValue(bodyNode, "ItemId", ItemId);
             ToolFuns.EditChildNodeValue(bodyNode, "CurrentSecneName", CurrentSecneName);
-            ToolFuns.EditChildNodeValue(bodyNode, "PageId", (double)PageId);
+            ToolFuns.EditChildNodeValue(bodyNode, "PageId", PageId);
             ToolFuns.EditChildNodeValue(bodyNode, "InsertMsg", InsertMsg);
             ToolFuns.EditChildNodeValue(bodyNode, "ProjectBegPlayTime", ToolFuns.TimeToStringOwn(ProjectBegPlayTime));
             ToolFuns.EditChildNodeValue(bodyNode, "SecneBegPlayTime", ToolFuns.TimeToStringOwn(SecneBegPlayTime));
