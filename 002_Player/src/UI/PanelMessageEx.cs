@@ -77,7 +77,7 @@ namespace Player.UI
                 {
                     // Every exception from drawing is swallowed, so one failed frame never stops
                     // the ticker.
-                    if (g != null) ((IDisposable)g).Dispose();
+                    if (g != null) g.Dispose();
                 }
             }
             catch
@@ -125,8 +125,7 @@ namespace Player.UI
             {
                 if (this.fMessageRectWidth < 1)
                 {
-                    double num = ((this.Message.Length * this.MessageFont.Size) * 1.3);
-                    this.fMessageRectWidth = (int)num;
+                    this.fMessageRectWidth = (int)((this.Message.Length * this.MessageFont.Size) * 1.3);
                     
                 }
                 return this.fMessageRectWidth;
@@ -208,9 +207,7 @@ namespace Player.UI
         public void Start()
         {
             this.Visible = true;
-            Screen pScreen = Screen.PrimaryScreen;
-            Rectangle rectBounds = pScreen.Bounds;
-            int bitmapWidth = rectBounds.Width;
+            int bitmapWidth = Screen.PrimaryScreen.Bounds.Width;
             
             // The buffer is as wide as the primary screen and 900 px high; text drawn past that
             // size is clipped. The placeholder and its Graphics are released first.
