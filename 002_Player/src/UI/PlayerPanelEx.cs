@@ -114,8 +114,7 @@ namespace Player.UI
                 // The point is in this panel's own coordinates, as this panel's PointToScreen
                 // expects.
                 Point p = new Point(0, this.Height - m_MessageForm.Height);
-                Point p1 = this.PointToScreen(p);
-                m_MessageForm.Location = p1;
+                m_MessageForm.Location = this.PointToScreen(p);
                 m_MessageForm.Width = this.Width;
             }
         }
@@ -180,8 +179,7 @@ namespace Player.UI
                 // depends on it.
                 m_MessageForm.Height = Height;
                 Point p = new Point(0, this.Height - m_MessageForm.Height);
-                Point p1 = this.PointToScreen(p);
-                m_MessageForm.Location = p1;
+                m_MessageForm.Location = this.PointToScreen(p);
                 m_MessageForm.Width = this.Width;
                 m_MessageForm.Visible = true;
             }
