@@ -94,7 +94,7 @@ namespace MediaWatchService.Engine
             // buffers and a 150 ms default timeout. If creation fails, the handle holds
             // INVALID_HANDLE_VALUE and m_PipeName stays null.
             m_HPipe = CreateNamedPipe(PipeName, PIPE_ACCESS_DUPLEX, PIPE_TYPE_BYTE | PIPE_WAIT,
-                2, PIPE_BUFFER_SIZE, PIPE_BUFFER_SIZE, (uint)150, IntPtr.Zero);
+                2, PIPE_BUFFER_SIZE, PIPE_BUFFER_SIZE, 150, IntPtr.Zero);
             if (m_HPipe.ToInt32() != INVALID_HANDLE_VALUE)
             {
                 m_PipeName = PipeName;
@@ -132,7 +132,7 @@ namespace MediaWatchService.Engine
                     {
                         XmlDocument doc = ReadPipeInfo(m_HPipe);
                         if (doc != null)
-                            GlobeInstances.MessageDealInstance().PeekMessage(doc, 1025);
+                            GlobeInstances.MessageDealInstance().PeekMessage(doc, MessageDeal.WM_RECEIVE_PIPEMSG);
                         // The handle must be disconnected before ConnectNamedPipe can accept the
                         // next client on it.
                         DisconnectNamedPipe(m_HPipe);
@@ -156,7 +156,7 @@ namespace MediaWatchService.Engine
                 byte[] bytes = new byte[4];
                 uint dwByteRead = 0;
                 // 读取4个字节，表示数据长度
-                if (ReadFile(HPipe, bytes, (uint)4, ref dwByteRead, IntPtr.Zero))
+                if (ReadFile(HPipe, bytes, 4, ref dwByteRead, IntPtr.Zero))
                 {
                     if (dwByteRead != 4)
                         return null;
@@ -194,10 +194,10 @@ namespace MediaWatchService.Engine
         /// </summary>
         public static bool SendData(string PipeName, XmlDocument xmldoc)
         {
-            IntPtr HReadPipe = CreateFile(PipeName,
+            IntPtr HPipe = CreateFile(PipeName,
                 GENERIC_READ | GENERIC_WRITE,
                 0, null, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, 0);
-            if (HReadPipe.ToInt32() != INVALID_HANDLE_VALUE)
+            if (HPipe.ToInt32() != INVALID_HANDLE_VALUE)
             {
                 try
                 {
@@ -212,7 +212,7 @@ namespace MediaWatchService.Engine
                     stream.Seek(0, SeekOrigin.Begin);
                     stream.Read(InData, 4, nLen);
                     uint dwBytesWrite = 0;
-                    return WriteFile(HReadPipe, InData, (uint)InData.Length, ref dwBytesWrite, IntPtr.Zero);
+                    return WriteFile(HPipe, InData, (uint)InData.Length, ref dwBytesWrite, IntPtr.Zero);
                 }
                 catch
                 {
@@ -221,7 +221,7 @@ namespace MediaWatchService.Engine
                 finally
                 {
                     // Runs on every path, including after the return inside the try.
-                    CloseHandle(HReadPipe);
+                    CloseHandle(HPipe);
                 }
             }
             return false;
