@@ -55,7 +55,7 @@ namespace MediaWatchService.Engine
         /// <param name="wParam">参数类型</param>
         /// <param name="lParam">参数类型</param>
         [DllImport("User32.dll", EntryPoint = "SendMessage")]
-        private static extern IntPtr PostMessage(IntPtr hwnd, int wMsg, IntPtr wParam, IntPtr lParam);
+        private static extern IntPtr SendMessage(IntPtr hwnd, int wMsg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// 发送自身消息
@@ -69,8 +69,7 @@ namespace MediaWatchService.Engine
                 // The GCHandle pins the object identity across the message so the window can get
                 // it back from wParam; the receiver is the one who must free it.
                 GCHandle gc = GCHandle.Alloc(MInfo);
-                IntPtr infoclass = (IntPtr)gc;
-                PostMessage(MainHandle, MAINFORM_MESSAGEINFO, infoclass, IntPtr.Zero);
+                SendMessage(MainHandle, MAINFORM_MESSAGEINFO, (IntPtr)gc, IntPtr.Zero);
             }
         }
 
@@ -90,8 +89,7 @@ namespace MediaWatchService.Engine
             if (MainHandle != IntPtr.Zero && MInfo != null)
             {
                 GCHandle gc = GCHandle.Alloc(MInfo);
-                IntPtr infoclass = (IntPtr)gc;
-                PostMessage(MainHandle, MAINFORM_MESSAGEINFO, infoclass, IntPtr.Zero);
+                SendMessage(MainHandle, MAINFORM_MESSAGEINFO, (IntPtr)gc, IntPtr.Zero);
             }
         }
     }
