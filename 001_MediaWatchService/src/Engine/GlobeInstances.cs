@@ -47,8 +47,7 @@ namespace MediaWatchService.Engine
             {
                 // The pipe name is read once; later config changes do not affect an already
                 // created pipe.
-                string ntRemotePipeName = AppConfig.Instance().PipeName;
-                _ClassPipe = new ClassPipe(ntRemotePipeName);
+                _ClassPipe = new ClassPipe(AppConfig.Instance().PipeName);
             }
             return _ClassPipe;
         }

@@ -80,8 +80,7 @@ namespace MediaWatchService.Engine
             // Returns the entry whether online or not; null for an unknown screen code.
             if (m_PlayerDict.ContainsKey(ScreenCode))
             {
-                PlayerInfo Info = m_PlayerDict[ScreenCode] as PlayerInfo;
-                return Info;
+                return m_PlayerDict[ScreenCode] as PlayerInfo;
             }
             else
                 return null;
