@@ -77,9 +77,9 @@ namespace MediaWatchService.Engine
             switch (tid)
             {
                 case Protocol.HeartBeatIndication://心跳
-                    HeartBeatResp HeartBeatRespTemp = new HeartBeatResp();
-                    HeartBeatRespTemp.XmlToObject(Doc);
-                    GlobeInstances.EventDealerInstance().EventTid1001Do(HeartBeatRespTemp);
+                    HeartBeatResp heartBeatResp = new HeartBeatResp();
+                    heartBeatResp.XmlToObject(Doc);
+                    GlobeInstances.EventDealerInstance().EventTid1001Do(heartBeatResp);
                     break;
                 case Protocol.ProjectUpdateInfoIndication://工程更新更新
                     ProjectUpdateResp projectUpdateResp = new ProjectUpdateResp();
