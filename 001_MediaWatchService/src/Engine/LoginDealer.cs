@@ -121,11 +121,11 @@ namespace MediaWatchService.Engine
 
 
 
-            ProtocolRespBase chanelMsgResp = null;
-            int ret = HttpRequestService.ReqHttpXmlPack(RegisterMsg, ref chanelMsgResp);
+            ProtocolRespBase registerMsgResp = null;
+            int ret = HttpRequestService.ReqHttpXmlPack(RegisterMsg, ref registerMsgResp);
             if (0 == ret)
             {
-                TerminalRegisterResp registerResp = chanelMsgResp as TerminalRegisterResp;
+                TerminalRegisterResp registerResp = registerMsgResp as TerminalRegisterResp;
                 if (registerResp == null)
                 {
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,收到错误的包类型");
@@ -424,49 +424,49 @@ namespace MediaWatchService.Engine
 
             ScreenMsg.ScreenInfoList = tmpList;
             ProtocolRespBase ScreenMsgResp = null;
-            int SplitPlayInfoRet = HttpRequestService.ReqHttpXmlPack(ScreenMsg, ref ScreenMsgResp);
-            if (SplitPlayInfoRet == 0)
+            int ret = HttpRequestService.ReqHttpXmlPack(ScreenMsg, ref ScreenMsgResp);
+            if (ret == 0)
             {
-                ScreenMsgUpResp screenMsgResp = ScreenMsgResp as ScreenMsgUpResp;
-                if (screenMsgResp == null)
+                ScreenMsgUpResp screenResp = ScreenMsgResp as ScreenMsgUpResp;
+                if (screenResp == null)
                 {
-                    RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,回包类型错误");
+                    RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,回包类型错误");
                     return false;
                 }
 
-                foreach (ScreenRespInfo screenRespInfo in screenMsgResp.ScreenRespInfoList)
+                foreach (ScreenRespInfo screenRespInfo in screenResp.ScreenRespInfoList)
                 {
                     PlayerSession.PlayerInfo playerInfo = GlobeInstances.PlayerSessionInstance().GetPlayInfo(screenRespInfo.Guid);
                     // Response entries whose Guid has no player session are ignored.
                     if (playerInfo != null)
                         playerInfo.ChanelId = screenRespInfo.ChannelId;
                 }
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询成功");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询成功");
                 return true;
             }
-            else if (SplitPlayInfoRet == -1)
+            else if (ret == -1)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,无法连接到服务器");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法连接到服务器");
                 return false;
             }
-            else if (SplitPlayInfoRet == -2)
+            else if (ret == -2)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,无法解析XML文件格式");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法解析XML文件格式");
                 return false;
             }
-            else if (SplitPlayInfoRet == -3)
+            else if (ret == -3)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,无法找到TID");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法找到TID");
                 return false;
             }
-            else if (SplitPlayInfoRet == -4)
+            else if (ret == -4)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,未知错误-4");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,未知错误-4");
                 return false;
             }
             else
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,未知错误");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,未知错误");
                 return false;
             }
         }
@@ -579,8 +579,7 @@ namespace MediaWatchService.Engine
                 // RegisterCode.
                 if (string.IsNullOrEmpty(HardWareCache.Instance().UUID))
                 {
-                    String temp = "注册码为空不能进行登录操作";
-                    MessageInfoClass.PostSelfMessage(1, temp);
+                    MessageInfoClass.PostSelfMessage(1, "注册码为空不能进行登录操作");
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
