@@ -97,11 +97,11 @@ namespace MediaWatchService.Engine
 				return;
 
 			string screenCode = resp.ScreenCode;
-			string tempPipeName = resp.PipeName;
-			string tempProjectName = resp.CurrentProjectName;
-			string tempSecneName = resp.CurrentSecneName;
-			DateTime time1 = resp.ProjectBegPlayTime;
-			DateTime time2 = resp.SecneBegPlayTime;
+			string pipeName = resp.PipeName;
+			string projectName = resp.CurrentProjectName;
+			string secneName = resp.CurrentSecneName;
+			DateTime projectBegPlayTime = resp.ProjectBegPlayTime;
+			DateTime secneBegPlayTime = resp.SecneBegPlayTime;
 
 			string msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
 				resp.Tid, resp.ScreenCode, resp.PipeName, "收到客户端心跳");
@@ -110,11 +110,11 @@ namespace MediaWatchService.Engine
 			//更新播放器管道信息
 			bool ret = GlobeInstances.PlayerSessionInstance().SetPlayerLineInfo(
 				screenCode, 
-				tempPipeName, 
-				tempProjectName, 
-				tempSecneName,
-				time1,
-				time2,
+				pipeName, 
+				projectName, 
+				secneName,
+				projectBegPlayTime,
+				secneBegPlayTime,
 				resp.ItemId,
 				resp.PageId,
                 resp.InsertMsg);
@@ -129,10 +129,10 @@ namespace MediaWatchService.Engine
 				req.ReturnCode = 0;
 
 				//发送回包
-				if (ClassPipe.SendProData(tempPipeName, req))
+				if (ClassPipe.SendProData(pipeName, req))
 				{
 					string tempMsg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-								req.Tid, req.ScreenCode, tempPipeName, "发送播放器心跳回包");
+								req.Tid, req.ScreenCode, pipeName, "发送播放器心跳回包");
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, tempMsg);
 				}
 			}
@@ -146,10 +146,10 @@ namespace MediaWatchService.Engine
 				req.ReturnCode = -1;
 
 				//发送回包
-				if (ClassPipe.SendProData(tempPipeName, req))
+				if (ClassPipe.SendProData(pipeName, req))
 				{
 					string tempMsg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-								req.Tid, req.ScreenCode, tempPipeName, "发送播放器心跳回包,收到无效的屏幕编号");
+								req.Tid, req.ScreenCode, pipeName, "发送播放器心跳回包,收到无效的屏幕编号");
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, tempMsg);
 				}
 			}
