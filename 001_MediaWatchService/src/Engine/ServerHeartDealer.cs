@@ -52,53 +52,53 @@ namespace MediaWatchService.Engine
 
                 arrStateList.Add(state);
             }
-            PlayerStateReq vdoc = new PlayerStateReq();
-            vdoc.ScreenPlayers = arrStateList;
+            PlayerStateReq stateReq = new PlayerStateReq();
+            stateReq.ScreenPlayers = arrStateList;
             ProtocolRespBase rfRespBase = null;
             // Ret 0 means a reply was parsed; -1 to -4 are transport or parse failures, logged
             // with their own text.
-            int Ret = HttpRequestService.ReqHttpXmlPack(vdoc, ref rfRespBase);
+            int Ret = HttpRequestService.ReqHttpXmlPack(stateReq, ref rfRespBase);
 
             if (Ret == 0)
             {
                 PlayerStateResp rfResp = rfRespBase as PlayerStateResp;
                 if (rfResp == null)
                 {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,收到的回包类型错误");
+                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,收到的回包类型错误");
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     return;
                 }
-                string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,服务器返回"+rfResp.RespCode.ToString());              
+                string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,服务器返回"+rfResp.RespCode.ToString());              
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, s);
             }
             else if (Ret == -1)
             {
-                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,无法连接服务器");
+                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,无法连接服务器");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
             else if (Ret == -2)
             {
-                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,无法解析XML文件");
+                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,无法解析XML文件");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
             else if (Ret == -3)
             {
-                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,无法找到TID");
+                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,无法找到TID");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
             else if (Ret == -4)
             {
-                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,未知错误-4");
+                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,未知错误-4");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
             else
             {
-                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "上报播放状态,未知错误");
+                string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,未知错误");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
@@ -142,29 +142,29 @@ namespace MediaWatchService.Engine
                     //上传播放器状态
                     UploadPlayerState();
 
-                    HeartStateUpReq vdoc = new HeartStateUpReq();
+                    HeartStateUpReq heartReq = new HeartStateUpReq();
 
                     //填充CPU占用率
-                    vdoc.Cpu = string.Format("{0}%", Math.Round(CommonTools.SysCpuCounter(),2));
+                    heartReq.Cpu = string.Format("{0}%", Math.Round(CommonTools.SysCpuCounter(),2));
 
                     //填充磁盘占用率
                      string appDriverName = Path.GetPathRoot(Application.StartupPath);
                      // Disk load is the used share of the drive holding the application, e.g. 40 GB
                      // free of 100 GB gives (1-0.4)*100 = 60%.
-                     vdoc.Disk = string.Format("{0}%", Math.Round(
-                        (1-((double)CommonTools.DiskFreeSize(appDriverName) / (double)CommonTools.DiskTotalSize(appDriverName)))*100, 2)); //磁盘的CAH使用率
+                     heartReq.Disk = string.Format("{0}%", Math.Round(
+                        (1-((double)CommonTools.DiskFreeSize(appDriverName) / CommonTools.DiskTotalSize(appDriverName)))*100, 2)); //磁盘的CAH使用率
 
                     //填充内存占用率
-                    vdoc.Memory = CommonTools.GetMemoryUtilization();
+                    heartReq.Memory = CommonTools.GetMemoryUtilization();
 
-                    int Ret = HttpRequestService.ReqHttpXmlPack(vdoc, ref rfRespBase);
+                    int Ret = HttpRequestService.ReqHttpXmlPack(heartReq, ref rfRespBase);
 
                     if (Ret == 0)
                     {
                         HeartStateUpResp rfResp = rfRespBase as HeartStateUpResp;
                         if (rfResp == null)
                         {
-                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,收到的回包类型错误");
+                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,收到的回包类型错误");
                             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                             MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                             return;
@@ -174,7 +174,7 @@ namespace MediaWatchService.Engine
                         if (rfResp.RespCode == 1004)
                         {
                             GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
-                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,会话超时");
+                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,会话超时");
                             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                             MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                             return;
@@ -182,7 +182,7 @@ namespace MediaWatchService.Engine
                         //心跳时，服务器返回有新的指令
                         if (rfResp.HasNewCommand == 1)
                         {
-                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,有新指令");
+                            string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,有新指令");
                             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                             MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                             // When new commands arrive, the clock check below is skipped for this
@@ -190,45 +190,44 @@ namespace MediaWatchService.Engine
                             DeleCommandDealer();
                             return;
                         }
-                        DateTime st = rfResp.SendTime;
-                        DateTime nt = DateTime.Now;
-                        TimeSpan ts = nt - st;
+                        DateTime serverTime = rfResp.SendTime;
+                        TimeSpan ts = DateTime.Now - serverTime;
                         // The clock is reset only when it differs from server time by more than 60
                         // seconds, e.g. 61 s off triggers it and 59 s does not.
                         if (Math.Abs(ts.TotalSeconds) > 60)
                         {
-                            SetSysTime(st);
+                            SetSysTime(serverTime);
                         }
-                        string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,服务器返回"+rfResp.RespCode.ToString());
+                        string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,服务器返回"+rfResp.RespCode.ToString());
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, s);
                     }
                     else if (Ret == -1)
                     {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法连接服务器");
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,无法连接服务器");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
                     else if (Ret == -2)
                     {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法解析XML文件");
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,无法解析XML文件");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
                     else if (Ret == -3)
                     {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,无法找到TID");
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,无法找到TID");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
                     else if (Ret == -4)
                     {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,未知错误-4");
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,未知错误-4");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
                     else
                     {
-                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "服务器心跳,未知错误");
+                        string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,未知错误");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
@@ -245,33 +244,31 @@ namespace MediaWatchService.Engine
         /// </summary>
         private void DeleCommandDealer()
         {
-            TodoInstructionsReq vdoc = new TodoInstructionsReq();
+            TodoInstructionsReq todoReq = new TodoInstructionsReq();
             ProtocolRespBase Resp = null;
-            int Ret = HttpRequestService.ReqHttpXmlPack(vdoc, ref Resp);
+            int Ret = HttpRequestService.ReqHttpXmlPack(todoReq, ref Resp);
             if (Ret == 0)
             {
                 TodoInstructionsResp rfResp = Resp as TodoInstructionsResp;
                 if (rfResp == null)
                 {
-                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "查询指令,收到的回包类型错误");
+                    string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", todoReq.Tid, Ret, "查询指令,收到的回包类型错误");
                     GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     return;
                 }
-                string sInfo1 = string.Format("TID:{0},请求返回:{1},详细说明:{2}", vdoc.Tid, Ret, "查询指令,收到服务器返回码" + rfResp.RespCode.ToString());
+                string sInfo1 = string.Format("TID:{0},请求返回:{1},详细说明:{2}", todoReq.Tid, Ret, "查询指令,收到服务器返回码" + rfResp.RespCode.ToString());
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo1);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo1);
                 // Only RespCode 0 goes on to download commands.
                 if (rfResp.RespCode != 0) return; //返回失败
-                List<CommandInfo> lstInfo = rfResp.CommandInfoList;
-       
                 List<CommonTools.IdOrder> listIdOrder = new List<CommonTools.IdOrder>();
-                foreach (CommandInfo cinfo in lstInfo)
+                foreach (CommandInfo cinfo in rfResp.CommandInfoList)
                 {
-                    CommonTools.IdOrder order1 = new CommonTools.IdOrder();
-                    order1.Id = cinfo.SeqNo;
-                    order1.Order = cinfo.Order;
-                    listIdOrder.Add(order1);
+                    CommonTools.IdOrder idOrder = new CommonTools.IdOrder();
+                    idOrder.Id = cinfo.SeqNo;
+                    idOrder.Order = cinfo.Order;
+                    listIdOrder.Add(idOrder);
                 }
                 // Command ids are arranged by their Order value before being downloaded, so they
                 // are cached in that sequence.
