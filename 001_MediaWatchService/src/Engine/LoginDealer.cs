@@ -568,48 +568,48 @@ namespace MediaWatchService.Engine
                 {
                     if (!RegisterProc(ref RetMsg))
                     {
-                        MessageInfoClass.PostSelfMessage(1, RetMsg);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
                         GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                         return;
                     }
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                 }
 
                 // Re-checked because registration can succeed while the server returns an empty
                 // RegisterCode.
                 if (string.IsNullOrEmpty(HardWareCache.Instance().UUID))
                 {
-                    MessageInfoClass.PostSelfMessage(1, "注册码为空不能进行登录操作");
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "注册码为空不能进行登录操作");
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
 
                 if (!LoginProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
 
-                MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
 
                 //服务器地址查询
                 if (!ServerAddrQueryProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
-                MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
 
                 if (!ChannelProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
 
-                MessageInfoClass.PostSelfMessage(1, RetMsg);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
 
                 List<PlayerSession.PlayerInfo> playerInfoList = GlobeInstances.PlayerSessionInstance().GetPlayInfos();
                 // With no player sessions the login fails like any step before it, and the
@@ -643,11 +643,11 @@ namespace MediaWatchService.Engine
                 }
                 if (!StrategyProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
                 }
                 else
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
                 }
                 GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.Logined;
                 // The command timer starts only after the channel commands are queued, so they run
