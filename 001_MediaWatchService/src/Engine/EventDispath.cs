@@ -25,34 +25,34 @@ namespace MediaWatchService.Engine
 
 			switch (Tid)
 			{
-				case 1001:
+				case ConstDef.PROTOCOL_HEARTBEAT:
 					//播放器上报心跳回包
 					break;
-				case 1002:
+				case ConstDef.PROTOCOL_PROJECTUPDATE:
 					//更新播放器管道信息请求回包
 					cid = 1009;
 					break;
-				case 1003:
+				case ConstDef.PROTOCOL_STARTPLAY:
 					//播放器开始播放回包
 					cid = 1001;
 					break;
-				case 1004:
+				case ConstDef.PROTOCOL_STOPPLAY:
 					//播放器停止播放回包
 					cid = 1002;
 					break;
-				case 1005:
+				case ConstDef.PROTOCOL_INSERTMSG:
 					//播放器插播消息回包
 					cid = 1007;
 					break;
-				case 1006:
+				case ConstDef.PROTOCOL_INSERTPROJECT:
 					//播放器插播节目回包
 					cid = 1008;
 					break;
-				case 1007:
+				case ConstDef.PROTOCOL_STOPINSERTPROJECT:
 					//播放器停止插播节目回包
 					cid = 1012;
 					break;
-				case 1008:
+				case ConstDef.PROTOCOL_STOPINSERTMSG:
 					//播放器停止插播消息回包
 					cid = 1013;
 					break;
