@@ -228,7 +228,7 @@ namespace MediaWatchService.Engine
 
 				// A return of 0 means a reply arrived, but its body may still be of another packet
 				// type, which is checked next.
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -251,28 +251,28 @@ namespace MediaWatchService.Engine
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
@@ -329,7 +329,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -348,28 +348,28 @@ namespace MediaWatchService.Engine
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
@@ -426,7 +426,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -445,28 +445,28 @@ namespace MediaWatchService.Engine
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
@@ -539,7 +539,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -558,28 +558,28 @@ namespace MediaWatchService.Engine
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
@@ -636,7 +636,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -655,28 +655,28 @@ namespace MediaWatchService.Engine
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());

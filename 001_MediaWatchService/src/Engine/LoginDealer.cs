@@ -123,7 +123,7 @@ namespace MediaWatchService.Engine
 
             ProtocolRespBase registerMsgResp = null;
             int ret = HttpRequestService.ReqHttpXmlPack(RegisterMsg, ref registerMsgResp);
-            if (0 == ret)
+            if (ConstDef.SERVER_HTTPREQ_RETURN_OK == ret)
             {
                 TerminalRegisterResp registerResp = registerMsgResp as TerminalRegisterResp;
                 if (registerResp == null)
@@ -165,17 +165,17 @@ namespace MediaWatchService.Engine
                     return false;
                 }
             }
-            else if (-1 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,无法连接到服务器");
                 return false;
             }
-            else if (-2 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,无法解析XML文件");
                 return false;
             }
-            else if (-3 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,无法找到TID");
                 return false;
@@ -246,7 +246,7 @@ namespace MediaWatchService.Engine
             LoginReqMsg.ValidCode = md5String;
             ProtocolRespBase loginMsgResp = null;
             int ret = HttpRequestService.ReqHttpXmlPack(LoginReqMsg, ref loginMsgResp);
-            if (0 == ret)
+            if (ConstDef.SERVER_HTTPREQ_RETURN_OK == ret)
             {
                 TerminalLoginResp LoginRespData = loginMsgResp as TerminalLoginResp;
 
@@ -291,17 +291,17 @@ namespace MediaWatchService.Engine
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆成功");
                 return true;
             }
-            else if (-1 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "无法连接到服务器");
                 return false;
             }
-            else if (-2 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "无法解析收到XML文件格式");
                 return false;
             }
-            else if (-3 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "解析XML时无法找到TID");
                 return false;
@@ -322,7 +322,7 @@ namespace MediaWatchService.Engine
             DownLoadServerReq DownServerReq = new DownLoadServerReq();
             ProtocolRespBase DownServerMsgResp = null;
             int ret = HttpRequestService.ReqHttpXmlPack(DownServerReq, ref DownServerMsgResp);
-            if (0 == ret)
+            if (ConstDef.SERVER_HTTPREQ_RETURN_OK == ret)
             {
                 DownLoadServerResp DownServerResp = DownServerMsgResp as DownLoadServerResp;
                 if (DownServerResp == null)
@@ -349,17 +349,17 @@ namespace MediaWatchService.Engine
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址成功");
                 return true;
             }
-            else if (-1 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址,连接服务器失败");
                 return false;
             }
-            else if (-3 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址,找不到TID");
                 return false;
             }
-            else if (-4 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址,可能无法连接服务器-4");
                 return false;
@@ -425,7 +425,7 @@ namespace MediaWatchService.Engine
             ScreenMsg.ScreenInfoList = tmpList;
             ProtocolRespBase ScreenMsgResp = null;
             int ret = HttpRequestService.ReqHttpXmlPack(ScreenMsg, ref ScreenMsgResp);
-            if (ret == 0)
+            if (ret == ConstDef.SERVER_HTTPREQ_RETURN_OK)
             {
                 ScreenMsgUpResp screenResp = ScreenMsgResp as ScreenMsgUpResp;
                 if (screenResp == null)
@@ -444,22 +444,22 @@ namespace MediaWatchService.Engine
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询成功");
                 return true;
             }
-            else if (ret == -1)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法连接到服务器");
                 return false;
             }
-            else if (ret == -2)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法解析XML文件格式");
                 return false;
             }
-            else if (ret == -3)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法找到TID");
                 return false;
             }
-            else if (ret == -4)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,未知错误-4");
                 return false;

@@ -59,7 +59,7 @@ namespace MediaWatchService.Engine
             // with their own text.
             int Ret = HttpRequestService.ReqHttpXmlPack(stateReq, ref rfRespBase);
 
-            if (Ret == 0)
+            if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_OK)
             {
                 PlayerStateResp rfResp = rfRespBase as PlayerStateResp;
                 if (rfResp == null)
@@ -72,25 +72,25 @@ namespace MediaWatchService.Engine
                 string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,服务器返回"+rfResp.RespCode.ToString());              
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, s);
             }
-            else if (Ret == -1)
+            else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
             {
                 string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,无法连接服务器");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
-            else if (Ret == -2)
+            else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
             {
                 string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,无法解析XML文件");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
-            else if (Ret == -3)
+            else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
             {
                 string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,无法找到TID");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
             }
-            else if (Ret == -4)
+            else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
             {
                 string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", stateReq.Tid, Ret, "上报播放状态,未知错误-4");
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
@@ -159,7 +159,7 @@ namespace MediaWatchService.Engine
 
                     int Ret = HttpRequestService.ReqHttpXmlPack(heartReq, ref rfRespBase);
 
-                    if (Ret == 0)
+                    if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_OK)
                     {
                         HeartStateUpResp rfResp = rfRespBase as HeartStateUpResp;
                         if (rfResp == null)
@@ -201,25 +201,25 @@ namespace MediaWatchService.Engine
                         string s = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,服务器返回"+rfResp.RespCode.ToString());
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, s);
                     }
-                    else if (Ret == -1)
+                    else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
                     {
                         string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,无法连接服务器");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
-                    else if (Ret == -2)
+                    else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
                     {
                         string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,无法解析XML文件");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
-                    else if (Ret == -3)
+                    else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
                     {
                         string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,无法找到TID");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo);
                     }
-                    else if (Ret == -4)
+                    else if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
                     {
                         string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,未知错误-4");
                         GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo);
@@ -247,7 +247,7 @@ namespace MediaWatchService.Engine
             TodoInstructionsReq todoReq = new TodoInstructionsReq();
             ProtocolRespBase Resp = null;
             int Ret = HttpRequestService.ReqHttpXmlPack(todoReq, ref Resp);
-            if (Ret == 0)
+            if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_OK)
             {
                 TodoInstructionsResp rfResp = Resp as TodoInstructionsResp;
                 if (rfResp == null)
