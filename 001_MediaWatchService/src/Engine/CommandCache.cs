@@ -393,7 +393,7 @@ namespace MediaWatchService.Engine
 
             ProtocolRespBase RespBase = null;
             int Ret = HttpRequestService.ReqHttpXmlPack(Req, ref RespBase);
-            if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_OK && RespBase.RespCode == 0) Info.DealFlag = CommandState.CsDealUpload;
+            if (Ret == ConstDef.SERVER_HTTPREQ_RETURN_OK && RespBase.RespCode == ServerResponseCode.SUCCESS) Info.DealFlag = CommandState.CsDealUpload;
 
             string Content = string.Format("TID:{0},请求返回:{1},详细说明:{2}", Req.Tid, Ret, "上报指令处理结果,指令ID" + Info.Id);
             GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, Content);

@@ -247,7 +247,7 @@ namespace MediaWatchService.Engine
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                         // Only a report the server accepted marks the entry uploaded; otherwise
                         // it stays pending.
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -344,7 +344,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -441,7 +441,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -554,7 +554,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
@@ -651,7 +651,7 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}

@@ -131,7 +131,7 @@ namespace MediaWatchService.Engine
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,收到错误的包类型");
                     return false;
                 }
-                if (registerResp.RespCode == 0)
+                if (registerResp.RespCode == ServerResponseCode.SUCCESS)
                 {
                     //保存终端唯一id
                     HardWareCache.Instance().UUID = registerResp.RegisterCode;
@@ -258,21 +258,21 @@ namespace MediaWatchService.Engine
 
                 // Codes 1002 and 1003 clear and save the cached UUID. The next start-up therefore
                 // registers again instead of logging in.
-                if (LoginRespData.RespCode == 1003)
+                if (LoginRespData.RespCode == ServerResponseCode.LOGIN_MD5_ERROR)
                 {
                     HardWareCache.Instance().UUID = string.Empty;
                     HardWareCache.Instance().SaveCfg();
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆失败,服务器返回" + LoginRespData.RespCode);
                     return false;
                 }
-                else if (LoginRespData.RespCode == 1002)
+                else if (LoginRespData.RespCode == ServerResponseCode.LOGIN_REGISTER_CODE_NOT_EXISTS)
                 {
                     HardWareCache.Instance().UUID = string.Empty;
                     HardWareCache.Instance().SaveCfg();
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆失败,服务器返回" + LoginRespData.RespCode);
                     return false;
                 }
-                else if (LoginRespData.RespCode != 0)//返回码0是成功
+                else if (LoginRespData.RespCode != ServerResponseCode.SUCCESS)//返回码0是成功
                 {
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆失败,服务器返回" + LoginRespData.RespCode);
                     return false;

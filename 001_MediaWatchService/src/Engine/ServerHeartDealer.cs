@@ -171,7 +171,7 @@ namespace MediaWatchService.Engine
                         }
                         // 1004 means the session timed out; the login flag is reset so the next tick
                         // logs in again.
-                        if (rfResp.RespCode == 1004)
+                        if (rfResp.RespCode == ServerResponseCode.SESSION_TIMEOUT)
                         {
                             GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                             string sInfo = string.Format("TID:{0},请求返回:{1},详细说明:{2}", heartReq.Tid, Ret, "服务器心跳,会话超时");
@@ -261,7 +261,7 @@ namespace MediaWatchService.Engine
                 GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, sInfo1);
                 MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, sInfo1);
                 // Only RespCode 0 goes on to download commands.
-                if (rfResp.RespCode != 0) return; //返回失败
+                if (rfResp.RespCode != ServerResponseCode.SUCCESS) return; //返回失败
                 List<CommonTools.IdOrder> listIdOrder = new List<CommonTools.IdOrder>();
                 foreach (CommandInfo cinfo in rfResp.CommandInfoList)
                 {
