@@ -25,34 +25,34 @@ namespace MediaWatchService.Engine
 
 			switch (Tid)
 			{
-				case 1001:
+				case ConstDef.PROTOCOL_HEARTBEAT:
 					//播放器上报心跳回包
 					break;
-				case 1002:
+				case ConstDef.PROTOCOL_PROJECTUPDATE:
 					//更新播放器管道信息请求回包
 					cid = 1009;
 					break;
-				case 1003:
+				case ConstDef.PROTOCOL_STARTPLAY:
 					//播放器开始播放回包
 					cid = 1001;
 					break;
-				case 1004:
+				case ConstDef.PROTOCOL_STOPPLAY:
 					//播放器停止播放回包
 					cid = 1002;
 					break;
-				case 1005:
+				case ConstDef.PROTOCOL_INSERTMSG:
 					//播放器插播消息回包
 					cid = 1007;
 					break;
-				case 1006:
+				case ConstDef.PROTOCOL_INSERTPROJECT:
 					//播放器插播节目回包
 					cid = 1008;
 					break;
-				case 1007:
+				case ConstDef.PROTOCOL_STOPINSERTPROJECT:
 					//播放器停止插播节目回包
 					cid = 1012;
 					break;
-				case 1008:
+				case ConstDef.PROTOCOL_STOPINSERTMSG:
 					//播放器停止插播消息回包
 					cid = 1013;
 					break;
@@ -97,11 +97,11 @@ namespace MediaWatchService.Engine
 				return;
 
 			string screenCode = resp.ScreenCode;
-			string tempPipeName = resp.PipeName;
-			string tempProjectName = resp.CurrentProjectName;
-			string tempSecneName = resp.CurrentSecneName;
-			DateTime time1 = resp.ProjectBegPlayTime;
-			DateTime time2 = resp.SecneBegPlayTime;
+			string pipeName = resp.PipeName;
+			string projectName = resp.CurrentProjectName;
+			string secneName = resp.CurrentSecneName;
+			DateTime projectBegPlayTime = resp.ProjectBegPlayTime;
+			DateTime secneBegPlayTime = resp.SecneBegPlayTime;
 
 			string msg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
 				resp.Tid, resp.ScreenCode, resp.PipeName, "收到客户端心跳");
@@ -110,11 +110,11 @@ namespace MediaWatchService.Engine
 			//更新播放器管道信息
 			bool ret = GlobeInstances.PlayerSessionInstance().SetPlayerLineInfo(
 				screenCode, 
-				tempPipeName, 
-				tempProjectName, 
-				tempSecneName,
-				time1,
-				time2,
+				pipeName, 
+				projectName, 
+				secneName,
+				projectBegPlayTime,
+				secneBegPlayTime,
 				resp.ItemId,
 				resp.PageId,
                 resp.InsertMsg);
@@ -129,10 +129,10 @@ namespace MediaWatchService.Engine
 				req.ReturnCode = 0;
 
 				//发送回包
-				if (ClassPipe.SendProData(tempPipeName, req))
+				if (ClassPipe.SendProData(pipeName, req))
 				{
 					string tempMsg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-								req.Tid, req.ScreenCode, tempPipeName, "发送播放器心跳回包");
+								req.Tid, req.ScreenCode, pipeName, "发送播放器心跳回包");
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, tempMsg);
 				}
 			}
@@ -146,10 +146,10 @@ namespace MediaWatchService.Engine
 				req.ReturnCode = -1;
 
 				//发送回包
-				if (ClassPipe.SendProData(tempPipeName, req))
+				if (ClassPipe.SendProData(pipeName, req))
 				{
 					string tempMsg = string.Format("Tid:{0},屏幕编号:{1},管道名:{2},详细信息:{3}",
-								req.Tid, req.ScreenCode, tempPipeName, "发送播放器心跳回包,收到无效的屏幕编号");
+								req.Tid, req.ScreenCode, pipeName, "发送播放器心跳回包,收到无效的屏幕编号");
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelInfo, tempMsg);
 				}
 			}
@@ -228,7 +228,7 @@ namespace MediaWatchService.Engine
 
 				// A return of 0 means a reply arrived, but its body may still be of another packet
 				// type, which is checked next.
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -247,32 +247,32 @@ namespace MediaWatchService.Engine
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                         // Only a report the server accepted marks the entry uploaded; otherwise
                         // it stays pending.
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报开始播放,指令ID" + info.Id.ToString());
@@ -329,7 +329,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -344,32 +344,32 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止播放,指令ID" + info.Id.ToString());
@@ -426,7 +426,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -441,32 +441,32 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报插播消息,指令ID" + info.Id.ToString());
@@ -539,7 +539,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -554,32 +554,32 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播节目,指令ID" + info.Id.ToString());
@@ -636,7 +636,7 @@ namespace MediaWatchService.Engine
 				//发送上报指令处理结果
 				int tRet = HttpRequestService.ReqHttpXmlPack(req, ref pbBase);
 
-				if (tRet == 0)
+				if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_OK)
 				{
 					InstructionsResultsUpResp subResp = pbBase as InstructionsResultsUpResp;
 					if (subResp == null)
@@ -651,32 +651,32 @@ namespace MediaWatchService.Engine
 						string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 							req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString() + "返回码" + subResp.RespCode);
 						GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
-                        if (subResp.RespCode == 0) info.DealFlag = CommandCache.CommandState.CsDealUpload;
+                        if (subResp.RespCode == ServerResponseCode.SUCCESS) info.DealFlag = CommandCache.CommandState.CsDealUpload;
                         MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 					}
 				}
-				else if (tRet == -1)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -3)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -2)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());
 					GlobeInstances.LoggerInstance().WriteLog(LogLevel.LevelDebug, templateMsg);
                     MessageInfoClass.PostSelfMessage(MessageInfoClass.LogLevel.Error, templateMsg);
 				}
-				else if (tRet == -4)
+				else if (tRet == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
 				{
 					string templateMsg = string.Format("TID:{0},请求返回:{1},详细说明:{2}",
 						req.Tid, tRet, "上报停止插播消息,指令ID" + info.Id.ToString());

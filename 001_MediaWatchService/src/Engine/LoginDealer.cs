@@ -121,17 +121,17 @@ namespace MediaWatchService.Engine
 
 
 
-            ProtocolRespBase chanelMsgResp = null;
-            int ret = HttpRequestService.ReqHttpXmlPack(RegisterMsg, ref chanelMsgResp);
-            if (0 == ret)
+            ProtocolRespBase registerMsgResp = null;
+            int ret = HttpRequestService.ReqHttpXmlPack(RegisterMsg, ref registerMsgResp);
+            if (ConstDef.SERVER_HTTPREQ_RETURN_OK == ret)
             {
-                TerminalRegisterResp registerResp = chanelMsgResp as TerminalRegisterResp;
+                TerminalRegisterResp registerResp = registerMsgResp as TerminalRegisterResp;
                 if (registerResp == null)
                 {
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,收到错误的包类型");
                     return false;
                 }
-                if (registerResp.RespCode == 0)
+                if (registerResp.RespCode == ServerResponseCode.SUCCESS)
                 {
                     //保存终端唯一id
                     HardWareCache.Instance().UUID = registerResp.RegisterCode;
@@ -165,17 +165,17 @@ namespace MediaWatchService.Engine
                     return false;
                 }
             }
-            else if (-1 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,无法连接到服务器");
                 return false;
             }
-            else if (-2 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,无法解析XML文件");
                 return false;
             }
-            else if (-3 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", RegisterMsg.Tid, ret, "注册时,无法找到TID");
                 return false;
@@ -246,7 +246,7 @@ namespace MediaWatchService.Engine
             LoginReqMsg.ValidCode = md5String;
             ProtocolRespBase loginMsgResp = null;
             int ret = HttpRequestService.ReqHttpXmlPack(LoginReqMsg, ref loginMsgResp);
-            if (0 == ret)
+            if (ConstDef.SERVER_HTTPREQ_RETURN_OK == ret)
             {
                 TerminalLoginResp LoginRespData = loginMsgResp as TerminalLoginResp;
 
@@ -258,21 +258,21 @@ namespace MediaWatchService.Engine
 
                 // Codes 1002 and 1003 clear and save the cached UUID. The next start-up therefore
                 // registers again instead of logging in.
-                if (LoginRespData.RespCode == 1003)
+                if (LoginRespData.RespCode == ServerResponseCode.LOGIN_MD5_ERROR)
                 {
                     HardWareCache.Instance().UUID = string.Empty;
                     HardWareCache.Instance().SaveCfg();
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆失败,服务器返回" + LoginRespData.RespCode);
                     return false;
                 }
-                else if (LoginRespData.RespCode == 1002)
+                else if (LoginRespData.RespCode == ServerResponseCode.LOGIN_REGISTER_CODE_NOT_EXISTS)
                 {
                     HardWareCache.Instance().UUID = string.Empty;
                     HardWareCache.Instance().SaveCfg();
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆失败,服务器返回" + LoginRespData.RespCode);
                     return false;
                 }
-                else if (LoginRespData.RespCode != 0)//返回码0是成功
+                else if (LoginRespData.RespCode != ServerResponseCode.SUCCESS)//返回码0是成功
                 {
                     RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆失败,服务器返回" + LoginRespData.RespCode);
                     return false;
@@ -291,17 +291,17 @@ namespace MediaWatchService.Engine
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "登陆成功");
                 return true;
             }
-            else if (-1 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "无法连接到服务器");
                 return false;
             }
-            else if (-2 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "无法解析收到XML文件格式");
                 return false;
             }
-            else if (-3 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", LoginReqMsg.Tid, ret, "解析XML时无法找到TID");
                 return false;
@@ -322,7 +322,7 @@ namespace MediaWatchService.Engine
             DownLoadServerReq DownServerReq = new DownLoadServerReq();
             ProtocolRespBase DownServerMsgResp = null;
             int ret = HttpRequestService.ReqHttpXmlPack(DownServerReq, ref DownServerMsgResp);
-            if (0 == ret)
+            if (ConstDef.SERVER_HTTPREQ_RETURN_OK == ret)
             {
                 DownLoadServerResp DownServerResp = DownServerMsgResp as DownLoadServerResp;
                 if (DownServerResp == null)
@@ -349,17 +349,17 @@ namespace MediaWatchService.Engine
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址成功");
                 return true;
             }
-            else if (-1 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址,连接服务器失败");
                 return false;
             }
-            else if (-3 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址,找不到TID");
                 return false;
             }
-            else if (-4 == ret)
+            else if (ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR == ret)
             {
                 RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", DownServerReq.Tid, ret, "查询服务器地址,可能无法连接服务器-4");
                 return false;
@@ -424,49 +424,49 @@ namespace MediaWatchService.Engine
 
             ScreenMsg.ScreenInfoList = tmpList;
             ProtocolRespBase ScreenMsgResp = null;
-            int SplitPlayInfoRet = HttpRequestService.ReqHttpXmlPack(ScreenMsg, ref ScreenMsgResp);
-            if (SplitPlayInfoRet == 0)
+            int ret = HttpRequestService.ReqHttpXmlPack(ScreenMsg, ref ScreenMsgResp);
+            if (ret == ConstDef.SERVER_HTTPREQ_RETURN_OK)
             {
-                ScreenMsgUpResp screenMsgResp = ScreenMsgResp as ScreenMsgUpResp;
-                if (screenMsgResp == null)
+                ScreenMsgUpResp screenResp = ScreenMsgResp as ScreenMsgUpResp;
+                if (screenResp == null)
                 {
-                    RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,回包类型错误");
+                    RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,回包类型错误");
                     return false;
                 }
 
-                foreach (ScreenRespInfo screenRespInfo in screenMsgResp.ScreenRespInfoList)
+                foreach (ScreenRespInfo screenRespInfo in screenResp.ScreenRespInfoList)
                 {
                     PlayerSession.PlayerInfo playerInfo = GlobeInstances.PlayerSessionInstance().GetPlayInfo(screenRespInfo.Guid);
                     // Response entries whose Guid has no player session are ignored.
                     if (playerInfo != null)
                         playerInfo.ChanelId = screenRespInfo.ChannelId;
                 }
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询成功");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询成功");
                 return true;
             }
-            else if (SplitPlayInfoRet == -1)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_DISCONNECT)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,无法连接到服务器");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法连接到服务器");
                 return false;
             }
-            else if (SplitPlayInfoRet == -2)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_XMLERROR)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,无法解析XML文件格式");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法解析XML文件格式");
                 return false;
             }
-            else if (SplitPlayInfoRet == -3)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_TIDNOTFIND)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,无法找到TID");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,无法找到TID");
                 return false;
             }
-            else if (SplitPlayInfoRet == -4)
+            else if (ret == ConstDef.SERVER_HTTPREQ_RETURN_UNKNOWERROR)
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,未知错误-4");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,未知错误-4");
                 return false;
             }
             else
             {
-                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, SplitPlayInfoRet, "所属频道查询,未知错误");
+                RetMsg = String.Format("TID:{0},请求返回:{1},详细说明:{2}", ScreenMsg.Tid, ret, "所属频道查询,未知错误");
                 return false;
             }
         }
@@ -568,49 +568,48 @@ namespace MediaWatchService.Engine
                 {
                     if (!RegisterProc(ref RetMsg))
                     {
-                        MessageInfoClass.PostSelfMessage(1, RetMsg);
+                        MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
                         GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                         return;
                     }
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                 }
 
                 // Re-checked because registration can succeed while the server returns an empty
                 // RegisterCode.
                 if (string.IsNullOrEmpty(HardWareCache.Instance().UUID))
                 {
-                    String temp = "注册码为空不能进行登录操作";
-                    MessageInfoClass.PostSelfMessage(1, temp);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, "注册码为空不能进行登录操作");
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
 
                 if (!LoginProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
 
-                MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
 
                 //服务器地址查询
                 if (!ServerAddrQueryProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
-                MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
 
                 if (!ChannelProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);//显示当前请求状态
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);//显示当前请求状态
                     GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.FailConnected;
                     return;
                 }
 
-                MessageInfoClass.PostSelfMessage(1, RetMsg);
+                MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
 
                 List<PlayerSession.PlayerInfo> playerInfoList = GlobeInstances.PlayerSessionInstance().GetPlayInfos();
                 // With no player sessions the login fails like any step before it, and the
@@ -644,11 +643,11 @@ namespace MediaWatchService.Engine
                 }
                 if (!StrategyProc(ref RetMsg))
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
                 }
                 else
                 {
-                    MessageInfoClass.PostSelfMessage(1, RetMsg);
+                    MessageInfoClass.PostSelfMessage(MessageInfoClass.TYPE_PROCDES, RetMsg);
                 }
                 GlobeInstances.SessionDataInstance().LoginFlag = SessionData.LoginState.Logined;
                 // The command timer starts only after the channel commands are queued, so they run
