@@ -674,7 +674,7 @@ namespace MediaWatchService.Engine
             int Type,                                           //下载回调的类型       
             string DownPath,                                    //下载文件的类型
             Int64  Size,                                        //文件的全部尺寸
-            string SpeedInfo,                                   //下载进度
+            string SpeedInfo,                                   //平均速度
             Int64  DownSize                                     //已经下载文件的部分
             )
         {

@@ -544,7 +544,7 @@ namespace MediaWatchService.Engine
             XmlNode headNode = XmlFuns.AddChildNode(cmdNode, "Head");
             XmlFuns.EditChildNodeValue(headNode, "Cid", "-1");
             XmlFuns.EditChildNodeValue(headNode, "SeqNo", "-1");
-            XmlFuns.EditChildNodeValue(headNode, "Version", "1.0");
+            XmlFuns.EditChildNodeValue(headNode, "Version", ConstDef.SERVER_PROTOCOL_VERSION);
             XmlFuns.EditChildNodeValue(headNode, "Timestamp", DateTime.Now.AddDays(365).ToString());
             XmlNode updateNode = XmlFuns.AddChildNode(cmdNode, "Body");
             XmlFuns.EditChildNodeValue(updateNode, "ChannelId", ChanelId.ToString());
